@@ -1,10 +1,7 @@
 using System;
 using System.Data;
-using System.Data.SqlClient;
 using System.Diagnostics;
 using System.IO;
-using initconnect.appinitconnect;  // InitConnect (reference Initconnect.dll)
-using System.Data.OleDb;
 using System.Text.RegularExpressions;
 using System.Reflection;
 using System.Runtime.InteropServices;

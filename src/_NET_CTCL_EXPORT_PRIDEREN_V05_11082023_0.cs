@@ -1,7 +1,6 @@
 using BLL;
 using System;
 using Oracle.ManagedDataAccess.Client;
-using Oracle.ManagedDataAccess.Types;
 using System.Data;
 using System.Diagnostics;
 using System.IO;

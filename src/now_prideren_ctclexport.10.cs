@@ -3,16 +3,13 @@ using System.IO;
 using System.Data;
 using Ldcommon;
 using System.Reflection;
-using static Ldcommon.Global;
 using System.Text.RegularExpressions;
 using Oracle.ManagedDataAccess.Client;
-using System.Data.OleDb;
-using Ldcommon.BLL;
-using Ldcommon.Data;
+using BLL;
 
 namespace zalvolin
 {
-	public class now_prideren_ctclexport : BllDisposable
+	public partial class now_prideren_ctclexport : BllDisposable
 	{
 		public DataTable ClientDealermapping(ldclasslibrary loLdcommon, string tcFilepath, int tnEntirefirm, string tcFirmfilter, int tnEntiredate, DateTime tdStartdate, DateTime tdEnddate, int tnEntireclient, string tcClientlike, int tnActiveclient, int tnEntireDealer, string tcVersionnumber, out string tcDealerclfile, bool tlPriderenfile, int tnIgnoreprovider, int tnUserdefinedfield1, int tnOnlymodified, int tnDealerexchangeselection, int tnDealerHomapping, int tnUserDealerfrontcode)
 		{
@@ -89,7 +86,7 @@ namespace zalvolin
 					lcFilename = lcPath + @"\ClientDealerStd" + loLdcommon.gcUserid.Trim() + "_" + DateTime.Now.ToString(@"MMddyyyyhmmsstt") + @".Txt";
 				}
 				DataTable myDataTable = new DataTable();
-				string[] laFirmfilter = SplitFirmfilter(tcFirmfilter);
+				string[] laFirmfilter = SplitFirmfilterComma(tcFirmfilter);
 				// One placeholder is made per firm: two firms give ":firm0,:firm1", which is
 				// spliced into the IN lists below.
 				string[] laFirmparams = new string[laFirmfilter.Length];
@@ -427,7 +424,7 @@ namespace zalvolin
 		/// Splits a comma-separated firm list and removes spaces and single quotes around each
 		/// entry: "'01', 02" gives "01" and "02". A blank or null input gives an empty array.
 		/// </summary>
-		private static string[] SplitFirmfilter(string tcFirmfilter)
+		private static string[] SplitFirmfilterComma(string tcFirmfilter)
 		{
 			if (string.IsNullOrWhiteSpace(tcFirmfilter))
 			{

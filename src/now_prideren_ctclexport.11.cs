@@ -10,7 +10,7 @@ using Oracle.ManagedDataAccess.Client;
 
 namespace zalvolin
 {
-    public class now_prideren_ctclexport : BllDisposable
+    public partial class now_prideren_ctclexport : BllDisposable
     {
         public DataTable Dealersegmentmapping(ldclasslibrary loLdcommon, string tcFilepath, int tnEntireDealer, string tcStartdealercode, string tcEnddealercode, string tcVersionnumber, bool tlPriderenfile, int tnIgnorefirm, string tcFirmfilter, out string tcDealersegfile, int tnUserDealerfrontcode)
         {

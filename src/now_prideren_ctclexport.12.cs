@@ -14,7 +14,7 @@ namespace zalvolin
     /// Both methods close and then dispose loLdcommon.gcConn and moDataadapter in their finally
     /// blocks, so the caller has to supply a fresh open connection for every call.
     /// </summary>
-    public class now_prideren_ctclexport : BLL.BllDisposable
+    public partial class now_prideren_ctclexport : BLL.BllDisposable
     {
 
         /// <summary>

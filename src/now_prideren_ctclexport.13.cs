@@ -2,13 +2,12 @@ using System;
 using System.Data;
 using System.Runtime.InteropServices;
 using System.IO;
-using System.Data.OleDb;
 using Oracle.ManagedDataAccess.Client;
 using System.Text.RegularExpressions;
  
 namespace zalvolin
 {
-    public class now_prideren_ctclexport : BLL.BllDisposable
+    public partial class now_prideren_ctclexport : BLL.BllDisposable
     {
         /// <summary>
         /// Builds the filtered query, writes the export file and returns the fetched rows, with the

@@ -11,7 +11,7 @@ using Oracle.ManagedDataAccess.Client;
 using System.Text.RegularExpressions;
 namespace zalvolin
 {
-    public class now_prideren_ctclexport : BLL.BllDisposable
+    public partial class now_prideren_ctclexport : BLL.BllDisposable
     {
         /// <summary>
         /// Returns the queried rows and sets tcbtstfile to the written path; on any early exit or

@@ -11,7 +11,7 @@ using System.Reflection;
 
 namespace zalvolin
 {
-    public class now_prideren_ctclexport : BllDisposable
+    public partial class now_prideren_ctclexport : BllDisposable
     {
         /// <summary>
         /// Returns the filled dealer table and sets tcDealerfile to the written file, or returns

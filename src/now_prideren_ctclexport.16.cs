@@ -7,7 +7,7 @@ using Oracle.ManagedDataAccess.Client;
 
 namespace zalvolin
 {
-	public class now_prideren_ctclexport : BLL.BllDisposable
+	public partial class now_prideren_ctclexport : BLL.BllDisposable
 	{
 		public DataTable OnlineOffline(string tcFilepath, Ldcommon.ldclasslibrary loLdcommon, int tnEntireclient, string tcClientlike, int tnOnlyactiveclient, string tcFirmfilter, out string tcProductfile, string tcVersionnumber, bool tlPriderenfile, int tnTimeselection, DateTime tdStartdate, DateTime tdEnddate, int tnOnlymodified, int tnUserdefined1, int tnUserdefined2, int tnUserdefined3, int tnUserdefined4, int tnUserdefined5, int tnUserdefined6, int tnUserdefined7, int tnInvestorclient, int tnBranchcode, int tnMarketwatch, int tncodefilter, int tnIgnoreprovider)
 		{
@@ -154,7 +154,7 @@ namespace zalvolin
 					// Builds ":firm0,:firm1,..." with one placeholder per split entry. This keeps
 					// branch codes out of the SQL text; their values are bound to the command
 					// later.
-					laFirmfilter = SplitFirmfilter(tcFirmfilter);
+					laFirmfilter = SplitFirmfilterPipes(tcFirmfilter);
 					for (var i = 0; i < laFirmfilter.Length; i++)
 					{
 						lcFirmlist += (i > 0 ? "," : "") + ":firm" + i.ToString();
@@ -378,7 +378,7 @@ namespace zalvolin
 			}
 		}
 
-		private static string[] SplitFirmfilter(string tcFirmfilter)
+		private static string[] SplitFirmfilterPipes(string tcFirmfilter)
 		{
 			// Strips surrounding whitespace and the outer quotes, then splits on "||". For example
 			// "'A01'||'B02'" gives ["A01", "B02"]. Empty pieces are kept, so "A01||" yields a

@@ -12,7 +12,7 @@ namespace zalvolin
 	/// appear on the market-wide ban list. All results and errors are reported through
 	/// loLdcommon.gcErrormessage.
 	/// </summary>
-	public class now_prideren_ctclexport : BLL.BllDisposable
+	public partial class now_prideren_ctclexport : BLL.BllDisposable
 	{
 
 		//Omnenowderivativesbanned

@@ -5,7 +5,7 @@ using Oracle.ManagedDataAccess.Client;
 using Ldcommon;
 
 namespace zalvolin {
-    public class now_prideren_ctclexport : BLL.BllDisposable {
+    public partial class now_prideren_ctclexport : BLL.BllDisposable {
         public System.Data.DataTable Ageingacrossyear(int tnDatasessionid, System.DateTime tdTransactiondate, string tcDatacriteria, int tnTotaldays1, int tnTotaldays2, int tnTotaldays3, string tcDbfalias, int tnAngleselection, double tnAmount, string tcBackend, int tnIgnorefirmnumber, string tcMainstring, string tcSubstring, int tnTotaldays4, int tnTotaldays5, int tnTotaldays6, System.DateTime tdMarketdate, System.DateTime tdPoadate, string tcFirmfilter, Ldcommon.ldclasslibrary loLdcommon, int tnTotaldays7, int tnTotaldays8, int tnTotaldays9, int tnTotaldays10, int tnTotaldays11, int tnTotaldays12, int tnIncludepreviousyear, bool tlPriderenfile, out string tcBlockedclients, out string tcUnblockedclients, string tcFilepath) {
             string lcQuery = string.Empty;
             System.IO.StreamWriter loColwriter = null;

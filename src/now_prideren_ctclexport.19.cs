@@ -1,6 +1,5 @@
 using System;
 using System.Data;
-using System.Data.SqlClient;
 using System.Text.RegularExpressions;
 using System.IO;
 using System.Security.Cryptography;
@@ -11,7 +10,7 @@ using Oracle.ManagedDataAccess.Client;
 using BLL;
 
 namespace zalvolin {
-    public class now_prideren_ctclexport: BLL.BllDisposable {
+    public partial class now_prideren_ctclexport: BLL.BllDisposable {
         public DataTable NowomneRisklimit(string tcFilepath, string tcFilename, Ldcommon.ldclasslibrary loLdcommon,
                             int tnUserdefined1, int tnUserdefined2,
                             int tnUserdefined3, int tnUserdefined4,

@@ -17,7 +17,7 @@ namespace zalvolin
 	/// it closes and disposes the shared connection, so the caller must reopen loLdcommon.gcConn
 	/// before its next call.
 	/// </summary>
-	public class now_prideren_ctclexport : BllDisposable
+	public partial class now_prideren_ctclexport : BllDisposable
 	{
 
 		//create the txt code detail file for prideren or non omneys, passes gcFilepath

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using System.IO;
-using System.Data.OleDb;
 using System.Diagnostics;
 using System.Data;
 using System.Text.RegularExpressions;
@@ -15,7 +14,7 @@ namespace zalvolin
     /// adapter held by loLdcommon are disposed and set to null on every exit, so a new connection
     /// must be supplied before the next call.
     /// </summary>
-    public class now_prideren_ctclexport : BLL.BllDisposable
+    public partial class now_prideren_ctclexport : BLL.BllDisposable
     {
         /// <summary>
         /// Returns the filled table and sets tcProductfile to the written path on success; on any

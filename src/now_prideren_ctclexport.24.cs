@@ -6,7 +6,7 @@ using Ldcommon;
 
 namespace zalvolin
 {
-public class now_prideren_ctclexport : BLL.BllDisposable {
+public partial class now_prideren_ctclexport : BLL.BllDisposable {
 
    public DataTable CompanyHaircut(string tcFilepath,Ldcommon.ldclasslibrary loLdcommon, string tcExchangeOperation,  
                                    out  string tcProductfile, string tcVersionnumber, Boolean tlPriderenfile, DateTime tdTransactiondate)

@@ -3,14 +3,13 @@ using System.IO;
 using System.Data;
 using System.Text.RegularExpressions;
 using Ldcommon;
-using Oracle.ManagedDataAccess;
 using Oracle.ManagedDataAccess.Client;
 namespace zalvolin
 {
     /// <summary>
     /// Export of the margin-trading eligible stock and concentration lists to text files.
     /// </summary>
-    public class now_prideren_ctclexport:BLL.BllDisposable
+    public partial class now_prideren_ctclexport:BLL.BllDisposable
     {
         /// <summary>
         /// Writes the eligible-stock file and the concentration file for one exchange, logs both in

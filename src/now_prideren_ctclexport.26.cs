@@ -8,7 +8,7 @@ using Oracle.ManagedDataAccess.Client;
 
 namespace zalvolin
 {
-    public class now_prideren_ctclexport: BllDisposable
+    public partial class now_prideren_ctclexport: BllDisposable
     {
         /*'**************************************************************************************************
         'Procedure:      IsinHaircut

@@ -7,7 +7,7 @@ using Ldcommon;
 using System.Diagnostics;
 
 namespace zalvolin{
-    public class now_prideren_ctclexport : BLL.BllDisposable
+    public partial class now_prideren_ctclexport : BLL.BllDisposable
     {
         /// <summary>
         /// Returns the rows written to the file, or null on any failure; on failure tcProductfile

@@ -14,7 +14,7 @@ namespace zalvolin
     /// Builds a pipe-delimited price and cost export file from the store database, records the
     /// export statistics and returns the rows it exported.
     /// </summary>
-    public class now_prideren_ctclexport : BLL.BllDisposable
+    public partial class now_prideren_ctclexport : BLL.BllDisposable
     {
         /// <summary>
         /// Returns the exported rows and sets tcProductfile to the file's path; on any failure it

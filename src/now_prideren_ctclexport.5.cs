@@ -2,7 +2,6 @@ using System;
 using System.Data;
 using System.IO;
 using Oracle.ManagedDataAccess.Client;
-using initconnect;
 using BLL;
 using System.Text.RegularExpressions;
 namespace zalvolin
@@ -11,7 +10,7 @@ namespace zalvolin
     /// Builds the suggested square-off export file for either the Prideren or the CTCL terminal and
     /// records a usage entry for each export.
     /// </summary>
-    public class now_prideren_ctclexport : BLL.BllDisposable
+    public partial class now_prideren_ctclexport : BLL.BllDisposable
     {
         #region Work AutoSquaredownGrid - export an integration file for Prideren
 

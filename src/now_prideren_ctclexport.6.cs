@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Data.OleDb;
 using System.Data;
 using System.IO;
 using System.Text.RegularExpressions;
@@ -12,7 +11,7 @@ using Oracle.ManagedDataAccess.Client;
 
 namespace zalvolin
 {
-	public class now_prideren_ctclexport : BLL.BllDisposable
+	public partial class now_prideren_ctclexport : BLL.BllDisposable
 	{
 
 	public  DataTable InvBoholding 

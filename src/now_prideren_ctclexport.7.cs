@@ -7,11 +7,10 @@ using System.Text.RegularExpressions;
 using BLL;
 using Ldcommon;
 using Oracle.ManagedDataAccess.Client;
-using Oracle.ManagedDataAccess.Types;
 
 namespace zalvolin
 {
-    public class now_prideren_ctclexport : BllDisposable
+    public partial class now_prideren_ctclexport : BllDisposable
     {
 
         public DataTable Financialposition(string tcFilepath, ldclasslibrary loLdcommon, int tnEntireclient, string tcClientlike, int tnOnlyactiveclient, string tcFirmfilter, out string tcFinancialfile, string tcVersionnumber, bool tlPriderenfile, int tnClearbalance, DateTime tdFinancialupto, string tcExchangecode, int tnProductcode, string tcProductfilter, bool tlGeneratefile, int tnIgnoreProvider)

@@ -6,7 +6,6 @@ using System.IO;
 using System.Reflection;
 using System.Text.RegularExpressions;
 using BLL;
-using initconnect;
 using Ldcommon;
 using zalvolin.Properties;
 using Oracle.ManagedDataAccess.Client;

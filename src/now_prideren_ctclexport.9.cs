@@ -2,7 +2,6 @@
 
 using System;
 using System.Data;
-using System.Data.OleDb;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -23,7 +22,7 @@ namespace zalvolin
     /// one "dealer number,front dealer code" line per row, and records import-file statistics for
     /// it.
     /// </summary>
-    public class now_prideren_ctclexport : BllDisposable
+    public partial class now_prideren_ctclexport : BllDisposable
     {
         /// <summary>
         /// Returns the fetched rows and sets tcDealerclfile to the written path. On any failure it
