@@ -27,14 +27,10 @@ namespace Ldcommon
         public int gnTeamleaderfilter;
         public int gnIntroducerfilter;
         public int gnRelationshipfilter;
-        // The error log is appended to; a blank path means ldclasslibrary_errors.log in the temp folder.
-        public string gcErrorlogfile = string.Empty;
-
-        /// <summary>Appends one entry to the error log.</summary>
+        /// <summary>Appends one entry to the error log, ldclasslibrary_errors.log in the temp folder.</summary>
         public void WriteToErrorLog(string tcPlace, string tcStacktrace, string tcMessage, string tcFirmnumber, string tcUserid, string tcSql)
         {
-            string lcLogfile = gcErrorlogfile.Trim() == "" ? Path.Combine(Path.GetTempPath(), "ldclasslibrary_errors.log") : gcErrorlogfile.Trim();
-            File.AppendAllText(lcLogfile, DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + " | " + tcPlace + " | firm " + tcFirmnumber + " | user " + tcUserid + Environment.NewLine
+            File.AppendAllText(Path.Combine(Path.GetTempPath(), "ldclasslibrary_errors.log"), DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + " | " + tcPlace + " | firm " + tcFirmnumber + " | user " + tcUserid + Environment.NewLine
                                           + tcMessage + Environment.NewLine + tcStacktrace + Environment.NewLine + tcSql + Environment.NewLine + Environment.NewLine);
         }
 
