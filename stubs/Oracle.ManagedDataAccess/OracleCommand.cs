@@ -1,5 +1,6 @@
 // Stand-in for ODP.NET's OracleCommand: rewrites the Oracle statement text for PostgreSQL 15 + orafce
 // and binds :name placeholders by position, or by name when BindByName is set, as Oracle does.
+// A subquery in FROM or JOIN may go without an alias in Oracle; PostgreSQL 15 wants one, so one is added.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -44,6 +45,8 @@ namespace Oracle.ManagedDataAccess.Client
             var loSql = new StringBuilder();
             string lcSql = CommandText;
             int lnPos = 0;
+            string lcLastword = null;
+            var laParens = new Stack<bool>();
             while (lnPos < lcSql.Length)
             {
                 char lcChar = lcSql[lnPos];
@@ -58,6 +61,7 @@ namespace Oracle.ManagedDataAccess.Client
                     }
                     lnEnd = Math.Min(lnEnd + 1, lcSql.Length);
                     loSql.Append(lcSql, lnPos, lnEnd - lnPos);
+                    lcLastword = null;
                 }
                 else if (lcChar == '-' && lnPos + 1 < lcSql.Length && lcSql[lnPos + 1] == '-')
                 {
@@ -88,12 +92,14 @@ namespace Oracle.ManagedDataAccess.Client
                         loBound[lcName] = lcPlaceholder;
                     }
                     loSql.Append(lcPlaceholder);
+                    lcLastword = null;
                 }
                 else if (IsNameStart(lcChar) && (lnPos == 0 || (!IsNamePart(lcSql[lnPos - 1]) && lcSql[lnPos - 1] != '.')))
                 {
                     lnEnd = NameEnd(lcSql, lnPos);
                     string lcWord = lcSql.Substring(lnPos, lnEnd - lnPos);
                     loSql.Append(lcWord);
+                    lcLastword = lcWord;
                     int lnNext = lnEnd;
                     while (lnNext < lcSql.Length && char.IsWhiteSpace(lcSql[lnNext])) { lnNext++; }
                     // Oracle's SYSDATE takes no parentheses; orafce's takes them.
@@ -106,6 +112,15 @@ namespace Oracle.ManagedDataAccess.Client
                 {
                     lnEnd = lnPos + 1;
                     loSql.Append(lcChar);
+                    if (lcChar == '(')
+                    {
+                        laParens.Push(lcLastword != null && (lcLastword.Equals("from", StringComparison.OrdinalIgnoreCase) || lcLastword.Equals("join", StringComparison.OrdinalIgnoreCase)));
+                    }
+                    else if (lcChar == ')' && laParens.Count > 0 && laParens.Pop() && !HasAlias(lcSql, lnEnd))
+                    {
+                        loSql.Append(" oracle_subquery_").Append(lnPos.ToString(CultureInfo.InvariantCulture));
+                    }
+                    if (!char.IsWhiteSpace(lcChar)) { lcLastword = null; }
                 }
                 lnPos = lnEnd;
             }
@@ -126,6 +141,21 @@ namespace Oracle.ManagedDataAccess.Client
                 return new NpgsqlParameter { NpgsqlDbType = NpgsqlDbType.Unknown, Value = Convert.ToString(toValue, CultureInfo.InvariantCulture) };
             }
             return new NpgsqlParameter { Value = toValue };
+        }
+
+        private static readonly HashSet<string> maClausewords = new HashSet<string>(StringComparer.OrdinalIgnoreCase)
+        {
+            "union", "minus", "intersect", "except", "where", "order", "group", "having", "connect", "start", "join", "left", "right",
+            "inner", "full", "cross", "natural", "on", "fetch", "offset", "for"
+        };
+
+        // True when the text after a closing parenthesis names an alias rather than the next clause.
+        private static bool HasAlias(string tcSql, int tnPos)
+        {
+            while (tnPos < tcSql.Length && char.IsWhiteSpace(tcSql[tnPos])) { tnPos++; }
+            if (tnPos < tcSql.Length && tcSql[tnPos] == '"') { return true; }
+            if (tnPos >= tcSql.Length || !IsNameStart(tcSql[tnPos])) { return false; }
+            return !maClausewords.Contains(tcSql.Substring(tnPos, NameEnd(tcSql, tnPos) - tnPos));
         }
 
         private static bool IsNameStart(char tcChar) => char.IsLetter(tcChar) || tcChar == '_';
