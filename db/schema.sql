@@ -42,3 +42,28 @@ create table lffirm (
     llprideren    VARCHAR2(1),
     llprovider    VARCHAR2(50)
 );
+
+-- Nowinactiveclient
+create table zalvolin_active_inactive_client (
+    firmnumber       NUMBER,
+    ldclient_info    VARCHAR2(50),
+    email            VARCHAR2(100),
+    expoperactionflg VARCHAR2(20),
+    updatedate       DATE
+);
+
+-- Nowclexchmapping
+create table zalvolin_clexchmapping (
+    firmnumber   NUMBER,
+    ldclientcode VARCHAR2(50),
+    eclientcode  VARCHAR2(50),
+    exchangecode VARCHAR2(50),
+    providercode VARCHAR2(50),
+    userdefined  VARCHAR2(50),
+    updatedate   DATE
+);
+create table ukkid2 (
+    fieldflow VARCHAR2(50),
+    appcode   VARCHAR2(50),
+    groupcode VARCHAR2(50)
+);

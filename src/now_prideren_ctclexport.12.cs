@@ -262,7 +262,7 @@ namespace zalvolin
                 int lnLinenum = 0;
 
                 // This pulls the line number out of the stack trace when it is there. If there is
-                // no ": line" text, or the match sits at index 0, the number stays 0.
+                // no ":line" text, or the match sits at index 0, the number stays 0.
                 // Convert.ToInt32 needs the trace to end right after the number, otherwise it
                 // throws inside this catch block.
                 if (System.Text.RegularExpressions.Regex.IsMatch(oEr.StackTrace, "line [0-9][0-9]*"))
@@ -271,7 +271,7 @@ namespace zalvolin
                     {
                         lnLinenum = System.Convert.ToInt32(oEr.StackTrace
                                 .Substring(oEr.StackTrace.IndexOf(":" +
-                                " line", 0) + 6));
+                                "line", 0) + 6));
                     }
                 }
 
@@ -454,7 +454,7 @@ namespace zalvolin
                     lcSqlstmt = lcSqlstmt + ", decode(" + tnUserdefined.ToString() + ",1,ukkid2.appcode,2,ukkid2.groupcode,3,zalvolin_clexchmapping.Ldclientcode,zalvolin_clexchmapping.Userdefined) VALUE, ";
                     // A null appcode becomes 'RTL'. An appcode of exactly 'PRO' is mapped through
                     // replace to 'RTL'. All other values pass through unchanged.
-                    lcSqlstmt = lcSqlstmt + "decode(ukkid2.appcode,null,'RTL','PRO', replace( ukkid2.appcode, 'PRO', 'RTL')) AS APPCODE ,";//6
+                    lcSqlstmt = lcSqlstmt + "decode(ukkid2.appcode,null,'RTL','PRO', replace( ukkid2.appcode, 'PRO', 'RTL'), ukkid2.appcode) AS APPCODE ,";//6
                     lcSqlstmt = lcSqlstmt + "decode(ukkid2.groupcode,null,'',ukkid2.groupcode) GROUPCODE  ";//7
                 }
                 lcSqlstmt = lcSqlstmt + "from zalvolin_clexchmapping ";
@@ -586,7 +586,7 @@ namespace zalvolin
                         // inside the handler.
                         lnLinenum = System.Convert.ToInt32(oEr.StackTrace
                                 .Substring(oEr.StackTrace.IndexOf(":" +
-                                " line", 0) + 6));
+                                "line", 0) + 6));
                     }
                 }
 
