@@ -67,3 +67,23 @@ create table ukkid2 (
     appcode   VARCHAR2(50),
     groupcode VARCHAR2(50)
 );
+
+-- Nowclearassign
+create table offmasterdata (
+    name          VARCHAR2(50),
+    parameter     VARCHAR2(50),
+    value         VARCHAR2(100),
+    firmachange_v VARCHAR2(50),
+    accnt_v       VARCHAR2(50),
+    upd_datetime  DATE,
+    active_l      NUMBER,
+    accnt         VARCHAR2(50),
+    scode         VARCHAR2(50),
+    maildate      DATE,
+    mailaddress   VARCHAR2(100),
+    hydrakey      VARCHAR2(50)
+);
+create table firmen03 (
+    firmnumber VARCHAR2(50),
+    firmentrie VARCHAR2(50)
+);

@@ -64,9 +64,9 @@ namespace zalvolin
                     }
                     catch (Exception lloErr1)
                     {
-                        if (System.Text.RegularExpressions.Regex.IsMatch(lloErr1.StackTrace, @"?.*:[\w]{0,6}$"))
+                        if (System.Text.RegularExpressions.Regex.IsMatch(lloErr1.StackTrace, @".*:[\w]{0,6}$"))
                         {
-                            if (System.Text.RegularExpressions.Regex.Match(lloErr1.StackTrace, @"?.*:[\w]{0,6}$").Index > 0)
+                            if (System.Text.RegularExpressions.Regex.Match(lloErr1.StackTrace, @".*:[\w]{0,6}$").Index > 0)
                             {
                                 string lcStackTrace = Convert.ToString((lloErr1.StackTrace).Substring((lloErr1.StackTrace).IndexOf(":", 0) + 6));
                             }
@@ -306,9 +306,9 @@ namespace zalvolin
                 int ln_line = 0;
 
 
-                if (System.Text.RegularExpressions.Regex.IsMatch(lloErr9.StackTrace, @"?.*:[\w]{0,6}$"))
+                if (System.Text.RegularExpressions.Regex.IsMatch(lloErr9.StackTrace, @".*:[\w]{0,6}$"))
                 {
-                    if (System.Text.RegularExpressions.Regex.Match(lloErr9.StackTrace, @"?.*:[\w]{0,6}$").Index > 0)
+                    if (System.Text.RegularExpressions.Regex.Match(lloErr9.StackTrace, @".*:[\w]{0,6}$").Index > 0)
                     {
                         ln_line = Convert.ToInt32((lloErr9.StackTrace).Substring((lloErr9.StackTrace).IndexOf(":", 0) + 6));
                     }
