@@ -97,13 +97,13 @@ namespace zalvolin
                 // the same column names as the joined branch but no provider data.
                 if (tlPriderenfile)
                 {
-                    tcSQL = tcSQL + " ,cast(null as VARCHAR2) AS tc_provider_domain, cast(null as VARCHAR2) AS tc_receiver_domain, cast(null as VARCHAR2) tc_receiver_yn, cast(null as VARCHAR2) AS tc_carrier_domain";
-                    tcSQL = tcSQL + ", cast(null as VARCHAR2) as tc_carrier_link1_domain,cast(null as VARCHAR2) as tc_carrier_link2_domain,cast(null as VARCHAR2) as tc_rcvr_link1_domain,cast(null as VARCHAR2) as tc_rcvr_link2_domain";
-                    tcSQL = tcSQL + ", cast(null as VARCHAR2) as tc_regno2, cast(null as int) as tn_Providerno, cast(null as number) as tn_bizr, cast(null as VARCHAR2) as tc_cp_name, cast(null as VARCHAR2) tc_cp_corpno, cast(null as VARCHAR2) tc_cp_util";
-                    tcSQL = tcSQL + ", cast(null as VARCHAR2) as tc_cp_type, cast(null as VARCHAR2) as tc_ep_name, cast(null as VARCHAR2) as tc_ep_corpno, cast(null as VARCHAR2) tc_ep_util, cast(null as VARCHAR2) as tc_ep_type";
-                    tcSQL = tcSQL + ", cast(null as VARCHAR2) as tc_el_name, cast(null as VARCHAR2) as tc_el_corpno, cast(null as VARCHAR2) tc_el_util, cast(null as VARCHAR2) as tc_el_type";
-                    tcSQL = tcSQL + ", cast(null as VARCHAR2) as tc_carrier_bizr, cast(null as VARCHAR2) as tc_carrier_name, cast(null as VARCHAR2) as tc_carrier_corpno, cast(null as VARCHAR2) as tc_carrier_util, cast(null as VARCHAR2) as tc_carrier_type";
-                    tcSQL = tcSQL + ", cast(null as nvarchar2) as tc_parent_clientid, cast(null as VARCHAR2) as tc_parent_clientname, cast(null as VARCHAR2) as tc_parent_corpno, cast(null as VARCHAR2) as tc_parent_util, cast(null as VARCHAR2) as tc_parent_type";
+                    tcSQL = tcSQL + " ,cast(null as VARCHAR2(4000)) AS tc_provider_domain, cast(null as VARCHAR2(4000)) AS tc_receiver_domain, cast(null as VARCHAR2(4000)) tc_receiver_yn, cast(null as VARCHAR2(4000)) AS tc_carrier_domain";
+                    tcSQL = tcSQL + ", cast(null as VARCHAR2(4000)) as tc_carrier_link1_domain,cast(null as VARCHAR2(4000)) as tc_carrier_link2_domain,cast(null as VARCHAR2(4000)) as tc_rcvr_link1_domain,cast(null as VARCHAR2(4000)) as tc_rcvr_link2_domain";
+                    tcSQL = tcSQL + ", cast(null as VARCHAR2(4000)) as tc_regno2, cast(null as int) as tn_Providerno, cast(null as number) as tn_bizr, cast(null as VARCHAR2(4000)) as tc_cp_name, cast(null as VARCHAR2(4000)) tc_cp_corpno, cast(null as VARCHAR2(4000)) tc_cp_util";
+                    tcSQL = tcSQL + ", cast(null as VARCHAR2(4000)) as tc_cp_type, cast(null as VARCHAR2(4000)) as tc_ep_name, cast(null as VARCHAR2(4000)) as tc_ep_corpno, cast(null as VARCHAR2(4000)) tc_ep_util, cast(null as VARCHAR2(4000)) as tc_ep_type";
+                    tcSQL = tcSQL + ", cast(null as VARCHAR2(4000)) as tc_el_name, cast(null as VARCHAR2(4000)) as tc_el_corpno, cast(null as VARCHAR2(4000)) tc_el_util, cast(null as VARCHAR2(4000)) as tc_el_type";
+                    tcSQL = tcSQL + ", cast(null as VARCHAR2(4000)) as tc_carrier_bizr, cast(null as VARCHAR2(4000)) as tc_carrier_name, cast(null as VARCHAR2(4000)) as tc_carrier_corpno, cast(null as VARCHAR2(4000)) as tc_carrier_util, cast(null as VARCHAR2(4000)) as tc_carrier_type";
+                    tcSQL = tcSQL + ", cast(null as nvarchar2(2000)) as tc_parent_clientid, cast(null as VARCHAR2(4000)) as tc_parent_clientname, cast(null as VARCHAR2(4000)) as tc_parent_corpno, cast(null as VARCHAR2(4000)) as tc_parent_util, cast(null as VARCHAR2(4000)) as tc_parent_type";
                 }
                 else if (tnIgnoreProvider == 0)
                 {
@@ -121,9 +121,10 @@ namespace zalvolin
 , NVL(MIN23.tc_bizr,0) as tc_carrier_bizr, MIN23.tc_name as tc_carrier_name, MIN23.tc_regno2 as tc_carrier_corpno 
 , NVL(MIN8864.tn_carrier_util,0) as tc_carrier_util, NVL(MIN4429.tc_taxbizt,0) as tc_carrier_type, NVL(MIN4429.tc_clientid,nvl(MIN20.tc_uniqsecu,'9999999999998')) as tc_parent_clientid, MIN105.tc_name as tc_parent_clientname, MIN105.tc_regno2 as tc_parent_corpno, cast(null as int) as tc_parent_util, NVL(MIN4429.tc_taxbizt,0) as tc_parent_type";
                 }
-                // The FROM clause is appended only when tnIgnorefirm is 0, and every later filter
-                // starts with AND, so those clauses depend on this WHERE being present.
-                if (tnIgnorefirm.Equals(0)) { tcSQL = tcSQL + " FROM mfdata.mcm_client a WHERE  a.tc_userid = :tcFirmnumber"; }
+                // The client rows are filtered in a derived table A, closed before the joins below; every
+                // filter starts with AND, so the WHERE is opened here whether or not the firm is filtered.
+                tcSQL = tcSQL + " FROM (SELECT * FROM mfdata.mcm_client a WHERE 1 = 1";
+                if (tnIgnorefirm.Equals(0)) { tcSQL = tcSQL + " AND   a.tc_userid = :tcFirmnumber"; }
                 // tcClientlike is used as a LIKE pattern, so the caller supplies any wildcards;
                 // with no wildcard only an exact client ID matches.
                 if (tnEntireclient.Equals(0)) { tcSQL = tcSQL + " AND   a.tc_clientid like :tcClientlike"; }
@@ -141,10 +142,10 @@ namespace zalvolin
                 // Clients with tc_blockyn 'Y' are excluded; a NULL tc_blockyn also fails the <>
                 // test in SQL, so those rows are excluded as well.
                 tcSQL = tcSQL + " AND A.tc_blockyn <> 'Y'";
-                // The joins are appended after the WHERE filters and the blocked-client test, so
-                // the join text follows whatever filter clauses were added above it.
-                tcSQL = tcSQL + @"left outer join   (
-select A.tn_clientkey,A.tc_clientid,A.tc_name,A.tc_taxbizt
+                // The joins are appended after the WHERE filters and the blocked-client test, which
+                // stay inside the derived table A that the joins are made to.
+                tcSQL = tcSQL + @") A left outer join   (
+select A.tn_clientkey,A.tc_clientid,A.tc_name,A.tc_taxbizt,A.tc_taxbizk,A.tc_taxbizsttax,A.tc_taxbizsttaxetc,A.tc_taxbizdocu,A.tc_taxbizdocuetc,A.tc_taxbizaddr,A.tc_userid
 from MFDATA.MIN4429 A 
 where A.td_date=(select MAX(B.td_date) from MFDATA.MIN4429 B where B.tc_clientid=A.tc_clientid and B.tc_taxbizt not in ('1', '2'))
 ) MIN4429 on A.tc_clientid=MIN4429.tc_clientid
@@ -159,7 +160,7 @@ select TC_USERID,TC_CLIENTID, TC_CLIENTTPKEY, TC_BIZR,TC_TAXBIZ, TC_CARRIER, TC_
        TN_CHARGEAMT_DD, TN_CHARGEAMT_MON, TN_CHARGEAMT_TUE, TN_CHARGEAMT_WED, TN_CHARGEAMT_THU, TN_CHARGEAMT_FRI, TN_CHARGEAMT_SAT, 
        TN_CHARGEAMT_SUN, TC_DEFINE1, TC_DEFINE2, TC_DEFINE3, TC_DEFINE4, TC_DEFINE5, TC_DEFINE6, TC_DEFINE7, TC_DEFINE8, TN_DEFINERATE1, 
        TN_DEFINERATE2, TN_DEFINERATE3, TN_DEFINERATE4, TN_DEFINERATE5, TN_DEFINERATE6, TN_DEFINERATE7, TN_DEFINERATE8, TC_FEEPAYNO, TC_DOCU, TC_DOCUETC, 
-       TC_ACTTRRPT, TC_ACTTRRPTETC, TC_TAXBILLRCV, TC_TAXBILLETC, TC_ADDR1, TC_ADDR2, TC_ADDR3, TC_BILLSTDT, TC_SETETC
+       TC_ACTTRRPT, TC_ACTTRRPTETC, TC_TAXBILLRCV, TC_TAXBILLETC, TC_ADDR1, TC_ADDR2, TC_ADDR3, TC_BILLSTDT, TC_SETETC, TC_TAXBIZSTTAX, TC_TAXBIZSTTAXETC
        from mfdata.mbm_client
 
       ) P on P.tc_clientid = A.tc_clientid
