@@ -1,5 +1,6 @@
 // Stand-in for ODP.NET's OracleCommand: rewrites the Oracle statement text for PostgreSQL 15 + orafce
-// and binds :name placeholders by position, or by name when BindByName is set, as Oracle does.
+// and binds :name placeholders by position, or by name when BindByName is set, as Oracle does;
+// an empty literal '' is NULL there, as in Oracle.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -57,7 +58,9 @@ namespace Oracle.ManagedDataAccess.Client
                         lnEnd += lcSql[lnEnd] == lcChar ? 2 : 1;
                     }
                     lnEnd = Math.Min(lnEnd + 1, lcSql.Length);
-                    loSql.Append(lcSql, lnPos, lnEnd - lnPos);
+                    // Oracle takes the empty literal '' as NULL.
+                    if (lcChar == '\'' && lnEnd - lnPos == 2) { loSql.Append("NULL"); }
+                    else { loSql.Append(lcSql, lnPos, lnEnd - lnPos); }
                 }
                 else if (lcChar == '-' && lnPos + 1 < lcSql.Length && lcSql[lnPos + 1] == '-')
                 {

@@ -6,3 +6,13 @@ create domain public.number as numeric;
 -- Oracle's || takes NULL as an empty string: orafce does so for VARCHAR2 when asked, the operator below for text.
 create function public.oracle_concat(text, text) returns text language sql immutable as $$ select concat($1, $2) $$;
 create operator public.|| (leftarg = text, rightarg = text, function = public.oracle_concat);
+-- Oracle's TRUNC(date) is a DATE, and date - date is the exact number of days between them.
+create function public.trunc(oracle.date) returns oracle.date language sql immutable as $$ select date_trunc('day', $1)::oracle.date $$;
+create function public.oracle_days_between(oracle.date, oracle.date) returns numeric language sql immutable as $$ select extract(epoch from ($1::timestamp - $2::timestamp)) / 86400 $$;
+create operator public.- (leftarg = oracle.date, rightarg = oracle.date, function = public.oracle_days_between);
+-- Oracle turns a number into text where text is wanted (TO_DATE(20240102, 'YYYYMMDD')) and compares text with a number as numbers.
+create function public.to_date(numeric, text) returns oracle.date language sql immutable as $$ select oracle.to_date($1::text, $2) $$;
+create function public.oracle_text_eq_number(text, numeric) returns boolean language sql immutable as $$ select $1::numeric = $2 $$;
+create operator public.= (leftarg = text, rightarg = numeric, function = public.oracle_text_eq_number);
+-- NVL of a VARCHAR2 and a literal or bound text (orafce finds no single NVL for it).
+create function public.nvl(text, text) returns text language sql immutable as $$ select coalesce($1, $2) $$;
