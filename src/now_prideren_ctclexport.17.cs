@@ -242,7 +242,8 @@ namespace zalvolin
                 dr["strikePrice"] = HeaderFields[3];
                 dr["coptionType"] = HeaderFields[4];
 				
-					// Each numeric column must pass double.TryParse under the current culture. The
+					// Each numeric column must pass double.TryParse under the current culture, and
+					// lValidGTT (field 7) must be a "dd/MM" date, as the writing below reads it. The
 					// original text is stored, not the parsed value, and the first bad value
 					// aborts the import and names the symbol from field 1.
 					if (double.TryParse(Convert.ToString(HeaderFields[5]), out tmp))
@@ -295,7 +296,7 @@ namespace zalvolin
 						dtBan = null;
 						return null;
 					}
-					if (double.TryParse(Convert.ToString(HeaderFields[7]), out tmp))
+					if (DateTime.TryParseExact(Convert.ToString(HeaderFields[7]), "dd/MM", System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out DateTime ldtValidgtt))
 					{
 						dr["lValidGTT"] = HeaderFields[7];
 					}
@@ -536,7 +537,7 @@ namespace zalvolin
             // The cutoff is the transaction date moved forward two months. For example, 15/03
             // becomes 15/05.
             DateTime dtAllow = tdTransactiondate.AddMonths(2);
-            dtAllow = DateTime.ParseExact(String.Format("{0}/{1}", dtAllow.ToString("dd"), dtAllow.ToString("MM")), "dd/MM/yyyy", new System.Globalization.CultureInfo("en-GB"));
+            dtAllow = DateTime.ParseExact(String.Format("{0}/{1}", dtAllow.ToString("dd"), dtAllow.ToString("MM")), "dd/MM", new System.Globalization.CultureInfo("en-GB"));
 
             int lnReadRowCount = dtBan.Rows.Count;
             int lnLogCount = 0;
