@@ -174,7 +174,7 @@ namespace zalvolin {
 				loParameters.Add(new OracleParameter("firmname", loLdcommon.gcFirmnumber ?? string.Empty));
 
 				if (tlbRMSlimit) {
-                    lcSqlCmd += "select distinct A.firmname, A.equityexchange, A.clientname, A.portfolio_code, nvl(B.user_def_int_1,0) as total_user_def_int_1, nvl(B.user_def_int_2,0) as total_user_def_int_2, ";
+                    lcSqlCmd += "select A.firmname, A.equityexchange, A.clientname, A.portfolio_code, nvl(B.user_def_int_1,0) as total_user_def_int_1, nvl(B.user_def_int_2,0) as total_user_def_int_2, ";
                     lcSqlCmd += "sum(nvl(B.tr_amount,0)) as openpositionvalue, nvl(c.total_collateral_value,0) as collateralvalue, ";
                     lcSqlCmd += "'C' as cons_type, min(A.from_date) as from_date , min(A.to_cond_date) as to_cond_date, A.cons_mon , A.collateral_type, ";
                     lcSqlCmd += "A.trigger_percentage, ";
@@ -193,8 +193,8 @@ namespace zalvolin {
 					lcSqlCmd += " E.wef_user_def_date";
                     lcSqlCmd += ", t1.AllowOverdraw ";
                     lcSqlCmd += " from risklimit_current A ";
-                    lcSqlCmd += " left outer join multi_master_tran_data C on ";
-                    lcSqlCmd += " A.firmname = C.firmname and A.equityexchange = C.primary_exchange and A.clientname = C.clientname and A.portfolio_code = C.portfolio_code ";
+                    lcSqlCmd += " left outer join multi_master_tran_data M on ";
+                    lcSqlCmd += " A.firmname = M.firmname and A.equityexchange = M.primary_exchange and A.clientname = M.clientname and A.portfolio_code = M.portfolio_code ";
                     lcSqlCmd += " left outer join tran_position_current B on ";
                     lcSqlCmd += " A.firmname = B.firmname and A.equityexchange = B.primary_exchange and A.clientname = B.clientname and A.portfolio_code = B.portfolio_code ";
                     lcSqlCmd += " and B.tran_status = 1 ";
@@ -229,7 +229,7 @@ namespace zalvolin {
 					// This condition on B in the WHERE clause removes limit rows that have no
 					// matching position, so the outer join to tran_position_current behaves like
 					// an inner join for the date filter.
-					lcSqlCmd += " and B.tran_date <= '" + tdEnddate.ToString("MM-dd-yyyy") + "'";
+					lcSqlCmd += " and B.tran_date <= to_date('" + tdEnddate.ToString("MM-dd-yyyy") + "','MM-dd-yyyy')";
 					lcSqlCmd += " and A.clientname in (select clientname from client_master where firmname = :firmname ";
 					lcSqlCmd = lcSqlCmd + " " + lcBranchHO + "" + lcBranch + "";
 					lcSqlCmd += ")";
@@ -261,7 +261,7 @@ namespace zalvolin {
                     lcSqlCmd += " order by A.firmname desc, A.finyear desc, A.cons_type desc, A.equityexchange desc, A.clientname desc, A.portfolio_code desc";
 
                 } else {
-                    lcSqlCmd += " select distinct A.firmname, A.finyear, A.equityexchange, A.clientname, A.portfolio_code, nvl(B.user_def_int_1,0) as total_user_def_int_1, ";
+                    lcSqlCmd += " select A.firmname, A.finyear, A.equityexchange, A.clientname, A.portfolio_code, nvl(B.user_def_int_1,0) as total_user_def_int_1, ";
 					lcSqlCmd += " nvl(B.user_def_int_2,0) as total_user_def_int_2, sum(nvl(B.tr_amount,0)) as openpositionvalue, ";
 					lcSqlCmd += " nvl(c.total_collateral_value,0) as collateralvalue, 'C' as cons_type, min(A.from_date) as from_date , ";
 					lcSqlCmd += " min(A.to_cond_date) as to_cond_date, A.cons_mon , A.collateral_type, A.trigger_percentage, ";
@@ -279,8 +279,8 @@ namespace zalvolin {
 					lcSqlCmd += " E.wef_user_def_date";
                     lcSqlCmd += ", t1.AllowOverdraw ";
                     lcSqlCmd += " from risklimit_current A ";
-                    lcSqlCmd += " left outer join multi_master_tran_data C on ";
-                    lcSqlCmd += " A.firmname = C.firmname and A.equityexchange = C.primary_exchange and A.clientname = C.clientname and A.portfolio_code = C.portfolio_code ";
+                    lcSqlCmd += " left outer join multi_master_tran_data M on ";
+                    lcSqlCmd += " A.firmname = M.firmname and A.equityexchange = M.primary_exchange and A.clientname = M.clientname and A.portfolio_code = M.portfolio_code ";
                     lcSqlCmd += " left outer join tran_position_current B on ";
                     lcSqlCmd += " A.firmname = B.firmname and A.equityexchange = B.primary_exchange and A.clientname = B.clientname and A.portfolio_code = B.portfolio_code ";
                     lcSqlCmd += " and B.tran_status = 1 ";
@@ -308,7 +308,7 @@ namespace zalvolin {
 					lcSqlCmd = lcSqlCmd + " " + lcBranchHO + "" + lcBranch + "";
 					lcSqlCmd += ")";
                     lcSqlCmd = lcSqlCmd + " and A.finyear = " + loLdcommon.gnFinancialyear.ToString() + "";
-					lcSqlCmd += " and B.tran_date <= '" + tdEnddate.ToString("MM-dd-yyyy") + "'";
+					lcSqlCmd += " and B.tran_date <= to_date('" + tdEnddate.ToString("MM-dd-yyyy") + "','MM-dd-yyyy')";
 					lcSqlCmd += " and (A.active = 1 or A.active = 3 or A.active is null)";
 
 					if (tlPriderenfile) {
@@ -374,9 +374,8 @@ namespace zalvolin {
                 loWriter.WriteLine("No");
 
                 // ldTable comes from the risklimit_current query, whose select list has no
-                // FILE_NAME column, so this assignment depends on that table exposing one;
-                // otherwise it throws and the catch block returns null after the file has been
-                // created.
+                // FILE_NAME column, so the column is added here for the file-name row.
+                ldTable.Columns.Add("FILE_NAME");
                 DataRow dr = ldTable.NewRow();
                 dr["FILE_NAME"] = lcFilename;
                 ldTable.Rows.Add(dr);
@@ -518,9 +517,8 @@ namespace zalvolin {
             } finally {
 
                 // This finally runs after every return path, including the early validation
-                // returns, so moDataadapter must already be assigned; a return before the first
-                // Fill leaves it null and this line throws.
-                loLdcommon.moDataadapter.Dispose();
+                // returns, where moDataadapter is still null.
+                loLdcommon.moDataadapter?.Dispose();
                 loLdcommon.moDataadapter = null;
 
                 // The connection is disposed and nulled on every exit, so the loLdcommon instance
