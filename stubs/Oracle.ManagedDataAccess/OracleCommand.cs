@@ -1,9 +1,12 @@
 // Stand-in for ODP.NET's OracleCommand: rewrites the Oracle statement text for PostgreSQL 15 + orafce
 // and binds :name placeholders by position, or by name when BindByName is set, as Oracle does.
+// The rewrite also gives '' as NULL, names inline views that Oracle leaves unnamed, and turns a
+// ROWNUM limit in a WHERE clause into a LIMIT at the end of its query block (no ORDER BY in the block).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Text;
+using System.Text.RegularExpressions;
 using Npgsql;
 using NpgsqlTypes;
 
@@ -44,6 +47,11 @@ namespace Oracle.ManagedDataAccess.Client
             var loSql = new StringBuilder();
             string lcSql = CommandText;
             int lnPos = 0;
+            // Per open parenthesis: whether it holds an inline view, and the ROWNUM limit of its query block.
+            var loInlineviews = new Stack<bool>();
+            var loLimits = new Stack<int>();
+            loLimits.Push(-1);
+            int lnInlineviews = 0;
             while (lnPos < lcSql.Length)
             {
                 char lcChar = lcSql[lnPos];
@@ -57,7 +65,8 @@ namespace Oracle.ManagedDataAccess.Client
                         lnEnd += lcSql[lnEnd] == lcChar ? 2 : 1;
                     }
                     lnEnd = Math.Min(lnEnd + 1, lcSql.Length);
-                    loSql.Append(lcSql, lnPos, lnEnd - lnPos);
+                    // Oracle takes the empty literal as NULL.
+                    loSql.Append(lcChar == '\'' && lnEnd - lnPos == 2 ? "NULL" : lcSql.Substring(lnPos, lnEnd - lnPos));
                 }
                 else if (lcChar == '-' && lnPos + 1 < lcSql.Length && lcSql[lnPos + 1] == '-')
                 {
@@ -93,13 +102,40 @@ namespace Oracle.ManagedDataAccess.Client
                 {
                     lnEnd = NameEnd(lcSql, lnPos);
                     string lcWord = lcSql.Substring(lnPos, lnEnd - lnPos);
-                    loSql.Append(lcWord);
                     int lnNext = lnEnd;
                     while (lnNext < lcSql.Length && char.IsWhiteSpace(lcSql[lnNext])) { lnNext++; }
+                    if (lcWord.Equals("rownum", StringComparison.OrdinalIgnoreCase) && TryRownumLimit(lcSql, lnNext, loSql, ref lnEnd, out int lnLimit))
+                    {
+                        loLimits.Pop();
+                        loLimits.Push(lnLimit);
+                        lnPos = lnEnd;
+                        continue;
+                    }
+                    loSql.Append(lcWord);
                     // Oracle's SYSDATE takes no parentheses; orafce's takes them.
                     if (lcWord.Equals("sysdate", StringComparison.OrdinalIgnoreCase) && (lnNext >= lcSql.Length || lcSql[lnNext] != '('))
                     {
                         loSql.Append("()");
+                    }
+                }
+                else if (lcChar == '(')
+                {
+                    lnEnd = lnPos + 1;
+                    string lcBefore = loSql.ToString().TrimEnd();
+                    loInlineviews.Push(Regex.IsMatch(lcBefore, @"\b(from|join)$", RegexOptions.IgnoreCase) && Regex.IsMatch(lcSql.Substring(lnEnd), @"^\s*select\b", RegexOptions.IgnoreCase));
+                    loLimits.Push(-1);
+                    loSql.Append(lcChar);
+                }
+                else if (lcChar == ')' && loInlineviews.Count > 0)
+                {
+                    lnEnd = lnPos + 1;
+                    AppendLimit(loSql, loLimits.Pop());
+                    loSql.Append(lcChar);
+                    // PostgreSQL 15 wants a name for every inline view; Oracle does not.
+                    Match loNext = Regex.Match(lcSql.Substring(lnEnd), @"^\s*([A-Za-z_][A-Za-z0-9_$#]*)?");
+                    if (loInlineviews.Pop() && (!loNext.Groups[1].Success || Regex.IsMatch(loNext.Groups[1].Value, ClauseWords, RegexOptions.IgnoreCase)))
+                    {
+                        loSql.Append(" oracle_inline_view").Append(++lnInlineviews);
                     }
                 }
                 else
@@ -109,8 +145,54 @@ namespace Oracle.ManagedDataAccess.Client
                 }
                 lnPos = lnEnd;
             }
+            AppendLimit(loSql, loLimits.Pop());
             loCommand.CommandText = loSql.ToString();
             return loCommand;
+        }
+
+        private const string ClauseWords = @"^(where|group|order|having|union|minus|intersect|connect|start|join|inner|left|right|full|cross|natural|on|fetch|for)$";
+
+        // Takes "ROWNUM = 1", "ROWNUM <= n" or "ROWNUM < n" standing as one condition of a WHERE
+        // clause out of the text, with the AND that joins it; gives the number of rows it lets through.
+        private static bool TryRownumLimit(string tcSql, int tnPos, StringBuilder toSql, ref int tnEnd, out int tnLimit)
+        {
+            Match loCondition = Regex.Match(tcSql.Substring(tnPos), @"^(<=|<|=)\s*(\d+)");
+            string lcBefore = toSql.ToString();
+            Match loAnd = Regex.Match(lcBefore, @"\s(and|where)\s*$", RegexOptions.IgnoreCase);
+            tnLimit = -1;
+            if (!loCondition.Success || !loAnd.Success)
+            {
+                return false;
+            }
+            int lnValue = int.Parse(loCondition.Groups[2].Value, CultureInfo.InvariantCulture);
+            tnLimit = loCondition.Groups[1].Value == "<=" ? lnValue : loCondition.Groups[1].Value == "<" ? Math.Max(lnValue - 1, 0) : (lnValue == 1 ? 1 : 0);
+            tnEnd = tnPos + loCondition.Length;
+            if (loAnd.Groups[1].Value.Equals("and", StringComparison.OrdinalIgnoreCase))
+            {
+                toSql.Length = loAnd.Index + 1;
+            }
+            else
+            {
+                // First condition after WHERE: the next AND goes with it, or the WHERE itself when none follows.
+                Match loNextAnd = Regex.Match(tcSql.Substring(tnEnd), @"^\s*and\b", RegexOptions.IgnoreCase);
+                if (loNextAnd.Success)
+                {
+                    tnEnd += loNextAnd.Length;
+                }
+                else
+                {
+                    toSql.Length = loAnd.Index + 1;
+                }
+            }
+            return true;
+        }
+
+        private static void AppendLimit(StringBuilder toSql, int tnLimit)
+        {
+            if (tnLimit >= 0)
+            {
+                toSql.Append(" LIMIT ").Append(tnLimit.ToString(CultureInfo.InvariantCulture)).Append(' ');
+            }
         }
 
         private static NpgsqlParameter ToNpgsql(object toValue)
