@@ -144,7 +144,7 @@ namespace zalvolin
                 lcSqlcmd += "  FROM (SELECT RLNS.rl_sampid AS sampid, 'R&M' AS customer, 'R&M Lookup' AS programsp, protocatego AS packagecode, ";
                 lcSqlcmd += "               customer.entity_name AS companycode, customer.entity_code AS productcode, '' AS outputoption, ";
                 lcSqlcmd += "               CAST(rl_recddt AS DATE) AS enddate, ";
-                lcSqlcmd += "               protocatego AS rl_assayvtl, ";
+                lcSqlcmd += "               protocatego AS rl_assayvtl, protocatego, rl_assayid, ";
                 lcSqlcmd += "               (SELECT CASE WHEN translationdata IS NULL OR translationdata = '' THEN input_data ";
                 lcSqlcmd += "                   ELSE translationdata END AS translationdata ";
                 lcSqlcmd += "                  FROM nowservices.now_translationdata ";
@@ -227,9 +227,9 @@ namespace zalvolin
                 // class table entry still pass.
                 lcSqlcmd += "          AND (NVL(protoclass.ckapsprotocolstatus, 'A') = 'A' OR NVL(classtable.ckapsprotocolstatus, 'A') = 'A') ";
                 lcSqlcmd += "          AND LOWER(rl_program) <> 'dev' ";
-                lcSqlcmd += "          AND sampid IS NOT NULL ) ";
+                lcSqlcmd += "          AND RLNS.rl_sampid IS NOT NULL ) ";
                 lcSqlcmd += " GROUP BY sampid, customer, programsp, packagecode, companycode, productcode, outputoption, rl_assayvtl, rl_grower, rl_commonname, rl_prod_lot, ";
-                lcSqlcmd += "          rl_strain, rl_batch, rl_matrixg, RL_PRINTSPLST ";
+                lcSqlcmd += "          rl_strain, rl_batch, rl_matrixg, RL_PRINTSPLST, protocatego, rl_assayid ";
                 // Sorted by sample id so the file lists samples in order.
                 lcSqlcmd += " ORDER BY 1";
 
@@ -429,9 +429,9 @@ namespace zalvolin
             }
             finally
             {
-                // The finally block runs after every early return as well, so moDataadapter is
-                // disposed even when it was never set by this call.
-                loLdcommon.moDataadapter.Dispose();
+                // The finally block runs after every early return as well, when moDataadapter may
+                // never have been set by this call.
+                loLdcommon.moDataadapter?.Dispose();
                 loLdcommon.moDataadapter = null;
                 loLdcommon.gcConn.Dispose();
                 loLdcommon.gcConn = null;
