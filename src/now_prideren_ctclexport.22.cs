@@ -124,7 +124,7 @@ namespace zalvolin {
                 sSql = sSql + " ,MD_INVESTOR_MAPPING_BRANCH.INVESTORCODE ,MD_INVESTOR_MAPPING_BRANCH.INVESTORNAME,";
                 sSql = sSql + " TO_CHAR(MD_INVESTOR_MAPPING_BRANCH.LOGDATETIME,'dd-mon-yyyy HH12:MI:SS') AS LOGDATETIME ";
 
-                sSql = sSql + " FROM MD_INVESTOR_MAPPING_BRANCH WHERE";
+                sSql = sSql + " FROM MD_INVESTOR_MAPPING_BRANCH, ROOTBRANCH WHERE";
                 if (string.IsNullOrEmpty(tcFirmfilter)) {
                     sSql = sSql + " MD_INVESTOR_MAPPING_BRANCH.FIRMNUMBER = :FIRMNUMBER ";
                 }
@@ -160,7 +160,7 @@ namespace zalvolin {
 
                 sSql = sSql + " GROUP BY MD_INVESTOR_MAPPING_BRANCH.ARC1SUBRCD,MD_INVESTOR_MAPPING_BRANCH.ACCTNO ";
                 sSql = sSql + " ,MD_INVESTOR_MAPPING_BRANCH.INVESTORCODE ,MD_INVESTOR_MAPPING_BRANCH.INVESTORNAME,MD_INVESTOR_MAPPING_BRANCH.LOGDATETIME  ";
-                sSql = sSql + " ORDER BY MD_INVESTOR_MAPPING_BRANCH.LOGDATETIME,MD_INVESTOR_MAPPING_BRANCH.ARC1SUBRCD,MD_INVESTOR_MAPPING_BRANCH.ACCTNO ";
+                sSql = sSql + " ORDER BY LOGDATETIME,ARC1SUBRCD,ACCTNO ";
 
                 OracleCommand loCommand = new OracleCommand(sSql, loLdcommon.gcConn);
                 loCommand.BindByName = true;
