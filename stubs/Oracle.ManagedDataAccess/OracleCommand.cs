@@ -1,7 +1,8 @@
 // Stand-in for ODP.NET's OracleCommand: rewrites the Oracle statement text for PostgreSQL 15 + orafce
 // and binds :name placeholders by position, or by name when BindByName is set, as Oracle does.
-// The rewrite also gives '' as NULL, names inline views that Oracle leaves unnamed, and turns a
-// ROWNUM limit in a WHERE clause into a LIMIT at the end of its query block (no ORDER BY in the block).
+// The rewrite also gives '' as NULL, names inline views that Oracle leaves unnamed, turns a ROWNUM
+// limit in a WHERE clause into a LIMIT at the end of its query block (no ORDER BY in the block), and
+// drops the DISTINCT of a UNION member.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -108,6 +109,13 @@ namespace Oracle.ManagedDataAccess.Client
                     {
                         loLimits.Pop();
                         loLimits.Push(lnLimit);
+                        lnPos = lnEnd;
+                        continue;
+                    }
+                    // DISTINCT in a member of a UNION changes nothing, but in PostgreSQL it gives that
+                    // member's bare NULLs the type text, which then clashes with the other members' types.
+                    if (lcWord.Equals("distinct", StringComparison.OrdinalIgnoreCase) && Regex.IsMatch(loSql.ToString(), @"\bunion\s+select\s*$", RegexOptions.IgnoreCase))
+                    {
                         lnPos = lnEnd;
                         continue;
                     }
