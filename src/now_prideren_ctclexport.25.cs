@@ -405,7 +405,7 @@ namespace zalvolin
                 {
                     if (Regex.Match(ex.StackTrace, @"\.cs").Index > 0)
                     {
-                        liLineNumber = Convert.ToInt32(ex.StackTrace.Substring((ex.StackTrace.IndexOf(@"\.cs", 0)) + 6));
+                        liLineNumber = Convert.ToInt32(ex.StackTrace.Substring((ex.StackTrace.IndexOf(@":line", 0)) + 6));
                     }
                 }
                 // The message holds the exception text, the method name and the parsed line
