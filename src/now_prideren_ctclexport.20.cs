@@ -704,10 +704,9 @@ namespace zalvolin
                 return null;
             }
             finally {
-                // moDataadapter is null when the method returns before line 512, for example
-                // because the connection was not open or the bitness check failed. Dispose then
-                // throws a NullReferenceException, which replaces the null return value.
-                loLdcommon.moDataadapter.Dispose();
+                // moDataadapter is null when the method returns before line 566, for example
+                // because the connection was not open or the bitness check failed.
+                loLdcommon.moDataadapter?.Dispose();
                 loLdcommon.moDataadapter = null;
                 loLdcommon.gcConn.Dispose();
                 loLdcommon.gcConn = null;
