@@ -18,3 +18,5 @@ create function public.oracle_text_eq_number(text, numeric) returns boolean lang
 create operator public.= (leftarg = text, rightarg = numeric, function = public.oracle_text_eq_number);
 -- NVL of a VARCHAR2 and a literal or bound text (orafce finds no single NVL for it).
 create function public.nvl(text, text) returns text language sql immutable as $$ select coalesce($1, $2) $$;
+-- NVL of a VARCHAR2 and a text literal, which orafce's own overloads leave ambiguous.
+create function public.nvl(oracle.varchar2, oracle.varchar2) returns oracle.varchar2 language sql immutable as $$ select coalesce($1, $2) $$;
