@@ -1,9 +1,12 @@
 // Stand-in for ODP.NET's OracleCommand: rewrites the Oracle statement text for PostgreSQL 15 + orafce
 // and binds :name placeholders by position, or by name when BindByName is set, as Oracle does.
+// Also as Oracle: the literal '' is NULL, and "rownum = 1", "rownum <= n" or "rownum < n" limits the
+// rows of its query block.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Text;
+using System.Text.RegularExpressions;
 using Npgsql;
 using NpgsqlTypes;
 
@@ -43,6 +46,8 @@ namespace Oracle.ManagedDataAccess.Client
             var loBound = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
             var loSql = new StringBuilder();
             string lcSql = CommandText;
+            // The open query blocks and parentheses, outermost first, each with its ROWNUM limit (-1: none).
+            var laBlocks = new List<(bool llQuery, long lnLimit)> { (true, -1) };
             int lnPos = 0;
             while (lnPos < lcSql.Length)
             {
@@ -57,7 +62,8 @@ namespace Oracle.ManagedDataAccess.Client
                         lnEnd += lcSql[lnEnd] == lcChar ? 2 : 1;
                     }
                     lnEnd = Math.Min(lnEnd + 1, lcSql.Length);
-                    loSql.Append(lcSql, lnPos, lnEnd - lnPos);
+                    if (lcChar == '\'' && lnEnd - lnPos == 2) { loSql.Append("NULL"); }
+                    else { loSql.Append(lcSql, lnPos, lnEnd - lnPos); }
                 }
                 else if (lcChar == '-' && lnPos + 1 < lcSql.Length && lcSql[lnPos + 1] == '-')
                 {
@@ -93,6 +99,17 @@ namespace Oracle.ManagedDataAccess.Client
                 {
                     lnEnd = NameEnd(lcSql, lnPos);
                     string lcWord = lcSql.Substring(lnPos, lnEnd - lnPos);
+                    Match loRownum = lcWord.Equals("rownum", StringComparison.OrdinalIgnoreCase) ? RownumCondition.Match(lcSql, lnEnd) : Match.Empty;
+                    if (loRownum.Success)
+                    {
+                        long lnCount = long.Parse(loRownum.Groups[2].Value, CultureInfo.InvariantCulture);
+                        long lnLimit = loRownum.Groups[1].Value == "<" ? lnCount - 1 : loRownum.Groups[1].Value == "<=" || lnCount == 1 ? lnCount : 0;
+                        int lnBlock = laBlocks.FindLastIndex(b => b.llQuery);
+                        laBlocks[lnBlock] = (true, laBlocks[lnBlock].lnLimit < 0 ? lnLimit : Math.Min(lnLimit, laBlocks[lnBlock].lnLimit));
+                        loSql.Append(lnLimit > 0 ? "true" : "false");
+                        lnPos = lnEnd + loRownum.Length;
+                        continue;
+                    }
                     loSql.Append(lcWord);
                     int lnNext = lnEnd;
                     while (lnNext < lcSql.Length && char.IsWhiteSpace(lcSql[lnNext])) { lnNext++; }
@@ -105,12 +122,28 @@ namespace Oracle.ManagedDataAccess.Client
                 else
                 {
                     lnEnd = lnPos + 1;
+                    if (lcChar == '(') { laBlocks.Add((QueryStart.Match(lcSql, lnEnd).Success, -1)); }
+                    else if (lcChar == ')' && laBlocks.Count > 1)
+                    {
+                        AppendLimit(loSql, laBlocks[laBlocks.Count - 1].lnLimit);
+                        laBlocks.RemoveAt(laBlocks.Count - 1);
+                    }
                     loSql.Append(lcChar);
                 }
                 lnPos = lnEnd;
             }
+            AppendLimit(loSql, laBlocks[0].lnLimit);
             loCommand.CommandText = loSql.ToString();
             return loCommand;
+        }
+
+        private static readonly Regex RownumCondition = new Regex(@"\G\s*(<=|<|=)\s*(\d+)(?![\w.])", RegexOptions.Compiled);
+
+        private static readonly Regex QueryStart = new Regex(@"\G\s*(select|with)\b", RegexOptions.Compiled | RegexOptions.IgnoreCase);
+
+        private static void AppendLimit(StringBuilder toSql, long tnLimit)
+        {
+            if (tnLimit > 0) { toSql.Append(" limit ").Append(tnLimit.ToString(CultureInfo.InvariantCulture)); }
         }
 
         private static NpgsqlParameter ToNpgsql(object toValue)

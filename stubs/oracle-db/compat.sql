@@ -6,3 +6,15 @@ create domain public.number as numeric;
 -- Oracle's || takes NULL as an empty string: orafce does so for VARCHAR2 when asked, the operator below for text.
 create function public.oracle_concat(text, text) returns text language sql immutable as $$ select concat($1, $2) $$;
 create operator public.|| (leftarg = text, rightarg = text, function = public.oracle_concat);
+-- Oracle's || takes NULL as an empty string next to other types too (numbers, dates).
+create function public.oracle_concat(text, anynonarray) returns text language sql immutable as $$ select concat($1, $2) $$;
+create function public.oracle_concat(anynonarray, text) returns text language sql immutable as $$ select concat($1, $2) $$;
+create operator public.|| (leftarg = text, rightarg = anynonarray, function = public.oracle_concat);
+create operator public.|| (leftarg = anynonarray, rightarg = text, function = public.oracle_concat);
+-- Oracle's TO_DATE of a DATE goes through the default date format (DD-MON-RR), which keeps the day only.
+create function public.to_date(timestamp) returns oracle.date language sql immutable strict as $$ select date_trunc('day', $1)::oracle.date $$;
+-- Oracle's NVL of character, number and date values: orafce's one alone leaves VARCHAR2 with a literal,
+-- NUMBER with a decimal or DATE with a bound timestamp unresolved.
+create function public.nvl(oracle.varchar2, oracle.varchar2) returns oracle.varchar2 language sql immutable as $$ select coalesce($1, $2) $$;
+create function public.nvl(numeric, numeric) returns numeric language sql immutable as $$ select coalesce($1, $2) $$;
+create function public.nvl(timestamp, timestamp) returns timestamp language sql immutable as $$ select coalesce($1, $2) $$;
