@@ -133,11 +133,11 @@ select page_code,case when active_flag = 'Y' then 0 else 1 end isdeleted,
 account,
 TRIM(NVL(BR,'999')) BRANCH,
 TRIM(NVL(os,'999')) OFFICER,
-salesman,os,cusip,cnumber,gnumber,sold_desc, sum(QUANTITY_LEFT) quantity_left, 
+salesman,os,X.cusip,owners.cnumber,gnumber,sold_desc, sum(QUANTITY_LEFT) quantity_left, 
 cast(X.settlementdate as date) settlementdate, 
-(SELECT DISTINCT CASE WHEN years TO maturity_yr=10 THEN 'HY' 
+(SELECT DISTINCT CASE WHEN years_to_maturity_yr=10 THEN 'HY' 
 WHEN X.TRTYPE='N' 
-OR X.SPONSOR='Y' THEN years TO maturity_yr 
+OR X.SPONSOR='Y' THEN to_char(years_to_maturity_yr) 
 ELSE NULL 
 END  
 object_code 
@@ -158,6 +158,7 @@ AND ROWNUM=1
 				// TO_DATE mask exactly, or Oracle rejects the date. Positions without a future
 				// effect time report this cutoff instead.
 				DB_Query = DB_Query + "nvl(cfuturereffecttime,to_date('" + tdHoldingupto.ToString("yyyyMMdd HH:mm:ss") + @"','YYYYMMDD HH24:MI:SS')) reportdate, " + Environment.NewLine;
+				laParameters.Add(new OracleParameter("holdingupto", tdHoldingupto));
 				DB_Query += @"x.firm firmnumber,
 (SELECT substr(f.frm,1,3)||' '||nvl(f.product,'Wire Group') || ' ' || nvl(D1.keyval1,'') || ' ' || nvl(d1.txt,'')
 || ' ' || nvl(d2.keyval1,'') || ' ' || nvl(d2.txt,'') Localproduct
@@ -170,13 +171,14 @@ and rownum = 1) Localproduct,
 contract,certificate contractnumber,0 externalpositionfreezed,
 p.cpriceunit, p.cprice
 ,protectedsec.forsafekeeping ILlocation
+,agent,resellprice,offeror_price,au_fee_percntage,round1,resellpriceunit,cstatus,rd,crctype,roundingfactor,acctname,certificate,frctype,procfee,frcypercent,frcydollar,yield,dpercent,cfd,mincfd,abortfactor,closeoutfactor,crcinvestorprice,crcgmfpart,crcdealerprice,ref_price_object_code,fee_basis,cputype,provider,lockedby1,lockedby2,lockedby3,lockedby4,locknr,lockprice,operationstype
 from onesystem.positions X
 left join onesystem.owners on X.account = owners.cnumber 
 and (owners.emailaddress is not null or 
 (owners.personP12nr is null and owners.companyP12nr is null)) 
 left join onesystem.prices p on p.cusip = X.cusip and p.region = X.region
 left join onesystem.protectedsec on protectedsec.cnumber = contract and protectedsec.snumber = certificate
-where (QUANTITY_LEFT<>0 or (X.cstatus='T' and SETTLEMENTDATE >= cast(TO_CHAR(reportdate,'YYYYMMDD') as date))) 
+where (QUANTITY_LEFT<>0 or (X.cstatus='T' and SETTLEMENTDATE >= cast(TO_CHAR(nvl(cfuturereffecttime,:holdingupto),'YYYYMMDD') as date))) 
 ";
 
 		// The upload file keeps only positions that have a reference price object code. The
@@ -216,8 +218,9 @@ where (QUANTITY_LEFT<>0 or (X.cstatus='T' and SETTLEMENTDATE >= cast(TO_CHAR(rep
 group by page_code,active_flag,account,salesman,
 BR,OS,
 
-cusip, cnumber, gnumber, sold_desc, 
-years to maturity_yr, X.trtype, X.sponsor, X.settlementdate, cfuturereffecttime, X.firm, contract, certificate,
+X.cusip, owners.cnumber, gnumber, sold_desc, 
+years_to_maturity_yr, X.trtype, X.sponsor, X.settlementdate, cfuturereffecttime, X.firm, contract, certificate,
+agent,resellprice,offeror_price,au_fee_percntage,round1,resellpriceunit,cstatus,rd,crctype,roundingfactor,acctname,frctype,procfee,frcypercent,frcydollar,yield,dpercent,cfd,mincfd,abortfactor,closeoutfactor,crcinvestorprice,crcgmfpart,crcdealerprice,cputype,provider,lockedby1,lockedby2,lockedby3,lockedby4,locknr,lockprice,operationstype,
 p.cpriceunit, p.cprice,X.ref_price_object_code, X.fee_basis,protectedsec.forsafekeeping)
 ";
 
@@ -228,7 +231,7 @@ select x.account,
 x.BRANCH,
 NVL(RTRIM(salesman),'999AI') os,
 x.OFFICER,
-AGENT,
+AGENT,operationstype,
 x.cusip, nvl(x.gnumber,x.cusip) gnumber," + " X.cnumber, trim(nvl(s.P12,g.P12)) P12," + @" trim(sold_desc) description_detail, x.quantity_left,
 nvl(nvl(x.resellprice,nvl(x.cprice,nvl(x.offeror_price,x.au_fee_percntage))),0) priceofthesecurity, X.round1, 
 nvl(x.cpriceunit,nvl(x.resellpriceunit,decode(e.primarypricebasis,'Y','PERCENTAGE','SHARE'))) priceunit,
@@ -241,7 +244,7 @@ CAST(rd as date) " + Environment.NewLine;
 			DB_Query += @", X.reportdate 
 report_date, x.firmnumber participant, Localproduct, 1 product_type,nvl(x.PriderenProductCode,'CBOT') Priderenproductcode,
 nvl(x.object_code,'ZZZ') object_code,
-account||'|'||nvl(agent,'0')||'|'||nvl(cusip,'0')||'|'||quantity_left||'|'||to_char(settlementdate,'YYYYMMDD')||'|'||cast(orgd as date)||'|'||crctype||'|'||case when X.firmnumber = 736 then 'MARSH' else X.firmnumber end||'|'||localproduct||'|'||nvl(x.PriderenProductCode,'CBOT')||'|'||nvl(x.object_code,'ZZZ')tdtag
+x.account||'|'||nvl(agent,'0')||'|'||nvl(cusip,'0')||'|'||quantity_left||'|'||to_char(settlementdate,'YYYYMMDD')||'|'||cast(orgd as date)||'|'||crctype||'|'||case when X.firmnumber = 736 then 'MARSH' else to_char(X.firmnumber) end||'|'||localproduct||'|'||nvl(x.PriderenProductCode,'CBOT')||'|'||nvl(x.object_code,'ZZZ')tdtag
 ,roundingfactor,externalpositionfreezed,contractnumber,x.acctname
 ,trim(nvl(rd,'1900-01-01'))effectivedate
 ,x.contract,x.certificate
@@ -264,6 +267,7 @@ account||'|'||nvl(agent,'0')||'|'||nvl(cusip,'0')||'|'||quantity_left||'|'||to_c
 ,0 externalpositionfreezerepo
 ,X.lockprice reoffer_rate,X.reportdate
 ,nvl(decode(x.cstatus,'T',TO_DATE((SYSDATE+1)),x.settlementdate),SYSDATE+1) tradedate
+,null tdtag
 " + @"
 ,nvl(x.cpriceunit,nvl(x.resellpriceunit,decode(e.primarypricebasis,'Y','PERCENTAGE','SHARE'))) reoffer_rateunit
 " + Environment.NewLine;
@@ -291,7 +295,7 @@ order by X.account,X.agent,X.cusip
 
 				sw = new StreamWriter(lcFilePath);
 
-				i = 0;
+				i = lnDataTable.Rows.Count;
 				totalnumber = 0;
 				int idx = 0;
 				// Rows are written in the query's ORDER BY order (account, agent, cusip). Fields
