@@ -152,3 +152,25 @@ create table onesystem.accounts (
     account VARCHAR2(20),
     login   VARCHAR2(50)
 );
+
+-- Dealerclmapping
+create table ldclasslibrary.cl_structure (
+    chdealernumber         VARCHAR2(20),
+    chestintdealer         VARCHAR2(20),
+    chclasscode            VARCHAR2(20),
+    chdealerfile           VARCHAR2(50),
+    chfirmno               VARCHAR2(10),
+    chfirmname             VARCHAR2(100),
+    chclientname           VARCHAR2(100),
+    chclientcardno         VARCHAR2(20),
+    ndlstupddt             DATE,
+    chcode                 VARCHAR2(20),
+    chproductlevel4        VARCHAR2(20),
+    chcaid                 VARCHAR2(20),
+    caid                   VARCHAR2(20),
+    chbranchcode           VARCHAR2(20),
+    chdepartmentcode       VARCHAR2(20),
+    chmemoid1              VARCHAR2(50),
+    chmemoid2              VARCHAR2(50),
+    chclientactivestatusyn VARCHAR2(1)
+);

@@ -129,7 +129,7 @@ namespace zalvolin
                     // A null provider id becomes a single space, and the trim then applies to that
                     // value.
                     lcQuery += "trim(nvl(cl.chCaid,' ')) as CHProviderID" + " ";
-                    lcQuery += "from (ldclasslibrary.cl_structure cl ";
+                    lcQuery += "from ldclasslibrary.cl_structure cl ";
                     if (tlPriderenfile) lcQuery += "left outer join " + QT.DqOldAop + ".dbo.claccounts nd on nd.ncaid = cl.Caid ";
                     else if (tnIgnoreprovider == 0) lcQuery += "left outer join " + QT.DqOldAop + ".dbo.claccounts nd on nd.ncaid = cl.Caid ";
                 }
@@ -152,17 +152,18 @@ namespace zalvolin
                     lcQuery += "cl.chcode" + ",";
                     lcQuery += "cl.chproductlevel4" + ",";
                     lcQuery += "trim(nvl(cl.chCaid,' ')) as CHProviderID" + " ";
-                    lcQuery += "from (ldclasslibrary.cl_structure cl ";
+                    lcQuery += "from ldclasslibrary.cl_structure cl ";
                     if (tlPriderenfile) lcQuery += "left outer join " + QT.DqOldAop + ".dbo.claccounts nd on nd.ncaid = cl.Caid ";
                     else if (tnIgnoreprovider == 0) lcQuery += "left outer join " + QT.DqOldAop + ".dbo.claccounts nd on nd.ncaid = cl.Caid ";
                 }
+                lcQuery += "where 1 = 1" + " ";
 
                 var llClientfilter = tnEntireclient.Equals(0) && !string.IsNullOrWhiteSpace(tcClientlike);
                 if (llClientfilter)
                 {
                     // The wildcards are concatenated on the server side, so the bound value
                     // carries no percent signs of its own.
-                    lcQuery = lcQuery + "where Trim(Upper(cl.chClientName)) like " + "'%' || :pcClientlike || '%'" + " ";
+                    lcQuery = lcQuery + "and Trim(Upper(cl.chClientName)) like " + "'%' || :pcClientlike || '%'" + " ";
                 }
 
                 string[] laFirmfilter = null;
