@@ -174,3 +174,35 @@ create table ldclasslibrary.cl_structure (
     chmemoid2              VARCHAR2(50),
     chclientactivestatusyn VARCHAR2(1)
 );
+
+-- ClientDealermapping
+create table lddealerxref (
+    firm_id    VARCHAR2(10),
+    custno     VARCHAR2(20),
+    userid     VARCHAR2(20),
+    userdef2   VARCHAR2(20),
+    userdef3   VARCHAR2(20),
+    updated_at DATE
+);
+create table dealerassignment (
+    dealerid     VARCHAR2(40),
+    role         VARCHAR2(10),
+    entiredealer NUMBER,
+    start_date   DATE,
+    end_date     DATE
+);
+create table client (
+    firm_id       VARCHAR2(10),
+    custno        VARCHAR2(20),
+    acctid        VARCHAR2(20),
+    userid        VARCHAR2(20),
+    record_status VARCHAR2(1),
+    updated_at    DATE
+);
+create table firmacct (
+    firm_id        VARCHAR2(10),
+    acctid         VARCHAR2(20),
+    acctno         VARCHAR2(20),
+    masteracct     VARCHAR2(20),
+    account_value1 VARCHAR2(50)
+);

@@ -101,33 +101,33 @@ namespace zalvolin
 
 				if (tnUserdefinedfield1 == 0)
 				{
-					lcSql = @"SELECT DISTINCT (c.userdef2 + c.userdef3) AS dealer,";
+					lcSql = @"SELECT DISTINCT (c.userdef2 || c.userdef3) AS dealer,";
 					lcSql = lcSql + @"cl.custno";
 					// A blank or null master account falls back to the account number.
 					lcSql = lcSql + @",(CASE WHEN f.masteracct IS NULL OR f.masteracct = '' THEN f.acctno ELSE f.masteracct END) AS masteracct ";
-					lcSql = lcSql + @"FROM lddealerxref AS c ";
+					lcSql = lcSql + @"FROM lddealerxref c ";
 					if (tnEntireDealer == 1)
 					{
 						// The dealer role setting only changes the join when every dealer is
 						// requested.
 						if (tnUserDealerfrontcode == 1)
 						{
-							lcSql = lcSql + @"INNER JOIN dealerassignment AS d ON TRIM(c.userdef2) = TRIM(d.dealerid) ";
+							lcSql = lcSql + @"INNER JOIN dealerassignment d ON TRIM(c.userdef2) = TRIM(d.dealerid) ";
 						}
 						else
 						{
-							lcSql = lcSql + @"INNER JOIN dealerassignment AS d ON TRIM(c.userid) + TRIM(c.userdef3) = TRIM(d.dealerid) ";
+							lcSql = lcSql + @"INNER JOIN dealerassignment d ON TRIM(c.userid) || TRIM(c.userdef3) = TRIM(d.dealerid) ";
 						}
 					}
 					else
 					{
-						lcSql = lcSql + @"INNER JOIN dealerassignment AS d ON TRIM(c.userid) + TRIM(c.userdef3) = TRIM(d.dealerid) ";
+						lcSql = lcSql + @"INNER JOIN dealerassignment d ON TRIM(c.userid) || TRIM(c.userdef3) = TRIM(d.dealerid) ";
 					}
-					lcSql = lcSql + @"INNER JOIN client AS cl ON c.firm_id + c.custno = cl.firm_id + cl.custno ";
-					lcSql = lcSql + @"INNER JOIN firmacct AS f ON cl.firm_id + cl.acctid = f.firm_id + f.acctid ";
+					lcSql = lcSql + @"INNER JOIN client cl ON c.firm_id || c.custno = cl.firm_id || cl.custno ";
+					lcSql = lcSql + @"INNER JOIN firmacct f ON cl.firm_id || cl.acctid = f.firm_id || f.acctid ";
 					if (tnEntireDealer == 1)
 					{
-						lcSql = lcSql + @"WHERE c.firm_id != '' ";
+						lcSql = lcSql + @"WHERE c.firm_id IS NOT NULL ";
 					}
 
 					// These date and firm conditions replace the plain date range further down,
@@ -155,10 +155,8 @@ namespace zalvolin
 					}
 					// Customer numbers of all zeros, empty or null are never exported.
 					lcSql = lcSql + @"AND c.custno <> '0000000000' ";
-					lcSql = lcSql + @"AND c.custno <> '' ";
 					lcSql = lcSql + @"AND c.custno IS NOT NULL ";
-					lcSql = lcSql + @"AND TRIM(c.userdef2 + c.userdef3) <> '' ";
-					lcSql = lcSql + @"AND TRIM(c.userdef2 + c.userdef3) IS NOT NULL ";
+					lcSql = lcSql + @"AND TRIM(c.userdef2 || c.userdef3) IS NOT NULL ";
 					if (tnEntireDealer == 1)
 					{
 						lcSql = lcSql + @"AND d.entiredealer <>0 ";
@@ -166,16 +164,15 @@ namespace zalvolin
 						{
 							// Blank role or H0 selects the head-office mapping; otherwise those
 							// roles are excluded.
-							lcSql = lcSql + @"AND trim(d.role) in ('','H0') ";
+							lcSql = lcSql + @"AND (trim(d.role) IS NULL OR trim(d.role) = 'H0') ";
 						}
 						else
 						{
-							lcSql = lcSql + @"AND trim(d.role) not in ('','H0') ";
+							lcSql = lcSql + @"AND trim(d.role) not in ('H0') ";
 						}
 					}
 					if (tlPriderenfile)
 					{
-						lcSql = lcSql + @"AND f.acctno <> '' ";
 						lcSql = lcSql + @"AND f.acctno IS NOT NULL ";
 					}
 					else
@@ -184,7 +181,7 @@ namespace zalvolin
 						{
 							// When the provider is ignored, rows whose resolved master account is
 							// blank stay in the result.
-							lcSql = lcSql + @"AND (CASE WHEN f.masteracct IS NULL OR f.masteracct = '' THEN f.acctno ELSE f.masteracct END) <> '' ";
+							lcSql = lcSql + @"AND (CASE WHEN f.masteracct IS NULL OR f.masteracct = '' THEN f.acctno ELSE f.masteracct END) IS NOT NULL ";
 						}
 					}
 					if (tnEntireclient.Equals(0))
@@ -216,23 +213,22 @@ namespace zalvolin
 					}
 					if (tnOnlymodified == 1)
 					{
-						lcSql = lcSql + @"AND c.userid <> '' ";
+						lcSql = lcSql + @"AND c.userid IS NOT NULL ";
 					}
-					lcSql = lcSql + @"ORDER BY masteracct, c.userdef2 + c.userdef3, cl.custno";
-					lcSql = lcSql + @";";
+					lcSql = lcSql + @"ORDER BY masteracct, c.userdef2 || c.userdef3, cl.custno";
 				}
 				else
 				{
-					lcSql = @"SELECT DISTINCT (c.userdef2 + c.userdef3) AS dealer,";
+					lcSql = @"SELECT DISTINCT (c.userdef2 || c.userdef3) AS dealer,";
 					lcSql = lcSql + @"cl.custno";
 					lcSql = lcSql + @",(CASE WHEN f.masteracct IS NULL OR f.masteracct = '' THEN f.acctno ELSE f.masteracct END) AS masteracct ";
 					// The column is chosen by number, so a value of 3 reads f.account_value3 as
 					// accountvalue.
 					lcSql = lcSql + @",f.account_value" + tnUserdefinedfield1.ToString() + @" AS accountvalue ";
-					lcSql = lcSql + @"FROM lddealerxref AS c ";
-					lcSql = lcSql + @"INNER JOIN dealerassignment AS d ON TRIM(c.userid) + TRIM(c.userdef3) = TRIM(d.dealerid) ";
-					lcSql = lcSql + @"INNER JOIN client AS cl ON c.firm_id + c.custno = cl.firm_id + cl.custno ";
-					lcSql = lcSql + @"INNER JOIN firmacct AS f ON cl.firm_id + cl.acctid = f.firm_id + f.acctid ";
+					lcSql = lcSql + @"FROM lddealerxref c ";
+					lcSql = lcSql + @"INNER JOIN dealerassignment d ON TRIM(c.userid) || TRIM(c.userdef3) = TRIM(d.dealerid) ";
+					lcSql = lcSql + @"INNER JOIN client cl ON c.firm_id || c.custno = cl.firm_id || cl.custno ";
+					lcSql = lcSql + @"INNER JOIN firmacct f ON cl.firm_id || cl.acctid = f.firm_id || f.acctid ";
 
 					if (tnOnlymodified == 1)
 					{
@@ -256,25 +252,22 @@ namespace zalvolin
 						lcSql = lcSql + @"AND CURRENT_DATE >=d.start_date AND CURRENT_DATE <= d.end_date ";
 					}
 					lcSql = lcSql + @"AND c.custno <> '0000000000' ";
-					lcSql = lcSql + @"AND c.custno <> '' ";
 					if (tnOnlymodified == 1)
 					{
-						lcSql = lcSql + @"AND c.userid <> '' ";
+						lcSql = lcSql + @"AND c.userid IS NOT NULL ";
 					}
 					lcSql = lcSql + @"AND c.custno IS NOT NULL ";
-					lcSql = lcSql + @"AND TRIM(c.userdef2 + c.userdef3) <> '' ";
-					lcSql = lcSql + @"AND TRIM(c.userdef2 + c.userdef3) IS NOT NULL ";
-					lcSql = lcSql + @"AND f.account_value" + tnUserdefinedfield1.ToString() + @" <> '' ";
+					lcSql = lcSql + @"AND TRIM(c.userdef2 || c.userdef3) IS NOT NULL ";
+					lcSql = lcSql + @"AND f.account_value" + tnUserdefinedfield1.ToString() + @" IS NOT NULL ";
 					if (tlPriderenfile)
 					{
-						lcSql = lcSql + @"AND f.acctno <> '' ";
 						lcSql = lcSql + @"AND f.acctno IS NOT NULL ";
 					}
 					else
 					{
 						if (tnIgnoreprovider == 0)
 						{
-							lcSql = lcSql + @"AND (CASE WHEN f.masteracct IS NULL OR f.masteracct = '' THEN f.acctno ELSE f.masteracct END) <> '' ";
+							lcSql = lcSql + @"AND (CASE WHEN f.masteracct IS NULL OR f.masteracct = '' THEN f.acctno ELSE f.masteracct END) IS NOT NULL ";
 						}
 					}
 
@@ -304,8 +297,7 @@ namespace zalvolin
 						lcSql = lcSql + @"AND c.updated_at >= '" + tdStartdate.ToString("yyyy-MM-dd") + @"' ";
 						lcSql = lcSql + @"AND c.updated_at <= '" + tdEnddate.ToString("yyyy-MM-dd") + @"' ";
 					}
-					lcSql = lcSql + @"ORDER BY masteracct, c.userdef2 + c.userdef3, cl.custno";
-					lcSql = lcSql + @";";
+					lcSql = lcSql + @"ORDER BY masteracct, c.userdef2 || c.userdef3, cl.custno";
 				}
 
 				OracleCommand loCommand = new OracleCommand(lcSql, loLdcommon.gcConn);
