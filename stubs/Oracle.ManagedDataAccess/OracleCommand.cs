@@ -1,5 +1,7 @@
 // Stand-in for ODP.NET's OracleCommand: rewrites the Oracle statement text for PostgreSQL 15 + orafce
 // and binds :name placeholders by position, or by name when BindByName is set, as Oracle does.
+// The rewrite also reads the literal '' as NULL and names the subqueries in FROM that Oracle lets go
+// unnamed, which PostgreSQL 15 refuses.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -44,6 +46,9 @@ namespace Oracle.ManagedDataAccess.Client
             var loSql = new StringBuilder();
             string lcSql = CommandText;
             int lnPos = 0;
+            string lcPrevious = string.Empty;
+            var laDerived = new Stack<bool>();
+            int lnDerived = 0;
             while (lnPos < lcSql.Length)
             {
                 char lcChar = lcSql[lnPos];
@@ -57,7 +62,10 @@ namespace Oracle.ManagedDataAccess.Client
                         lnEnd += lcSql[lnEnd] == lcChar ? 2 : 1;
                     }
                     lnEnd = Math.Min(lnEnd + 1, lcSql.Length);
-                    loSql.Append(lcSql, lnPos, lnEnd - lnPos);
+                    // In Oracle the empty string literal is NULL.
+                    if (lcChar == '\'' && lnEnd - lnPos == 2) { loSql.Append("NULL"); }
+                    else { loSql.Append(lcSql, lnPos, lnEnd - lnPos); }
+                    lcPrevious = "'";
                 }
                 else if (lcChar == '-' && lnPos + 1 < lcSql.Length && lcSql[lnPos + 1] == '-')
                 {
@@ -88,12 +96,14 @@ namespace Oracle.ManagedDataAccess.Client
                         loBound[lcName] = lcPlaceholder;
                     }
                     loSql.Append(lcPlaceholder);
+                    lcPrevious = ":";
                 }
                 else if (IsNameStart(lcChar) && (lnPos == 0 || (!IsNamePart(lcSql[lnPos - 1]) && lcSql[lnPos - 1] != '.')))
                 {
                     lnEnd = NameEnd(lcSql, lnPos);
                     string lcWord = lcSql.Substring(lnPos, lnEnd - lnPos);
                     loSql.Append(lcWord);
+                    lcPrevious = lcWord.ToLowerInvariant();
                     int lnNext = lnEnd;
                     while (lnNext < lcSql.Length && char.IsWhiteSpace(lcSql[lnNext])) { lnNext++; }
                     // Oracle's SYSDATE takes no parentheses; orafce's takes them.
@@ -102,10 +112,31 @@ namespace Oracle.ManagedDataAccess.Client
                         loSql.Append("()");
                     }
                 }
+                else if (lcChar == '(')
+                {
+                    // A subquery right after FROM or JOIN is a derived table.
+                    lnEnd = lnPos + 1;
+                    loSql.Append(lcChar);
+                    laDerived.Push((lcPrevious == "from" || lcPrevious == "join") && NextWord(lcSql, lnEnd) == "select");
+                    lcPrevious = "(";
+                }
+                else if (lcChar == ')')
+                {
+                    lnEnd = lnPos + 1;
+                    loSql.Append(lcChar);
+                    // Oracle lets a derived table go without a name: one is given when no name follows.
+                    if (laDerived.Count > 0 && laDerived.Pop() && UnnamedDerived(lcSql, lnEnd))
+                    {
+                        lnDerived++;
+                        loSql.Append(" ora_derived" + lnDerived.ToString(CultureInfo.InvariantCulture));
+                    }
+                    lcPrevious = ")";
+                }
                 else
                 {
                     lnEnd = lnPos + 1;
                     loSql.Append(lcChar);
+                    if (!char.IsWhiteSpace(lcChar)) { lcPrevious = lcChar.ToString(); }
                 }
                 lnPos = lnEnd;
             }
@@ -126,6 +157,27 @@ namespace Oracle.ManagedDataAccess.Client
                 return new NpgsqlParameter { NpgsqlDbType = NpgsqlDbType.Unknown, Value = Convert.ToString(toValue, CultureInfo.InvariantCulture) };
             }
             return new NpgsqlParameter { Value = toValue };
+        }
+
+        // Words that may follow a table reference in place of its name.
+        private static readonly HashSet<string> maClausewords = new HashSet<string>(StringComparer.OrdinalIgnoreCase)
+        {
+            "where", "group", "order", "having", "union", "intersect", "minus", "except", "join", "inner", "left", "right",
+            "full", "cross", "natural", "on", "using", "connect", "start", "fetch", "offset", "for", "model", "window"
+        };
+
+        private static string NextWord(string tcSql, int tnPos)
+        {
+            while (tnPos < tcSql.Length && (char.IsWhiteSpace(tcSql[tnPos]) || tcSql[tnPos] == '(')) { tnPos++; }
+            return tnPos < tcSql.Length && IsNameStart(tcSql[tnPos]) ? tcSql.Substring(tnPos, NameEnd(tcSql, tnPos) - tnPos).ToLowerInvariant() : string.Empty;
+        }
+
+        private static bool UnnamedDerived(string tcSql, int tnPos)
+        {
+            while (tnPos < tcSql.Length && char.IsWhiteSpace(tcSql[tnPos])) { tnPos++; }
+            if (tnPos < tcSql.Length && tcSql[tnPos] == '"') { return false; }
+            string lcWord = tnPos < tcSql.Length && IsNameStart(tcSql[tnPos]) ? tcSql.Substring(tnPos, NameEnd(tcSql, tnPos) - tnPos) : string.Empty;
+            return lcWord.Length == 0 || maClausewords.Contains(lcWord);
         }
 
         private static bool IsNameStart(char tcChar) => char.IsLetter(tcChar) || tcChar == '_';

@@ -6,3 +6,5 @@ create domain public.number as numeric;
 -- Oracle's || takes NULL as an empty string: orafce does so for VARCHAR2 when asked, the operator below for text.
 create function public.oracle_concat(text, text) returns text language sql immutable as $$ select concat($1, $2) $$;
 create operator public.|| (leftarg = text, rightarg = text, function = public.oracle_concat);
+-- NVL of a VARCHAR2 and a text literal, which orafce's own NVLs leave ambiguous.
+create function public.nvl(text, text) returns text language sql immutable as $$ select coalesce($1, $2) $$;
