@@ -42,3 +42,162 @@ create table lffirm (
     llprideren    VARCHAR2(1),
     llprovider    VARCHAR2(50)
 );
+
+-- Invclientsegmentenabled
+create table codetail (
+    firmid             NUMBER,
+    afsfirmid          NUMBER,
+    ctc_fcclsno        VARCHAR2(20),
+    ctc_custcode       VARCHAR2(30),
+    ctc_custname       VARCHAR2(100),
+    ctc_glrefno        VARCHAR2(20),
+    refcgl             VARCHAR2(20),
+    ctc_dbassign       DATE,
+    ctc_revpaystatus   VARCHAR2(10),
+    ctc_selopt         NUMBER,
+    ctc_note           VARCHAR2(100),
+    ctc_sectype        VARCHAR2(20),
+    ctc_secsubtyp      VARCHAR2(20),
+    ctc_fsrlno         VARCHAR2(20),
+    ctc_fcptmno        VARCHAR2(20),
+    ctc_ratever        VARCHAR2(20),
+    ctc_fcsstt         VARCHAR2(20),
+    ctc_exbr_code      VARCHAR2(10),
+    ctc_usercoded      NUMBER,
+    ctc_othclsno       VARCHAR2(20),
+    ctc_fuudid         VARCHAR2(20),
+    ctc_tstamp         DATE,
+    usesrvdtl          NUMBER,
+    xfiledate          DATE,
+    cgr_date           DATE,
+    cgr_internalstatus NUMBER,
+    cgr_billcategory   NUMBER,
+    cgr_commeddate     DATE
+);
+create table feed_prideren (
+    prideren_lastdatecode   DATE,
+    prideren_lastdateclient DATE
+);
+create table usrlinkclient (
+    ulc_fcclsno   VARCHAR2(20),
+    ulc_active    NUMBER,
+    ulc_startdate DATE,
+    ulc_enddate   DATE
+);
+create table afssrv (
+    service_firmid          NUMBER,
+    service_servicetypeid   NUMBER,
+    service_servicestatusid NUMBER
+);
+create table firmcode (
+    firmid      NUMBER,
+    firm_number VARCHAR2(10),
+    firm_name   VARCHAR2(100)
+);
+create table svctypecode (
+    servicetype_id NUMBER
+);
+create table client (
+    cfcl_primarykey VARCHAR2(20),
+    ctcl_dbassign   DATE
+);
+create table sectype (
+    sectype_primarykey VARCHAR2(20),
+    sectype_omnesis    NUMBER
+);
+create table secsubtyp (
+    secsubtyp_primarykey    VARCHAR2(20),
+    sectype_id              VARCHAR2(20),
+    strtype_id              VARCHAR2(20),
+    secsubtyp_admissiontype VARCHAR2(20)
+);
+create table strtypes (
+    strtype_id   VARCHAR2(20),
+    strtype_code VARCHAR2(30)
+);
+create table cgraph (
+    cgr_primarykey VARCHAR2(20),
+    cgr_fcintno    VARCHAR2(20)
+);
+create table srvmilesvcdet (
+    sro_link  VARCHAR2(20),
+    fcsrvtype VARCHAR2(20)
+);
+create table srvtype (
+    srvt_primarykey VARCHAR2(20),
+    srvt_descr      VARCHAR2(50)
+);
+create table fsrcode (
+    fsrc_primarykey       VARCHAR2(20),
+    fsrccode              VARCHAR2(30),
+    fsrc_firmid           VARCHAR2(20),
+    fsrc_principal3party1 VARCHAR2(30),
+    fsrc_fmscode          VARCHAR2(20)
+);
+create table contsrdetail (
+    csd_primarykey VARCHAR2(20),
+    csd_fcsrlno    VARCHAR2(20)
+);
+create table conrates (
+    con_primarykey   VARCHAR2(20),
+    fccon_primarykey VARCHAR2(20)
+);
+create table contract (
+    con_primarykey VARCHAR2(20)
+);
+create table conmostsrv (
+    fccon_primarykey VARCHAR2(20)
+);
+create table sredet (
+    fcsro_primarykey   VARCHAR2(20),
+    afsfirmid          NUMBER,
+    sro_version        DATE,
+    sro_status         NUMBER,
+    sro_ditemid        VARCHAR2(20),
+    sro_firstquotedate DATE,
+    sro_lastquotedate  DATE
+);
+create table srohdr_extlnk (
+    fcsro_primarykey VARCHAR2(20)
+);
+create table srohdr_comdet (
+    fcsro_primarykey VARCHAR2(20)
+);
+create table ssttype (
+    sstt_primarykey VARCHAR2(20),
+    sst_code        VARCHAR2(10),
+    sstt_strathput  VARCHAR2(20)
+);
+create table consrprogchg (
+    fccon_primarykey VARCHAR2(20),
+    ll_start         VARCHAR2(5),
+    ll_end           VARCHAR2(5)
+);
+create table mostxref (
+    con_primarykey VARCHAR2(20),
+    commost        VARCHAR2(20)
+);
+create table ptmcode (
+    ptmc_primarykey VARCHAR2(20)
+);
+create table ptmsrv (
+    ord_fcptmno VARCHAR2(20),
+    ord_fcsrvty VARCHAR2(20)
+);
+create table codetail_ext (
+    xffirc_fcclsno      VARCHAR2(50),
+    xffsr_fccge         VARCHAR2(20),
+    xffsr_branch        VARCHAR2(20),
+    xffsr_fsrlno        VARCHAR2(20),
+    xffirm_number       VARCHAR2(10),
+    xfsrc_fmscode       VARCHAR2(20),
+    xffsr_lastquotedate DATE,
+    ctc_exbr_code       VARCHAR2(10),
+    ctc_usercoded       NUMBER,
+    ctc_othclsno        VARCHAR2(20),
+    cgr_internalstatus  NUMBER
+);
+create table contsrrates (
+    cfsr_fcfsrno    VARCHAR2(20),
+    cfsr_fcsecsubty VARCHAR2(20)
+);

@@ -133,7 +133,7 @@ namespace zalvolin
 					lcProductfilepath = lcLocalfilepath + "\\CUSTOMGP_CODETAIL_CTCL_" + loLdcommon.gcUserid.Trim() + "_" + System.DateTime.Now.ToString("ddMMMyyyy_HHmmssss") + ".txt";
 				}
 				System.Data.DataTable loDatatable = new System.Data.DataTable();
-				lcCommand = lcCommand + "SELECT srvt_descr as IC_SRV_SERVICE,";
+				lcCommand = lcCommand + "SELECT srvtype.srvt_descr as IC_SRV_SERVICE,";
 				lcCommand = lcCommand + " 'CTCL'  as IC_SRV_CLIENTGROUP,";
 				lcCommand = lcCommand + "  ctc_custcode as IC_SRV_CLIENT,";
 				lcCommand = lcCommand + "  fsrc_firmid as IC_SRV_FIRMID,";
@@ -167,7 +167,7 @@ namespace zalvolin
 				lcCommand = lcCommand + "       SRO_firstquotedate as IC_SRV_FROM_DATE, ";
 				lcCommand = lcCommand + "       SRO_lastquotedate  as IC_SRV_TO_DATE, ";
 				lcCommand = lcCommand + "       (Case WHEN CGR_BILLCATEGORY =1 THEN 'SUCCESS' ELSE 'OTHER_THAN_SUCCESS' END) as IC_SRV_CLIENT_CATEGORY ";
-				lcCommand = lcCommand + "  FROM Codetail   ";
+				lcCommand = lcCommand + "  FROM Codetail cross join feed_PRIDEREN ";
 				lcCommand = lcCommand + " left outer join usrlinkclient on ( ulc_fcclsno = ctc_fcclsno ) ";
 				lcCommand = lcCommand + " left outer join afssrv on ( afssrv.service_firmid = codetail.firmid ) ";
 				lcCommand = lcCommand + " left outer join firmcode on ( firmcode.firmid = codetail.afsfirmid ) ";
@@ -193,7 +193,7 @@ namespace zalvolin
 				lcCommand = lcCommand + " left outer join SSTTYPE on (SSTTYPE.SSTT_PRIMARYKEY=codetail.CTC_FCSSTT)";
 				// This derived table gives one row per fsrcode key. It holds the earliest LL_START
 				// and the latest LL_END, and it feeds the availability times above.
-				lcCommand = lcCommand + " left outer join ( SELECT min(timee) as feestarttime, max(timee) as feeendtime,ffsr_primarykey from (    SELECT min(LL_START) as timee, fsrcode.fsrc_primarykey as ffsr_primarykey    from CONSRPROGCHG    LEFT OUTER JOIN MOSTXREF ON (MOSTXREF.CON_PRIMARYKEY = CONSRPROGCHG.FCCON_PRIMARYKEY)    left outer join fsrcode on fsrcode.fsrc_primarykey=commost )    group by fsrc_primarykey Union All  SELECT max(LL_END)   as timee, fsrcode.fsrc_primarykey as ffsr_primarykey    from CONSRPROGCHG     LEFT OUTER JOIN MOSTXREF ON (MOSTXREF.CON_PRIMARYKEY=CONSRPROGCHG.FCCON_PRIMARYKEY)     left outer join fsrcode on fsrcode.fsrc_primarykey=commost     group by fsrc_primarykey   ) group by ffsr_primarykey)sf on (sf.ffsr_primarykey=codetail.CTC_FSRLNO )";
+				lcCommand = lcCommand + " left outer join ( SELECT min(timee) as feestarttime, max(timee) as feeendtime,ffsr_primarykey from (    SELECT min(LL_START) as timee, fsrcode.fsrc_primarykey as ffsr_primarykey    from CONSRPROGCHG    LEFT OUTER JOIN MOSTXREF ON (MOSTXREF.CON_PRIMARYKEY = CONSRPROGCHG.FCCON_PRIMARYKEY)    left outer join fsrcode on fsrcode.fsrc_primarykey=commost    group by fsrc_primarykey Union All  SELECT max(LL_END)   as timee, fsrcode.fsrc_primarykey as ffsr_primarykey    from CONSRPROGCHG     LEFT OUTER JOIN MOSTXREF ON (MOSTXREF.CON_PRIMARYKEY=CONSRPROGCHG.FCCON_PRIMARYKEY)     left outer join fsrcode on fsrcode.fsrc_primarykey=commost     group by fsrc_primarykey   ) group by ffsr_primarykey)sf on (sf.ffsr_primarykey=codetail.CTC_FSRLNO )";
 				// code Addedon 27/08/7016" to fetch the PTM Code and other information for OMNESIS code enrichment
 
 				lcCommand = lcCommand + " left outer join ptmcode on (ptmcode.ptmc_primarykey=codetail.ctc_fcptmno)";
@@ -201,7 +201,7 @@ namespace zalvolin
 				lcCommand = lcCommand + " left outer join ptmsrv on (ptmsrv.ORD_FCPTMNO=codetail.ctc_fcptmno)";
 				lcCommand = lcCommand + " left outer join srvtype srvt on (srvt.srvt_primarykey=ptmsrv.ord_fcsrvty)";
 				lcCommand = lcCommand + " WHERE  nvl(ctc_exbr_code,'*')<>'*BR*' and ctc_usercoded=0 and ctc_othclsno = 'CTC0000000000001'";
-				lcCommand = lcCommand + " and (cgr_internalstatus >= 410 and cgr_internalstatus <460 )--and billingCategory = 1";
+				lcCommand = lcCommand + " and (cgr_internalstatus >= 410 and cgr_internalstatus <460 )--and billingCategory = 1\n";
 
 
 				if (tnOnlymodified == 1)
@@ -230,12 +230,12 @@ namespace zalvolin
 					lcCommand = lcCommand + "--and (sro_lastquotedate >= CURR_PRIDEREN_EXT.LAST_QD_FS_CS or CGR_DATE  >= CURR_PRIDEREN_EXT.LAST_CD_FS_CS or  (CGR_BILLCATEGORY =2 and   CGR_DESPATCHDATE  >= CURR_PRIDEREN_EXT.LAST_CD_FS_CS))";
 					lcCommand = lcCommand + "--and   CURR_PRIDEREN_EXT.FCLASSNO='" + loLdcommon.gcFirmnumber + "' ";
 					lcCommand = lcCommand + "--and (xfiledate >= '" + tdStartdate.ToString("dd-MMM-yyyy") + "')";
-					lcCommand = lcCommand + " and xfiledate <= '" + tdEnddate.ToString("dd-MMM-yyyy") + "')";
+					lcCommand = lcCommand + " and xfiledate <= '" + tdEnddate.ToString("dd-MMM-yyyy") + "')\n";
 
 				}
 
 
-				lcCommand = lcCommand + " and firmid=afsfirmid and service_servicestatusid in (2) and codetail.usesrvdtl=0 and case when  ULC_ACTIVE  = 1 then   ulc_startdate else CGR_DATE  end <= '31-dec-2039'  and CGR_COMMEDDATE <= '31-dec-2039' ";
+				lcCommand = lcCommand + " and codetail.firmid=codetail.afsfirmid and service_servicestatusid in (2) and codetail.usesrvdtl=0 and case when  ULC_ACTIVE  = 1 then   ulc_startdate else CGR_DATE  end <= '31-dec-2039'  and CGR_COMMEDDATE <= '31-dec-2039' ";
 				lcCommand = lcCommand + " and sectype.sectype_omnesis=1 and upper(strtypes.strtype_code) in ('RETURN','RETURN_WITH_DISCOUNT')";
 				lcCommand = lcCommand + " and secsubtyp.secsubtyp_admissiontype not in ('IPO','PART-PAID')";
 				lcCommand = lcCommand + "  and conrates.con_primarykey is not null";
@@ -294,7 +294,7 @@ namespace zalvolin
 				lcCommand = lcCommand + " and xfiledate >= '01-jan-2004'";
 				lcCommand = lcCommand + " and upper(ctc_fuudid) in ('GLTYPEFIN','GLTYPEINTRW')";
 				lcCommand = lcCommand + " and nvl(fsrc_fmscode,'*')<>';'";
-				lcCommand = lcCommand + " and xfiledate <= sys_context('USERENV','BG_JOB_TS')";
+				lcCommand = lcCommand + " and xfiledate <= sysdate ";
 				// Added on 10/10/2016 to ignore exporting codes when the job is running.
 
 				lcCommand = lcCommand + lcTimefilter;
@@ -337,7 +337,7 @@ namespace zalvolin
 				lcCommand = lcCommand + " from sredet";
 
 				lcCommand = lcCommand + " LEFT OUTER JOIN SROHDR_EXTLNK ON (SROHDR_EXTLNK.fcsro_primarykey = sredet.fcsro_primarykey)";
-				lcCommand = lcCommand + " where nvl(sredet.sro_status,0) <> 999  and nvl(sredet.sro_ditemid,'*') <>'*BR*'";
+				lcCommand = lcCommand + " where nvl(sredet.sro_status,0) <> 999  and nvl(sredet.sro_ditemid,'*') <>'*BR*' group by afsfirmid";
 
 				loLdcommon.moDataadapter = new Oracle.ManagedDataAccess.Client.OracleDataAdapter(lcCommand, loLdcommon.gcConn);
 				int lnRowPublnStaring = loLdcommon.moDataadapter.Fill(loDatatablePublication);
@@ -393,7 +393,7 @@ namespace zalvolin
 							// line.
 							if ((Convert.ToString(loDatatable.Rows[ln]["IC_SRV_CLIENT"]).Trim() == "DOMESTIC") || (Convert.ToString(loDatatable.Rows[ln]["IC_SRV_CLIENT"]).Trim() == "INTRAWEEK"))
 							{
-								if ((loDatatableIPO.Select("rxffirc_fcclsno = '" + Convert.ToString(loDatatable.Rows[ln]["IC_SRV_SERVICE"]) + "'").Count() > 0))
+								if ((loDatatableIPO.Select("xffirc_fcclsno = '" + Convert.ToString(loDatatable.Rows[ln]["IC_SRV_SERVICE"]) + "'").Count() > 0))
 								{
 									loStreamwriter.WriteLine(Convert.ToString(loDatatable.Rows[ln]["IC_SRV_SERVICE"]).Trim() + "|" + Convert.ToString(loDatatable.Rows[ln]["IC_SRV_SERVICE"]).Trim() + "|" + Convert.ToString(loDatatable.Rows[ln]["IC_SRV_CLIENT"]).Trim() + "_CGE|" + Convert.ToString(loDatatable.Rows[ln]["IC_SRV_FIRMID"]).Trim() + "|" + lcStartDate + "|" + Convert.ToString(loDatatable.Rows[ln]["IC_SRV_END_DATE"]).Trim() + "|" + Convert.ToString(loDatatable.Rows[ln]["IC_SRV_SECTYPEUSED"]).Trim());
 								}
