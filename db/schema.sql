@@ -201,3 +201,43 @@ create table contsrrates (
     cfsr_fcfsrno    VARCHAR2(20),
     cfsr_fcsecsubty VARCHAR2(20)
 );
+
+-- InvclientParticipantcode
+create schema nci;
+create schema bond;
+create table nci.cimconnectinfo (
+    client_id        VARCHAR2(20),
+    mainuse_gubun    VARCHAR2(2),
+    agreement_status VARCHAR2(1),
+    create_date_time DATE
+);
+create table bond.sfbnclientparticipantcode (
+    client_id        VARCHAR2(7),
+    participant_code VARCHAR2(20),
+    primary_blm_code VARCHAR2(10)
+);
+create table nd8x010t (
+    idx                  NUMBER,
+    primary_blm_no       VARCHAR2(20),
+    valid_start_date     DATE,
+    valid_end_date       DATE,
+    exchange_mkt_code    VARCHAR2(10),
+    proddt_mkt_code      VARCHAR2(10),
+    new_primary_blm_code VARCHAR2(10),
+    old_primary_blm_code VARCHAR2(10),
+    main_use_acct_gubun  VARCHAR2(2),
+    disabled_po_yn       VARCHAR2(1),
+    oper_no              VARCHAR2(20)
+);
+create table bond.sfbnfirmbranch (
+    firm_number       VARCHAR2(10),
+    client_group_code NUMBER,
+    idx               NUMBER
+);
+create table bond.client (
+    primary_firm_number VARCHAR2(7),
+    account_status      NUMBER
+);
+create table bond.scfnautosweep (
+    client_id VARCHAR2(7)
+);

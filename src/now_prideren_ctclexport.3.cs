@@ -172,8 +172,8 @@ namespace zalvolin{
                 loSql += "	AND c.primary_blm_code = e.firm_number ";
                 loSql += "left outer join bond.client f	 ";
                 loSql += "on SUBSTR(a.client_id,1,7) =f.primary_firm_number ";
-                loSql += "left outer join bond.scfnautosweep e  ";
-                loSql += "on substr(a.client_id,1,7) = e.client_id ";
+                loSql += "left outer join bond.scfnautosweep g  ";
+                loSql += "on substr(a.client_id,1,7) = g.client_id ";
                 loSql += "where ";
                 loSql += " a.mainuse_gubun = '20' ";
                 loSql += " and a.agreement_status ='Y' ";
