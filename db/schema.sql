@@ -241,3 +241,93 @@ create table bond.client (
 create table bond.scfnautosweep (
     client_id VARCHAR2(7)
 );
+
+-- Invexchangeenabled
+-- The price logs; ACCESS is an Oracle reserved word, so that column is named in quotes.
+create table atgexpinvtranloginv (
+    systemkey     VARCHAR2(20),
+    branchnum     NUMBER,
+    detailnum     VARCHAR2(20),
+    custid        VARCHAR2(20),
+    pbar          VARCHAR2(20),
+    upc           VARCHAR2(20),
+    pbarbuy       NUMBER,
+    pbarsell      NUMBER,
+    pbarprc       NUMBER,
+    pbarsellp     NUMBER,
+    srtotal       NUMBER,
+    srtotalp      NUMBER,
+    "ACCESS"      VARCHAR2(10),
+    datejoined    DATE,
+    userjoined    VARCHAR2(20),
+    now           DATE
+);
+create table atginvtranloginv (
+    systemkey     VARCHAR2(20),
+    branchnum     NUMBER,
+    detailnum     VARCHAR2(20),
+    custid        VARCHAR2(20),
+    pbar          VARCHAR2(20),
+    upc           VARCHAR2(20),
+    pbarbuy       NUMBER,
+    pbarsell      NUMBER,
+    pbarprc       NUMBER,
+    pbarsellp     NUMBER,
+    srtotal       NUMBER,
+    srtotalp      NUMBER,
+    "ACCESS"      VARCHAR2(10),
+    datejoined    DATE,
+    userjoined    VARCHAR2(20)
+);
+create table atgnvtranloginv (
+    systemkey     VARCHAR2(20),
+    branchnum     NUMBER,
+    detailnum     VARCHAR2(20),
+    custid        VARCHAR2(20),
+    pbar          VARCHAR2(20),
+    upc           VARCHAR2(20),
+    pbarbuy       NUMBER,
+    pbarsell      NUMBER,
+    pbarprc       NUMBER,
+    pbarsellp     NUMBER,
+    srtotal       NUMBER,
+    srtotalp      NUMBER,
+    "ACCESS"      VARCHAR2(10),
+    datejoined    DATE,
+    userjoined    VARCHAR2(20)
+);
+create table aepinvtranlog (
+    systemkey     VARCHAR2(20),
+    branchnum     NUMBER,
+    detailnum     VARCHAR2(20),
+    custid        VARCHAR2(20),
+    pbar          VARCHAR2(20),
+    upc           VARCHAR2(20),
+    pbarbuy       NUMBER,
+    pbarsell      NUMBER,
+    pbarprc       NUMBER,
+    pbarsellp     NUMBER,
+    srtotal       NUMBER,
+    srtotalp      NUMBER,
+    "ACCESS"      VARCHAR2(10),
+    datejoined    DATE,
+    userjoined    VARCHAR2(20),
+    now           DATE,
+    onetimerecord NUMBER
+);
+create table pbcont1 (
+    pbar      VARCHAR2(20),
+    custid    VARCHAR2(20),
+    obuycost  NUMBER,
+    osellcost NUMBER,
+    objprice  NUMBER,
+    osrtotal  NUMBER,
+    osrtotalp NUMBER,
+    srtotal   NUMBER,
+    srtotalp  NUMBER,
+    dateexp   NUMBER
+);
+-- The product database's own function, named by the job's SQL; its body is not in this repository.
+-- Written here for PostgreSQL, as a stand-in that gives the branch number back as the firm number.
+create function fgetfirmnum(tnBranchnum NUMBER) returns VARCHAR2 language sql stable
+    as $$ select tnBranchnum::VARCHAR2 $$;

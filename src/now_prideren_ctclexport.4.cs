@@ -105,8 +105,8 @@ namespace zalvolin
                 // cTimefilter empty and adds no time condition.
                 if (tnTimeselection == 1)
                 {
-                    cTimefilter = cTimefilter + " and NOW >= '" + tdStartdate.ToString("yyyy-MM-dd hh:mm:ss") + "' ";
-                    cTimefilter = cTimefilter + " and NOW <= '" + tdEnddate.ToString("yyyy-MM-dd hh:mm:ss") + "' ";
+                    cTimefilter = cTimefilter + " and NOW >= '" + tdStartdate.ToString("yyyy-MM-dd HH:mm:ss") + "' ";
+                    cTimefilter = cTimefilter + " and NOW <= '" + tdEnddate.ToString("yyyy-MM-dd HH:mm:ss") + "' ";
                 }
                 cFileName = string.Empty;
                 // The prefix tells the two file kinds apart. The user id and a timestamp to the
@@ -162,7 +162,7 @@ namespace zalvolin
                 insertsql += "         ,To_Char(nvl(b.srtotalp,0)) as s_specialpricep ";
                 insertsql += "         ,ltrim(to_char(nvl(a.srtotalp,0),'99999999.99')) as a_finalprice ";
                 insertsql += "         ,To_Char(nvl(a.srtotalp,0)) as s_finalprice ";
-                insertsql += "         ,pbar  as a_pbar ";
+                insertsql += "         ,a.pbar  as a_pbar ";
                 insertsql += "         ,upc from atgexpinvtranloginv a ";
                 // The left join keeps inventory rows that have no pbcont1 row for the same pbar
                 // and custid; their b columns come back null.
@@ -170,7 +170,7 @@ namespace zalvolin
                 insertsql += "         on b.pbar = a.pbar ";
                 insertsql += "         and b.custid = a.custid ";
                 
-                insertsql += "         where a.access = 'Open' ";
+                insertsql += "         where a.\"ACCESS\" = 'Open' ";
                 // Modified-only mode adds a change test against pbcont1 and unions three more log
                 // tables. The <> tests are never true when b is null, so rows without a pbcont1
                 // match drop out in this mode. UNION also removes duplicate rows across the four
@@ -196,8 +196,8 @@ namespace zalvolin
                         // leaves it unchanged.
                         insertsql = insertsql + " and a.branchnum in" + tcFirmfilter.Replace("'", @"") + @"";
                     }
-                    insertsql = insertsql + "  and a.datejoined >= '" + tdStartdate.ToString("yyyy-MM-dd hh:mm:ss") + @"'";
-                    insertsql = insertsql + "  and a.datejoined <= '" + tdEnddate.ToString("yyyy-MM-dd hh:mm:ss") + @"'";
+                    insertsql = insertsql + "  and a.datejoined >= '" + tdStartdate.ToString("yyyy-MM-dd HH:mm:ss") + @"'";
+                    insertsql = insertsql + "  and a.datejoined <= '" + tdEnddate.ToString("yyyy-MM-dd HH:mm:ss") + @"'";
                     // Rows entered under these two user ids are excluded from every branch of the
                     // union.
                     insertsql += "         and trim(a.userjoined) not in('PRIDEREN','ZALVOLIN')";
@@ -228,12 +228,12 @@ namespace zalvolin
                     insertsql += "                ,To_Char(nvl(b.srtotalp,0)) as s_specialpricep ";
                     insertsql += "                ,ltrim(to_char(nvl(a.srtotalp,0),'99999999.99')) as a_finalprice ";
                     insertsql += "                ,To_Char(nvl(a.srtotalp,0)) as s_finalprice ";
-                    insertsql += "                ,pbar  as a_pbar ";
+                    insertsql += "                ,a.pbar  as a_pbar ";
                     insertsql += "                ,upc from atginvtranloginv a ";
                     insertsql += "                 left join pbcont1 b ";
                     insertsql += "                 on b.pbar = a.pbar ";
                     insertsql += "                 and b.custid = a.custid ";
-                    insertsql += "                 where a.access = 'Open' ";
+                    insertsql += "                 where a.\"ACCESS\" = 'Open' ";
                     insertsql += "                 and (";
                     insertsql += "                   (a.pbarbuy <> b.obuycost)  or";
                     insertsql += "                   (a.pbarsell <> b.osellcost) or";
@@ -250,8 +250,8 @@ namespace zalvolin
                     {
                         insertsql = insertsql + @" and a.branchnum in" + tcFirmfilter.Replace("'", @"") + @"";
                     }
-                    insertsql = insertsql + "    and a.datejoined >= '" + tdStartdate.ToString("yyyy-MM-dd hh:mm:ss") + @"'";
-                    insertsql = insertsql + "    and a.datejoined <= '" + tdEnddate.ToString("yyyy-MM-dd hh:mm:ss") + @"'";
+                    insertsql = insertsql + "    and a.datejoined >= '" + tdStartdate.ToString("yyyy-MM-dd HH:mm:ss") + @"'";
+                    insertsql = insertsql + "    and a.datejoined <= '" + tdEnddate.ToString("yyyy-MM-dd HH:mm:ss") + @"'";
                     insertsql += "         and trim(a.userjoined) not in('PRIDEREN','ZALVOLIN')";
                     insertsql += "         union";
                     insertsql += "         select a.systemkey ";
@@ -280,13 +280,13 @@ namespace zalvolin
                     insertsql += "                ,To_Char(nvl(b.srtotalp,0)) as s_specialpricep ";
                     insertsql += "                ,ltrim(to_char(nvl(a.srtotalp,0),'99999999.99')) as a_finalprice ";
                     insertsql += "                ,To_Char(nvl(a.srtotalp,0)) as s_finalprice ";
-                    insertsql += "                ,pbar  as a_pbar ";
+                    insertsql += "                ,a.pbar  as a_pbar ";
                     insertsql += "                ,upc from atgnvtranloginv a ";
                     insertsql += "                 left join pbcont1 b ";
                     insertsql += "                 on b.pbar = a.pbar ";
                     insertsql += "                 and b.custid = a.custid ";
                     
-                    insertsql += "         where a.access = 'Open' ";
+                    insertsql += "         where a.\"ACCESS\" = 'Open' ";
                     insertsql += "         and (";
                     insertsql += "              (a.pbarbuy <> b.obuycost)  or";
                     insertsql += "              (a.pbarsell <> b.osellcost) or";
@@ -302,8 +302,8 @@ namespace zalvolin
                     {
                         insertsql = insertsql + @" and a.branchnum in" + tcFirmfilter.Replace("'", @"") + @"";
                     }
-                    insertsql = insertsql + "  and a.datejoined >= '" + tdStartdate.ToString("yyyy-MM-dd hh:mm:ss") + @"'";
-                    insertsql = insertsql + "  and a.datejoined <= '" + tdEnddate.ToString("yyyy-MM-dd hh:mm:ss") + @"'";
+                    insertsql = insertsql + "  and a.datejoined >= '" + tdStartdate.ToString("yyyy-MM-dd HH:mm:ss") + @"'";
+                    insertsql = insertsql + "  and a.datejoined <= '" + tdEnddate.ToString("yyyy-MM-dd HH:mm:ss") + @"'";
                     insertsql += "         and trim(a.userjoined) not in('PRIDEREN','ZALVOLIN')";
                     insertsql += "         union";
                     insertsql += "         select a.systemkey ";
@@ -332,13 +332,13 @@ namespace zalvolin
                     insertsql += "                 ,To_Char(nvl(b.srtotalp,0)) as s_specialpricep ";
                     insertsql += "                 ,ltrim(to_char(nvl(a.srtotalp,0),'99999999.99')) as a_finalprice ";
                     insertsql += "                 ,To_Char(nvl(a.srtotalp,0)) as s_finalprice  ";
-                    insertsql += "                 ,pbar  as a_pbar ";
+                    insertsql += "                 ,a.pbar  as a_pbar ";
                     insertsql += "                 ,upc from aepinvtranlog a ";
                     insertsql += "                 left join pbcont1 b ";
                     insertsql += "                 on b.pbar = a.pbar ";
                     insertsql += "                 and b.custid = a.custid ";
 
-                    insertsql += "         where a.access = 'Open' ";
+                    insertsql += "         where a.\"ACCESS\" = 'Open' ";
                     insertsql += "         and (";
                     insertsql += "              (a.pbarbuy <> b.obuycost)  or";
                     insertsql += "              (a.pbarsell <> b.osellcost) or";
@@ -355,8 +355,8 @@ namespace zalvolin
                     {
                         insertsql = insertsql + @" and a.branchnum in" + tcFirmfilter.Replace("'", @"") + @"";
                     }
-                    insertsql = insertsql + "  and a.datejoined >= '" + tdStartdate.ToString("yyyy-MM-dd hh:mm:ss") + @"'";
-                    insertsql = insertsql + "  and a.datejoined <= '" + tdEnddate.ToString("yyyy-MM-dd hh:mm:ss") + @"'";
+                    insertsql = insertsql + "  and a.datejoined >= '" + tdStartdate.ToString("yyyy-MM-dd HH:mm:ss") + @"'";
+                    insertsql = insertsql + "  and a.datejoined <= '" + tdEnddate.ToString("yyyy-MM-dd HH:mm:ss") + @"'";
                     insertsql += "         and trim(a.userjoined) not in('PRIDEREN','ZALVOLIN')";
                 }
                 // These conditions are appended after the last select, so in modified-only mode
@@ -405,9 +405,9 @@ namespace zalvolin
                 }
                 else
                 {
-                    sw.WriteLine(@"DetailNum|Custid|A_pbarbuy|S_buycost|A_pbarsell|S_sellcost|A_pbarprc|S_buyprice|
-                                   A_sellprice|S_sellprice|A_sellprc2|S_sellprc2|A_specialprice|S_specialprice|A_specialpricep|S_specialpricep|
-                                   A_finalprice|S_finalprice|A_pbar|Upc");
+                    sw.WriteLine(@"DetailNum|Custid|A_pbarbuy|S_buycost|A_pbarsell|S_sellcost|A_pbarprc|S_buyprice|" +
+                                   @"A_sellprice|S_sellprice|A_sellprc2|S_sellprc2|A_specialprice|S_specialprice|A_specialpricep|S_specialpricep|" +
+                                   @"A_finalprice|S_finalprice|A_pbar|Upc");
                 }
                 lnTotalrecs = dtData.Rows.Count;
                 lnPrintedrecs = 0;
