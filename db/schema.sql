@@ -331,3 +331,88 @@ create table pbcont1 (
 -- Written here for PostgreSQL, as a stand-in that gives the branch number back as the firm number.
 create function fgetfirmnum(tnBranchnum NUMBER) returns VARCHAR2 language sql stable
     as $$ select tnBranchnum::VARCHAR2 $$;
+
+-- InvautoSqroffenabled
+create table login_m (
+    now_userid       VARCHAR2(20),
+    firmid           NUMBER,
+    settlorid        VARCHAR2(20),
+    original_firmid  NUMBER,
+    mtftransid       VARCHAR2(20),
+    interbranch_code VARCHAR2(20),
+    our_ref_no       VARCHAR2(20),
+    buysell          VARCHAR2(1),
+    status           VARCHAR2(2),
+    exchange_code    VARCHAR2(10),
+    modified_date    DATE
+);
+create table phy_order_upload (
+    order_clientcode         VARCHAR2(20),
+    firmid                   NUMBER,
+    order_nopadd             VARCHAR2(20),
+    order_date               DATE,
+    order_settno             VARCHAR2(20),
+    order_insttype           VARCHAR2(10),
+    order_qnty               NUMBER,
+    remaining_qnty           NUMBER,
+    order_delv_type          VARCHAR2(10),
+    order_bsflag             VARCHAR2(1),
+    transfer_status          VARCHAR2(2),
+    upload_insttype          VARCHAR2(10),
+    upload_delv_exchangecode VARCHAR2(10),
+    upload_delv_scripcode    VARCHAR2(20),
+    modified_date            DATE
+);
+create table instrument_type_master (
+    instrument_type_code  VARCHAR2(10),
+    settlement_type_value VARCHAR2(10),
+    now_userid            VARCHAR2(20),
+    firmid                NUMBER,
+    modified_date         DATE
+);
+create table order_book (
+    order_no         VARCHAR2(20),
+    order_k          VARCHAR2(20),
+    order_date       DATE,
+    order_settor     VARCHAR2(20),
+    order_clientcode VARCHAR2(20),
+    order_status     VARCHAR2(2),
+    client_orderid   VARCHAR2(20),
+    nate_sent        DATE,
+    current_mkt_rate VARCHAR2(20),
+    firmid           NUMBER,
+    modified_date    DATE
+);
+create table order_master (
+    exchange_code         VARCHAR2(10),
+    exchange_code_value   VARCHAR2(10),
+    upload_exchange_code  VARCHAR2(10),
+    now_userid            VARCHAR2(20),
+    firmid                NUMBER,
+    modified_date         DATE
+);
+create table stk_allocation (
+    order_no      VARCHAR2(20),
+    now_userid    VARCHAR2(20),
+    firmid        NUMBER,
+    modified_date DATE
+);
+create table order_upload (
+    order_clientcode VARCHAR2(20),
+    firmid           NUMBER,
+    modified_date    DATE
+);
+create table amlt_rsm_trns (
+    amlt_userid   VARCHAR2(20),
+    firmid        NUMBER,
+    modified_date DATE
+);
+create table account_m (
+    cln_no        VARCHAR2(20),
+    firmid        NUMBER,
+    modified_date DATE
+);
+-- The product database's own function, named by the job's SQL; its body is not in this repository.
+-- Written here for PostgreSQL, as a stand-in that gives the user id back for either kind of value.
+create function getbillonaffectedacc(tcKind VARCHAR2, tcUserid VARCHAR2) returns VARCHAR2 language sql stable
+    as $$ select tcUserid $$;

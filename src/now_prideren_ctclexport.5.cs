@@ -95,8 +95,8 @@ namespace zalvolin
                 // 00:00.
                 if (tnTimeselection == 1)
                 {
-                    lcFilter = " AND  NATE_SENT  >= TO_DATE('" + tdStartdate.ToString("dd-MMM-yyyy") + "','dd-MMM-yyyy') ";
-                    lcFilter = lcFilter + " AND NATE_SENT  <= TO_DATE('" + tdEnddate.ToString("dd-MMM-yyyy") + "','dd-MMM-yyyy') ";
+                    lcFilter = " AND  NATE_SENT  >= TO_DATE('" + tdStartdate.ToString("dd-MMM-yyyy") + "','dd-MON-yyyy') ";
+                    lcFilter = lcFilter + " AND NATE_SENT  <= TO_DATE('" + tdEnddate.ToString("dd-MMM-yyyy") + "','dd-MON-yyyy') ";
                 }
 
                 OracleCommand loCommand = new OracleCommand();
@@ -127,7 +127,7 @@ namespace zalvolin
                 lcScript += " FROM (   SELECT ";
                 lcScript += " LM.MODIFIED_DATE, GETBILLONAFFECTEDACC('AccountCode', LM.NOW_USERID) as PartyCode,  ";
                 lcScript += " GETBILLONAFFECTEDACC('AccountName', LM.NOW_USERID) as PARTY_NAME,  ";
-                lcScript += " LM.ORIGINAL_FIRMID,LM.MTFTRANSID,IM.CLIENT_ORDERID,PO.ORDER_SETTNO, ";
+                lcScript += " LM.ORIGINAL_FIRMID,LM.MTFTRANSID,OB.CLIENT_ORDERID,PO.ORDER_SETTNO, ";
                 lcScript += " PO.ORDER_INSTTYPE, PO.ORDER_QNTY-PO.REMAINING_QNTY as TradeQty, PO.ORDER_DELV_TYPE, ";
                 lcScript += " LM.NOW_USERID, LM.INTERBRANCH_CODE,LM.OUR_REF_NO,'S'||LM.BUYSELL|| '!SQROFF' as Mkt, ";
                 // Adding 1 to an Oracle DATE moves it forward one day, so the order date and time
@@ -158,8 +158,8 @@ namespace zalvolin
                     {
                         lcScript += " WHERE LM.FIRMID IN " + lcFirmIn + "";
                     }
-                    lcScript += " AND LM.MODIFIED_DATE>= TO_DATE('" + tdStartdate.ToString("dd-MMM-yyyy") + "','dd-MMM-yyyy') ";
-                    lcScript += " AND LM.MODIFIED_DATE<= TO_DATE('" + tdEnddate.ToString("dd-MMM-yyyy") + "','dd-MMM-yyyy') ";
+                    lcScript += " AND LM.MODIFIED_DATE>= TO_DATE('" + tdStartdate.ToString("dd-MMM-yyyy") + "','dd-MON-yyyy') ";
+                    lcScript += " AND LM.MODIFIED_DATE<= TO_DATE('" + tdEnddate.ToString("dd-MMM-yyyy") + "','dd-MON-yyyy') ";
                     lcScript += " UNION ALL ";
                     lcScript += " SELECT PO.ORDER_CLIENTCODE ";
                     lcScript += " FROM PHY_ORDER_UPLOAD PO ";
@@ -171,8 +171,8 @@ namespace zalvolin
                     {
                         lcScript += " WHERE PO.FIRMID IN " + lcFirmIn + "";
                     }
-                    lcScript += " AND PO.MODIFIED_DATE>= TO_DATE('" + tdStartdate.ToString("dd-MMM-yyyy") + "','dd-MMM-yyyy') ";
-                    lcScript += " AND PO.MODIFIED_DATE<= TO_DATE('" + tdEnddate.ToString("dd-MMM-yyyy") + "','dd-MMM-yyyy') ";
+                    lcScript += " AND PO.MODIFIED_DATE>= TO_DATE('" + tdStartdate.ToString("dd-MMM-yyyy") + "','dd-MON-yyyy') ";
+                    lcScript += " AND PO.MODIFIED_DATE<= TO_DATE('" + tdEnddate.ToString("dd-MMM-yyyy") + "','dd-MON-yyyy') ";
                     lcScript += " UNION ALL ";
                     lcScript += " SELECT OB.ORDER_CLIENTCODE ";
                     lcScript += " FROM ORDER_BOOK OB ";
@@ -184,8 +184,8 @@ namespace zalvolin
                     {
                         lcScript += " WHERE OB.FIRMID IN " + lcFirmIn + "";
                     }
-                    lcScript += " AND OB.MODIFIED_DATE>= TO_DATE('" + tdStartdate.ToString("dd-MMM-yyyy") + "','dd-MMM-yyyy') ";
-                    lcScript += " AND OB.MODIFIED_DATE<= TO_DATE('" + tdEnddate.ToString("dd-MMM-yyyy") + "','dd-MMM-yyyy') ";
+                    lcScript += " AND OB.MODIFIED_DATE>= TO_DATE('" + tdStartdate.ToString("dd-MMM-yyyy") + "','dd-MON-yyyy') ";
+                    lcScript += " AND OB.MODIFIED_DATE<= TO_DATE('" + tdEnddate.ToString("dd-MMM-yyyy") + "','dd-MON-yyyy') ";
                     lcScript += " UNION ALL ";
                     lcScript += " SELECT OM.NOW_USERID ";
                     lcScript += " FROM ORDER_MASTER OM ";
@@ -197,8 +197,8 @@ namespace zalvolin
                     {
                         lcScript += " WHERE OM.FIRMID IN " + lcFirmIn + "";
                     }
-                    lcScript += " AND OM.MODIFIED_DATE>= TO_DATE('" + tdStartdate.ToString("dd-MMM-yyyy") + "','dd-MMM-yyyy') ";
-                    lcScript += " AND OM.MODIFIED_DATE<= TO_DATE('" + tdEnddate.ToString("dd-MMM-yyyy") + "','dd-MMM-yyyy') ";
+                    lcScript += " AND OM.MODIFIED_DATE>= TO_DATE('" + tdStartdate.ToString("dd-MMM-yyyy") + "','dd-MON-yyyy') ";
+                    lcScript += " AND OM.MODIFIED_DATE<= TO_DATE('" + tdEnddate.ToString("dd-MMM-yyyy") + "','dd-MON-yyyy') ";
                     lcScript += " UNION ALL ";
                     lcScript += " SELECT SA.NOW_USERID ";
                     lcScript += " FROM STK_ALLOCATION SA ";
@@ -210,8 +210,8 @@ namespace zalvolin
                     {
                         lcScript += " WHERE SA.FIRMID IN " + lcFirmIn + "";
                     }
-                    lcScript += " AND SA.MODIFIED_DATE>= TO_DATE('" + tdStartdate.ToString("dd-MMM-yyyy") + "','dd-MMM-yyyy') ";
-                    lcScript += " AND SA.MODIFIED_DATE<= TO_DATE('" + tdEnddate.ToString("dd-MMM-yyyy") + "','dd-MMM-yyyy') ";
+                    lcScript += " AND SA.MODIFIED_DATE>= TO_DATE('" + tdStartdate.ToString("dd-MMM-yyyy") + "','dd-MON-yyyy') ";
+                    lcScript += " AND SA.MODIFIED_DATE<= TO_DATE('" + tdEnddate.ToString("dd-MMM-yyyy") + "','dd-MON-yyyy') ";
                     lcScript += " UNION ALL ";
                     lcScript += " SELECT SM.NOW_USERID ";
                     lcScript += " FROM INSTRUMENT_TYPE_MASTER SM ";
@@ -223,8 +223,8 @@ namespace zalvolin
                     {
                         lcScript += " WHERE SM.FIRMID IN " + lcFirmIn + "";
                     }
-                    lcScript += " AND SM.MODIFIED_DATE>= TO_DATE('" + tdStartdate.ToString("dd-MMM-yyyy") + "','dd-MMM-yyyy') ";
-                    lcScript += " AND SM.MODIFIED_DATE<= TO_DATE('" + tdEnddate.ToString("dd-MMM-yyyy") + "','dd-MMM-yyyy') ";
+                    lcScript += " AND SM.MODIFIED_DATE>= TO_DATE('" + tdStartdate.ToString("dd-MMM-yyyy") + "','dd-MON-yyyy') ";
+                    lcScript += " AND SM.MODIFIED_DATE<= TO_DATE('" + tdEnddate.ToString("dd-MMM-yyyy") + "','dd-MON-yyyy') ";
                     lcScript += " UNION ALL ";
                     lcScript += " SELECT OU.ORDER_CLIENTCODE ";
                     lcScript += " FROM ORDER_UPLOAD OU ";
@@ -236,8 +236,8 @@ namespace zalvolin
                     {
                         lcScript += " WHERE OU.FIRMID IN " + lcFirmIn + "";
                     }
-                    lcScript += " AND OU.MODIFIED_DATE>= TO_DATE('" + tdStartdate.ToString("dd-MMM-yyyy") + "','dd-MMM-yyyy') ";
-                    lcScript += " AND OU.MODIFIED_DATE<= TO_DATE('" + tdEnddate.ToString("dd-MMM-yyyy") + "','dd-MMM-yyyy') ";
+                    lcScript += " AND OU.MODIFIED_DATE>= TO_DATE('" + tdStartdate.ToString("dd-MMM-yyyy") + "','dd-MON-yyyy') ";
+                    lcScript += " AND OU.MODIFIED_DATE<= TO_DATE('" + tdEnddate.ToString("dd-MMM-yyyy") + "','dd-MON-yyyy') ";
                     lcScript += " UNION ALL ";
                     lcScript += " SELECT RT.AMLT_USERID ";
                     lcScript += " FROM AMLT_RSM_TRNS RT ";
@@ -249,8 +249,8 @@ namespace zalvolin
                     {
                         lcScript += " WHERE RT.FIRMID IN " + lcFirmIn + "";
                     }
-                    lcScript += " AND RT.MODIFIED_DATE>= TO_DATE('" + tdStartdate.ToString("dd-MMM-yyyy") + "','dd-MMM-yyyy') ";
-                    lcScript += " AND RT.MODIFIED_DATE<= TO_DATE('" + tdEnddate.ToString("dd-MMM-yyyy") + "','dd-MMM-yyyy') ";
+                    lcScript += " AND RT.MODIFIED_DATE>= TO_DATE('" + tdStartdate.ToString("dd-MMM-yyyy") + "','dd-MON-yyyy') ";
+                    lcScript += " AND RT.MODIFIED_DATE<= TO_DATE('" + tdEnddate.ToString("dd-MMM-yyyy") + "','dd-MON-yyyy') ";
                     lcScript += " UNION ALL ";
                     lcScript += " SELECT AM.CLN_NO ";
                     lcScript += " FROM ACCOUNT_M AM ";
@@ -262,8 +262,8 @@ namespace zalvolin
                     {
                         lcScript += " WHERE AM.FIRMID IN " + lcFirmIn + "";
                     }
-                    lcScript += " AND AM.MODIFIED_DATE>= TO_DATE('" + tdStartdate.ToString("dd-MMM-yyyy") + "','dd-MMM-yyyy') ";
-                    lcScript += " AND AM.MODIFIED_DATE<= TO_DATE('" + tdEnddate.ToString("dd-MMM-yyyy") + "','dd-MMM-yyyy') ";
+                    lcScript += " AND AM.MODIFIED_DATE>= TO_DATE('" + tdStartdate.ToString("dd-MMM-yyyy") + "','dd-MON-yyyy') ";
+                    lcScript += " AND AM.MODIFIED_DATE<= TO_DATE('" + tdEnddate.ToString("dd-MMM-yyyy") + "','dd-MON-yyyy') ";
                     lcScript += " ) ";
                 }
 
