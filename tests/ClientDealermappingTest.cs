@@ -52,11 +52,7 @@ namespace zalvolin.tests
             Assert.Equal("Total rows 2", loLdcommon.gcErrormessage);
             Assert.Null(loLdcommon.gcConn);
 
-            DataRow loStat = Statistics(lcFile + "$V1");
-            Assert.Equal("Dealer/CLIENTDEALER STANDARD TABLE CHANGE -NO HEADER", loStat["filetype"]);
-            Assert.Equal(2m, loStat["totalrecords"]);
-            Assert.Equal(2m, loStat["exportedrows"]);
-            Assert.Equal((decimal)new FileInfo(lcFile).Length, loStat["filesize"]);
+            AssertStatistics(lcFile + "$V1", "Dealer/CLIENTDEALER STANDARD TABLE CHANGE -NO HEADER", 2, 2, lcFile);
         }
 
         [Fact]

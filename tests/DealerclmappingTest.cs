@@ -40,11 +40,7 @@ namespace zalvolin.tests
             Assert.Equal("Total  : 2", loLdcommon.gcErrormessage);
             Assert.Null(loLdcommon.gcConn);
 
-            DataRow loStat = Statistics(lcFile + ",V1");
-            Assert.Equal("Prideren: Dealer Clearing Mapping", loStat["filetype"]);
-            Assert.Equal(2m, loStat["totalrecords"]);
-            Assert.Equal(2m, loStat["exportedrows"]);
-            Assert.Equal((decimal)new FileInfo(lcFile).Length, loStat["filesize"]);
+            AssertStatistics(lcFile + ",V1", "Prideren: Dealer Clearing Mapping", 2, 2, lcFile);
         }
 
         [Fact]

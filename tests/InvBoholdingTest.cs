@@ -47,11 +47,7 @@ namespace zalvolin.tests
             Assert.Equal("Number of rows uploaded - 1", loLdcommon.gcErrormessage);
             Assert.Null(loLdcommon.gcConn);
 
-            DataRow loStat = Statistics(lcFile + "¬V1");
-            Assert.Equal("DAILYCRCINV", loStat["filetype"]);
-            Assert.Equal(1m, loStat["totalrecords"]);
-            Assert.Equal(1m, loStat["exportedrows"]);
-            Assert.Equal((decimal)new FileInfo(lcFile).Length, loStat["filesize"]);
+            AssertStatistics(lcFile + "¬V1", "DAILYCRCINV", 1, 1, lcFile);
         }
 
         [Fact]

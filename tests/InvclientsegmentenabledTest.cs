@@ -62,11 +62,7 @@ namespace zalvolin.tests
             Assert.Equal("Record Count :- 1", loLdcommon.gcErrormessage);
             Assert.Null(loLdcommon.gcConn);
 
-            DataRow loStat = Statistics(lcFile + "V1");
-            Assert.Equal("Prideren_CODE_CTCL", loStat["filetype"]);
-            Assert.Equal(1m, loStat["totalrecords"]);
-            Assert.Equal(1m, loStat["exportedrows"]);
-            Assert.Equal((decimal)new FileInfo(lcFile).Length, loStat["filesize"]);
+            AssertStatistics(lcFile + "V1", "Prideren_CODE_CTCL", 1, 1, lcFile);
         }
 
         [Fact]

@@ -56,11 +56,7 @@ namespace zalvolin.tests
             Assert.Equal("Export file created SUCCESSFULLY 1", loLdcommon.gcErrormessage);
             Assert.Null(loLdcommon.gcConn);
 
-            DataRow loStat = Statistics(lcFile + "|V1");
-            Assert.Equal("Client File Export", loStat["filetype"]);
-            Assert.Equal(1m, loStat["totalrecords"]);
-            Assert.Equal(1m, loStat["exportedrows"]);
-            Assert.Equal((decimal)new FileInfo(lcFile).Length, loStat["filesize"]);
+            AssertStatistics(lcFile + "|V1", "Client File Export", 1, 1, lcFile);
         }
 
         [Fact]

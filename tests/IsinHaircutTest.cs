@@ -41,11 +41,7 @@ namespace zalvolin.tests
             Assert.Equal("Number of rows extraction: 2", loLdcommon.gcErrormessage);
             Assert.Null(loLdcommon.gcConn);
 
-            DataRow loStat = Statistics(lcFile + "|V1");
-            Assert.Equal("ctcl_haircut", loStat["filetype"]);
-            Assert.Equal(2m, loStat["totalrecords"]);
-            Assert.Equal(2m, loStat["exportedrows"]);
-            Assert.Equal((decimal)new FileInfo(lcFile).Length, loStat["filesize"]);
+            AssertStatistics(lcFile + "|V1", "ctcl_haircut", 2, 2, lcFile);
         }
 
         [Fact]

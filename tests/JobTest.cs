@@ -70,6 +70,16 @@ namespace zalvolin.tests
             }
         }
 
+        /// <summary>Asserts the statistics row of an exported file: its type, row counts and size.</summary>
+        protected static void AssertStatistics(string tcFilename, string tcFiletype, decimal tnTotalrecords, decimal tnExportedrows, string tcFile)
+        {
+            DataRow loStat = Statistics(tcFilename);
+            Assert.Equal(tcFiletype, loStat["filetype"]);
+            Assert.Equal(tnTotalrecords, loStat["totalrecords"]);
+            Assert.Equal(tnExportedrows, loStat["exportedrows"]);
+            Assert.Equal((decimal)new FileInfo(tcFile).Length, loStat["filesize"]);
+        }
+
         protected static string[] Lines(string tcFile) => File.ReadAllLines(tcFile);
 
         public void Dispose()

@@ -46,11 +46,7 @@ namespace zalvolin.tests
             Assert.Equal("No. of records exported: 3", loLdcommon.gcErrormessage);
             Assert.Null(loLdcommon.gcConn);
 
-            DataRow loStat = Statistics(lcFile);
-            Assert.Equal("CLEXCH", loStat["filetype"]);
-            Assert.Equal(3m, loStat["totalrecords"]);
-            Assert.Equal(3m, loStat["exportedrows"]);
-            Assert.Equal((decimal)new FileInfo(lcFile).Length, loStat["filesize"]);
+            AssertStatistics(lcFile, "CLEXCH", 3, 3, lcFile);
         }
 
         [Fact]

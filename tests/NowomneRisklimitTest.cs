@@ -67,11 +67,7 @@ namespace zalvolin.tests
             Assert.Equal(File, loExport.Rows[4]["FILE_NAME"]);
             Assert.Equal(new[] { "C1", "C2", "C3", "C4" }, loExport.Rows.Cast<DataRow>().Take(4).Select(r => (string)r["clientname"]).OrderBy(c => c));
 
-            DataRow loStat = Statistics(File);
-            Assert.Equal("Y", loStat["filetype"]);
-            Assert.Equal(3m, loStat["totalrecords"]);
-            Assert.Equal(3m, loStat["exportedrows"]);
-            Assert.Equal((decimal)new FileInfo(File).Length, loStat["filesize"]);
+            AssertStatistics(File, "Y", 3, 3, File);
         }
 
         [Fact]

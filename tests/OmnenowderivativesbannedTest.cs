@@ -74,11 +74,7 @@ namespace zalvolin.tests
 
             foreach (var (lcFile, lcType) in new[] { (lcBanned, "NmDerivBan"), (lcUnbanned, "NmDrUnBN") })
             {
-                DataRow loStat = Statistics(lcFile);
-                Assert.Equal(lcType, loStat["filetype"]);
-                Assert.Equal(3m, loStat["totalrecords"]);
-                Assert.Equal(2m, loStat["exportedrows"]);
-                Assert.Equal((decimal)new FileInfo(lcFile).Length, loStat["filesize"]);
+                AssertStatistics(lcFile, lcType, 3, 2, lcFile);
             }
         }
 

@@ -43,11 +43,7 @@ namespace zalvolin.tests
             Assert.Equal(" Number of rows =2", loLdcommon.gcErrormessage);
             Assert.Null(loLdcommon.gcConn);
 
-            DataRow loStat = Statistics(lcFile + "_V1");
-            Assert.Equal("finalPrideren", loStat["filetype"]);
-            Assert.Equal(2m, loStat["totalrecords"]);
-            Assert.Equal(2m, loStat["exportedrows"]);
-            Assert.Equal((decimal)new FileInfo(lcFile).Length, loStat["filesize"]);
+            AssertStatistics(lcFile + "_V1", "finalPrideren", 2, 2, lcFile);
         }
 
         [Fact]

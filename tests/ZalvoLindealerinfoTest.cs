@@ -51,11 +51,7 @@ namespace zalvolin.tests
             Assert.Equal("Dealer count: 2", loLdcommon.gcErrormessage);
             Assert.Null(loLdcommon.gcConn);
 
-            DataRow loStat = Statistics(lcFile);
-            Assert.Equal("netprideren", loStat["filetype"]);
-            Assert.Equal(2m, loStat["totalrecords"]);
-            Assert.Equal(2m, loStat["exportedrows"]);
-            Assert.Equal((decimal)new FileInfo(lcFile).Length, loStat["filesize"]);
+            AssertStatistics(lcFile, "netprideren", 2, 2, lcFile);
         }
 
         [Fact]

@@ -47,11 +47,7 @@ namespace zalvolin.tests
             Assert.Equal("정상 조회되었습니다.2", loLdcommon.gcErrormessage);
             Assert.Null(loLdcommon.gcConn);
 
-            DataRow loStat = Statistics(lcFile);
-            Assert.Equal("prideren", loStat["filetype"]);
-            Assert.Equal(0m, loStat["totalrecords"]);
-            Assert.Equal(2m, loStat["exportedrows"]);
-            Assert.Equal((decimal)new FileInfo(lcFile).Length, loStat["filesize"]);
+            AssertStatistics(lcFile, "prideren", 0, 2, lcFile);
         }
 
         [Fact]
