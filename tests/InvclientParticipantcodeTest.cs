@@ -49,12 +49,8 @@ namespace zalvolin.tests
             Assert.Equal("1", loLdcommon.gcErrormessage);
             Assert.Null(loLdcommon.gcConn);
 
-            DataRow loStat = Statistics(lcFile + "-V1");
-            Assert.Equal("ctclpartcd", loStat["filetype"]);
-            Assert.Equal("-", loStat["delimiter"]);
-            Assert.Equal(1m, loStat["totalrecords"]);
-            Assert.Equal(1m, loStat["exportedrows"]);
-            Assert.Equal((decimal)new FileInfo(lcFile).Length, loStat["filesize"]);
+            AssertStatistics(lcFile + "-V1", "ctclpartcd", 1, 1, lcFile);
+            Assert.Equal("-", Statistics(lcFile + "-V1")["delimiter"]);
         }
 
         [Fact]

@@ -42,12 +42,8 @@ namespace zalvolin.tests
             Assert.Equal(" 2", loLdcommon.gcErrormessage);
             Assert.Null(loLdcommon.gcConn);
 
-            DataRow loStat = Statistics(lcFile + "-V1");
-            Assert.Equal("CTCLEXPORTPRIDEREN", loStat["filetype"]);
-            Assert.Equal("-", loStat["delimiter"]);
-            Assert.Equal(2m, loStat["totalrecords"]);
-            Assert.Equal(2m, loStat["exportedrows"]);
-            Assert.Equal((decimal)new FileInfo(lcFile).Length, loStat["filesize"]);
+            AssertStatistics(lcFile + "-V1", "CTCLEXPORTPRIDEREN", 2, 2, lcFile);
+            Assert.Equal("-", Statistics(lcFile + "-V1")["delimiter"]);
         }
 
         [Fact]
