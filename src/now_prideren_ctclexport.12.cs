@@ -303,8 +303,9 @@ namespace zalvolin
             {
                 // This runs on every path, including the early returns inside the try. If an
                 // exception is thrown before the adapter is assigned, moDataadapter still holds
-                // whatever the previous call left there, which may be null.
-                loLdcommon.moDataadapter.Dispose();
+                // whatever the previous call left there, which may be null, so it is disposed only
+                // when it is set.
+                loLdcommon.moDataadapter?.Dispose();
                 loLdcommon.moDataadapter = null;
                 // The connection is disposed and set to null here even after a successful export.
                 // Any later call through the same loLdcommon will fail at the State check unless
@@ -614,7 +615,7 @@ namespace zalvolin
             {
                 // The same disposal rule as in Nowinactiveclient applies here: after this method
                 // returns, gcConn and moDataadapter are null.
-                loLdcommon.moDataadapter.Dispose();
+                loLdcommon.moDataadapter?.Dispose();
                 loLdcommon.moDataadapter = null;
                 loLdcommon.gcConn.Dispose();
                 loLdcommon.gcConn = null;

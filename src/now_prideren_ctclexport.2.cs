@@ -487,7 +487,7 @@ namespace zalvolin
 			{
 
 
-				((Oracle.ManagedDataAccess.Client.OracleDataAdapter)loLdcommon.moDataadapter).Dispose();
+				((Oracle.ManagedDataAccess.Client.OracleDataAdapter)loLdcommon.moDataadapter)?.Dispose();
 				// The finally block runs on every return path inside the try, including the early
 				// directory-failure return. It disposes the adapter and the connection and clears
 				// both fields, so this object no longer has a usable connection afterwards.

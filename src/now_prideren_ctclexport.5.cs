@@ -391,7 +391,7 @@ namespace zalvolin
                 // Runs after both the success and the error path inside the try block. It disposes
                 // and clears the shared connection and adapter, so the caller must supply a new
                 // connection before the next call.
-                loLdcommon.moDataadapter.Dispose();
+                loLdcommon.moDataadapter?.Dispose();
                 loLdcommon.moDataadapter = null;
                 loLdcommon.gcConn.Dispose();
                 loLdcommon.gcConn = null;

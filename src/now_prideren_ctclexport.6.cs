@@ -244,7 +244,7 @@ CAST(rd as date) " + Environment.NewLine;
 			DB_Query += @", X.reportdate 
 report_date, x.firmnumber participant, Localproduct, 1 product_type,nvl(x.PriderenProductCode,'CBOT') Priderenproductcode,
 nvl(x.object_code,'ZZZ') object_code,
-x.account||'|'||nvl(agent,'0')||'|'||nvl(cusip,'0')||'|'||quantity_left||'|'||to_char(settlementdate,'YYYYMMDD')||'|'||cast(orgd as date)||'|'||crctype||'|'||case when X.firmnumber = 736 then 'MARSH' else to_char(X.firmnumber) end||'|'||localproduct||'|'||nvl(x.PriderenProductCode,'CBOT')||'|'||nvl(x.object_code,'ZZZ')tdtag
+x.account||'|'||nvl(agent,'0')||'|'||nvl(cusip,'0')||'|'||quantity_left||'|'||to_char(settlementdate,'YYYYMMDD')||'|'||orgd||'|'||crctype||'|'||case when X.firmnumber = 736 then 'MARSH' else to_char(X.firmnumber) end||'|'||localproduct||'|'||nvl(x.PriderenProductCode,'CBOT')||'|'||nvl(x.object_code,'ZZZ')tdtag
 ,roundingfactor,externalpositionfreezed,contractnumber,x.acctname
 ,trim(nvl(rd,'1900-01-01'))effectivedate
 ,x.contract,x.certificate
@@ -392,7 +392,7 @@ order by X.account,X.agent,X.cusip
 				// Runs on every path inside the try, so after this call the caller's adapter and
 				// connection are always disposed and set to null. A new connection must be opened
 				// before the next export.
-				loLdcommon.moDataadapter.Dispose();
+				loLdcommon.moDataadapter?.Dispose();
 				loLdcommon.moDataadapter = null;
 
 				loLdcommon.gcConn.Dispose();

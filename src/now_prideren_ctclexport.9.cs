@@ -255,7 +255,7 @@ namespace zalvolin
             {
                 // This runs on both success and failure paths, so the connection is never left
                 // usable after this method.
-                loLdcommon.moDataadapter.Dispose();
+                loLdcommon.moDataadapter?.Dispose();
                 loLdcommon.moDataadapter = null;
                 loLdcommon.gcConn.Dispose();
                 loLdcommon.gcConn = null;

@@ -23,8 +23,8 @@ namespace zalvolin.tests
         // The paths that run: no Prideren file and the provider ignored, as the join to the provider's
         // accounts names its database through a hidden string.
         private DataTable Run(ldclasslibrary loLdcommon, out string tcFile, int tnEntireDealer = 1, int tnUserDealerfrontcode = 1, int tnActiveclient = 1,
-                              string tcFirmfilter = "", string tcClientlike = "", int tnEntiredate = 1, bool tlPriderenfile = false) =>
-            Export.Dealerclmapping(loLdcommon, Folder, tcFirmfilter == "" ? 1 : 0, tcFirmfilter, tnEntiredate, new DateTime(2025, 1, 10), new DateTime(2025, 1, 20),
+                              string tcFirmfilter = "", string tcClientlike = "", int tnEntiredate = 1, bool tlPriderenfile = false, string tcFolder = null) =>
+            Export.Dealerclmapping(loLdcommon, tcFolder ?? Folder, tcFirmfilter == "" ? 1 : 0, tcFirmfilter, tnEntiredate, new DateTime(2025, 1, 10), new DateTime(2025, 1, 20),
                                    tcClientlike == "" ? 1 : 0, tcClientlike, tnActiveclient, tnEntireDealer, "V1", out tcFile, tlPriderenfile, 1, tnUserDealerfrontcode);
 
         [Fact]
@@ -86,6 +86,17 @@ namespace zalvolin.tests
             Assert.Null(lcFile);
             Assert.Equal("   ", loLdcommon.gcErrormessage);
             Assert.NotNull(loLdcommon.gcConn);
+        }
+
+        // The message's words are hidden strings, so only the folder stands in it.
+        [Fact]
+        public void FolderThatCannotBeCreated_ReturnsNullWithMessage()
+        {
+            var loLdcommon = Session();
+            string lcFolder = FolderUnderAFile();
+            Assert.Null(Run(loLdcommon, out string lcFile, tcFolder: lcFolder));
+            Assert.Null(lcFile);
+            Assert.Equal("    directory " + lcFolder + " - ", loLdcommon.gcErrormessage);
         }
     }
 }

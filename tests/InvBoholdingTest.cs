@@ -29,18 +29,20 @@ namespace zalvolin.tests
             $"('{tcAccount}', '{tcAgent}', 'CUS{tcAccount}', '{tcSalesman}', {tnFirm}, {tnQuantity}, to_date('{tcSettle}', 'yyyy-mm-dd'), '{tcStatus}', " +
             $"'{tcRefprice}', '{tcOperation}', 'USD', 'Y', to_date('{tcEffect}', 'yyyy-mm-dd'))";
 
-        private DataTable Run(ldclasslibrary loLdcommon, bool tlPriderenfile, out string tcFile, string tcFirmfilter = "", int tnIgnoreProvider = 0, DateTime? tdHoldingupto = null) =>
-            Export.InvBoholding(Folder, loLdcommon, 1, "", 0, tcFirmfilter, out tcFile, "V1", tlPriderenfile, tdHoldingupto ?? Holdingupto, 7, tnIgnoreProvider);
+        private DataTable Run(ldclasslibrary loLdcommon, bool tlPriderenfile, out string tcFile, string tcFirmfilter = "", int tnIgnoreProvider = 0, DateTime? tdHoldingupto = null,
+                              string tcFolder = null) =>
+            Export.InvBoholding(tcFolder ?? Folder, loLdcommon, 1, "", 0, tcFirmfilter, out tcFile, "V1", tlPriderenfile, tdHoldingupto ?? Holdingupto, 7, tnIgnoreProvider);
 
         [Fact]
-        public void PriderenFile_WritesPositionsWithAReferencePrice_RecordsStatistics()
+        public void PriderenFile_WritesPositionsWithAReferencePrice_AndTheirMaturityLabel_RecordsStatistics()
         {
+            Sql("update onesystem.positions set years_to_maturity_yr = 10 where account = 'A1'", "insert into gmft.mastersec_full values ('CUSA1')");
             var loLdcommon = Session();
             DataTable loRows = Run(loLdcommon, true, out string lcFile);
             Assert.True(loRows != null, loLdcommon.gcErrormessage);
 
             Assert.Equal(Folder + @"\ohAB_" + DateTime.Now.ToString("yyMMdd") + ".txt", lcFile);
-            Assert.Equal(new[] { "A1¬AG1¬D¬1¬7¬D¬A1|AG1|CUSA1|100|20250115||USD|101|101 Wire Group RPO1 Bond  |PX1|RPO1" }, Lines(lcFile));
+            Assert.Equal(new[] { "A1¬AG1¬D¬1¬7¬D¬A1|AG1|CUSA1|100|20250115|HY|USD|101|101 Wire Group RPO1 Bond  |PX1|RPO1" }, Lines(lcFile));
             DataRow loRow = Assert.Single(loRows.Rows.Cast<DataRow>());
             Assert.Equal("A1", loRow["account"]);
             Assert.Equal(Holdingupto, loRow["report_date"]);
@@ -82,6 +84,17 @@ namespace zalvolin.tests
             Assert.Null(lcFile);
             Assert.Equal("The connection is closed! There is a connection initiation error! ", loLdcommon.gcErrormessage);
             Assert.NotNull(loLdcommon.gcConn);
+        }
+
+        [Fact]
+        public void FolderThatCannotBeCreated_ReturnsNullWithMessage()
+        {
+            var loLdcommon = Session();
+            string lcFolder = FolderUnderAFile();
+            Assert.Null(Run(loLdcommon, true, out string lcFile, tcFolder: lcFolder));
+            Assert.Null(lcFile);
+            Assert.Equal("Error: Check your firewall settings or check the unc name or Drive Letter: - " + lcFolder + " -, and/or the access rights! Please Start a new session and retry. ",
+                         loLdcommon.gcErrormessage);
         }
 
         [Fact]

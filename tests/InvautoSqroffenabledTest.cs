@@ -34,8 +34,8 @@ namespace zalvolin.tests
         }
 
         private DataTable Run(ldclasslibrary loLdcommon, out string tcFile, string tcFirmfilter = "", bool tlPriderenfile = true, int tnTimeselection = 0,
-                              int tnOnlymodified = 0, int tnIgnoreprovider = 0) =>
-            Export.InvautoSqroffenabled(Folder, loLdcommon, 1, "", 0, tcFirmfilter, out tcFile, "V1", tlPriderenfile, tnTimeselection,
+                              int tnOnlymodified = 0, int tnIgnoreprovider = 0, string tcFolder = null) =>
+            Export.InvautoSqroffenabled(tcFolder ?? Folder, loLdcommon, 1, "", 0, tcFirmfilter, out tcFile, "V1", tlPriderenfile, tnTimeselection,
                                         new DateTime(2025, 1, 10), new DateTime(2025, 1, 20), tnOnlymodified, tnIgnoreprovider);
 
         private bool Found(string tcFirmfilter, bool tlPriderenfile = true, int tnTimeselection = 0, int tnOnlymodified = 0, int tnIgnoreprovider = 0)
@@ -129,6 +129,16 @@ namespace zalvolin.tests
             Assert.Null(Run(loLdcommon, out string lcFile));
             Assert.Null(lcFile);
             Assert.Equal("Unable to connect to the server,Please try again", loLdcommon.gcErrormessage);
+        }
+
+        [Fact]
+        public void FolderThatCannotBeCreated_ReturnsNullWithMessage()
+        {
+            var loLdcommon = Session();
+            string lcFolder = FolderUnderAFile();
+            Assert.Null(Run(loLdcommon, out string lcFile, tcFolder: lcFolder));
+            Assert.Null(lcFile);
+            Assert.Equal("Unable to create, as a " + lcFolder + " path does not exists on the server, please contact admin.", loLdcommon.gcErrormessage);
         }
     }
 }

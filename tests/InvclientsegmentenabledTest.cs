@@ -41,8 +41,8 @@ namespace zalvolin.tests
         private static string[] Sorted(params string[] taLines) => taLines.OrderBy(l => l, StringComparer.Ordinal).ToArray();
 
         private DataTable Run(ldclasslibrary loLdcommon, bool tlPriderenfile, out string tcFile, string tcFirmfilter = "", int tnEntireclient = 1, string tcClientlike = "",
-                              int tnOnlyactive = 0, int tnTimeselection = 0, int tnIgnoreprovider = 0, int tnIncludeipo = 0, int tnOnlymodified = 0) =>
-            Export.Invclientsegmentenabled(Folder, loLdcommon, tnEntireclient, tcClientlike, tnOnlyactive, tcFirmfilter, out tcFile, "V1", tlPriderenfile, tnTimeselection,
+                              int tnOnlyactive = 0, int tnTimeselection = 0, int tnIgnoreprovider = 0, int tnIncludeipo = 0, int tnOnlymodified = 0, string tcFolder = null) =>
+            Export.Invclientsegmentenabled(tcFolder ?? Folder, loLdcommon, tnEntireclient, tcClientlike, tnOnlyactive, tcFirmfilter, out tcFile, "V1", tlPriderenfile, tnTimeselection,
                                            new DateTime(2025, 1, 10), new DateTime(2025, 1, 20), tnOnlymodified, tnIgnoreprovider, tnIncludeipo);
 
         [Fact]
@@ -148,6 +148,16 @@ namespace zalvolin.tests
             Assert.Null(Run(loLdcommon, true, out string lcFile));
             Assert.Null(lcFile);
             Assert.Equal("There is no database connection", loLdcommon.gcErrormessage);
+        }
+
+        [Fact]
+        public void FolderThatCannotBeCreated_ReturnsNullWithMessage()
+        {
+            var loLdcommon = Session();
+            string lcFolder = FolderUnderAFile();
+            Assert.Null(Run(loLdcommon, true, out string lcFile, tcFolder: lcFolder));
+            Assert.Null(lcFile);
+            Assert.Equal("Directory:- " + lcFolder + " does not exist. Please check with the Report Folder under Preference", loLdcommon.gcErrormessage);
         }
 
         [Fact]

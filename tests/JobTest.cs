@@ -82,6 +82,14 @@ namespace zalvolin.tests
 
         protected static string[] Lines(string tcFile) => File.ReadAllLines(tcFile);
 
+        /// <summary>A folder under a plain file, so it can't be created.</summary>
+        protected string FolderUnderAFile()
+        {
+            Directory.CreateDirectory(Folder);
+            File.WriteAllText(Folder + "plain", "");
+            return Folder + "plain" + Path.DirectorySeparatorChar;
+        }
+
         public void Dispose()
         {
             if (Directory.Exists(Folder)) { Directory.Delete(Folder, true); }

@@ -26,8 +26,8 @@ namespace zalvolin.tests
             $"insert into zalvolin_clexchmapping values ({tnFirm}, {Text(tcClient)}, '{tcEclient}', {Text(tcExchange)}, {Text(tcProvider)}, '{tcUserdefined}', to_date('{tcUpdated}', 'yyyy-mm-dd'))";
 
         private DataTable Run(ldclasslibrary loLdcommon, bool tlPriderenfile, int tnUserdefined, out string tcFile, int tnIgnorefirm = 0,
-                              string tcClientcode = null, int tnEntiredate = 1, int tnIgnoreprovider = 0) =>
-            Export.Nowclexchmapping(loLdcommon, Folder, tnIgnorefirm, tcClientcode == null ? 1 : 0, tcClientcode, 0, tnEntiredate,
+                              string tcClientcode = null, int tnEntiredate = 1, int tnIgnoreprovider = 0, string tcFolder = null) =>
+            Export.Nowclexchmapping(loLdcommon, tcFolder ?? Folder, tnIgnorefirm, tcClientcode == null ? 1 : 0, tcClientcode, 0, tnEntiredate,
                                     new DateTime(2025, 1, 10), new DateTime(2025, 1, 20), tnUserdefined, tlPriderenfile, out tcFile, tnIgnoreprovider);
 
         [Fact]
@@ -87,6 +87,16 @@ namespace zalvolin.tests
             Assert.Equal(ConnectionState.Open, loLdcommon.gcConn.State);
             loLdcommon.gcConn.Dispose();
             Assert.False(Directory.Exists(Folder));
+        }
+
+        [Fact]
+        public void FolderThatCannotBeCreated_ReturnsNullWithMessage()
+        {
+            var loLdcommon = Session();
+            string lcFolder = FolderUnderAFile();
+            Assert.Null(Run(loLdcommon, true, 1, out string lcFile, tcFolder: lcFolder));
+            Assert.Null(lcFile);
+            Assert.Equal("Error occurred while create the directory " + lcFolder + ", file(s) cannot be created.", loLdcommon.gcErrormessage);
         }
 
         [Fact]

@@ -19,8 +19,8 @@ namespace zalvolin.tests
         private static string Client(int tnFirm, string tcClient, string tcFlag, string tcUpdated) =>
             $"insert into zalvolin_active_inactive_client values ({tnFirm}, '{tcClient}', 'x@y', {(tcFlag == null ? "null" : "'" + tcFlag + "'")}, to_date('{tcUpdated}', 'yyyy-mm-dd hh24:mi'))";
 
-        private DataTable Run(ldclasslibrary loLdcommon, bool tlPriderenfile, out string tcActive, out string tcInactive, int tnIgnorefirm = 0) =>
-            Export.Nowinactiveclient(loLdcommon, Folder, tnIgnorefirm, 0, new DateTime(2025, 1, 10, 9, 0, 0), new DateTime(2025, 1, 20, 9, 0, 0),
+        private DataTable Run(ldclasslibrary loLdcommon, bool tlPriderenfile, out string tcActive, out string tcInactive, int tnIgnorefirm = 0, string tcFolder = null) =>
+            Export.Nowinactiveclient(loLdcommon, tcFolder ?? Folder, tnIgnorefirm, 0, new DateTime(2025, 1, 10, 9, 0, 0), new DateTime(2025, 1, 20, 9, 0, 0),
                                      tlPriderenfile, out tcActive, out tcInactive);
 
         [Fact]
@@ -73,6 +73,17 @@ namespace zalvolin.tests
             Assert.Null(lcActive);
             Assert.Null(lcInactive);
             Assert.Equal("No valid connection established.", loLdcommon.gcErrormessage);
+        }
+
+        [Fact]
+        public void FolderThatCannotBeCreated_ReturnsNullWithMessage()
+        {
+            var loLdcommon = Session();
+            string lcFolder = FolderUnderAFile();
+            Assert.Null(Run(loLdcommon, true, out string lcActive, out string lcInactive, tcFolder: lcFolder));
+            Assert.Null(lcActive);
+            Assert.Null(lcInactive);
+            Assert.Equal("Error occurred while create the directory " + lcFolder + ", file(s) cannot be created.", loLdcommon.gcErrormessage);
         }
 
         [Fact]
