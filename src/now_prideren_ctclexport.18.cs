@@ -39,7 +39,7 @@ namespace zalvolin {
                 if(tcFilepath.Trim()=="") {
                     folderPath=System.IO.Path.GetTempPath();
                 } else {
-                    folderPath=tcFilepath.Trim();
+                    folderPath=tcFilepath.Trim().TrimEnd(System.IO.Path.DirectorySeparatorChar)+System.IO.Path.DirectorySeparatorChar;
                 }
                 if (!System.IO.Directory.Exists(folderPath)) {
                     try {
@@ -161,9 +161,14 @@ namespace zalvolin {
                 } else {
                     lcBranchIdOrConstraint=BLL.BLLMsg.getMsg(154866);
                 }
+                string[] laFirmfilter = (tnIgnorefirmnumber) == 0 ? new string[0] : tcFirmfilter.Split(BLL.BLLMsg.getMsg(3931));
+                string lcFirmparams = string.Empty;
+                for (int lnFirm = 0; lnFirm < laFirmfilter.Length; lnFirm++) {
+                    lcFirmparams += (lnFirm > 0 ? BLL.BLLMsg.getMsg(3931) : string.Empty) + ":firm" + lnFirm.ToString();
+                }
 
-                lcBranchConstraintWithOr = (tnIgnorefirmnumber) == 0 ? BLL.BLLMsg.getMsg(154958) + loLdcommon.gcFirmnumber + BLL.BLLMsg.getMsg(3837) : BLL.BLLMsg.getMsg(154907) + tcFirmfilter.Replace(BLL.BLLMsg.getMsg(3931),BLL.BLLMsg.getMsg(110036)) + BLL.BLLMsg.getMsg(4021);
-                lcBranchConstraint = (tnIgnorefirmnumber) == 0 ? BLL.BLLMsg.getMsg(155107) + loLdcommon.gcFirmnumber + BLL.BLLMsg.getMsg(3837) : BLL.BLLMsg.getMsg(155007) + tcFirmfilter.Replace(BLL.BLLMsg.getMsg(3931),BLL.BLLMsg.getMsg(155058)) + BLL.BLLMsg.getMsg(4021);
+                lcBranchConstraintWithOr = (tnIgnorefirmnumber) == 0 ? BLL.BLLMsg.getMsg(154958) + loLdcommon.gcFirmnumber + BLL.BLLMsg.getMsg(3837) : BLL.BLLMsg.getMsg(154907) + lcFirmparams.Replace(BLL.BLLMsg.getMsg(3931),BLL.BLLMsg.getMsg(110036)) + BLL.BLLMsg.getMsg(4021);
+                lcBranchConstraint = (tnIgnorefirmnumber) == 0 ? BLL.BLLMsg.getMsg(155107) + loLdcommon.gcFirmnumber + BLL.BLLMsg.getMsg(3837) : BLL.BLLMsg.getMsg(155007) + lcFirmparams.Replace(BLL.BLLMsg.getMsg(3931),BLL.BLLMsg.getMsg(155058)) + BLL.BLLMsg.getMsg(4021);
 
                 lcQuery += BLL.BLLMsg.getMsg(155156) + BLL.BLLMsg.getMsg(155193) + BLL.BLLMsg.getMsg(155284) + BLL.BLLMsg.getMsg(155367)
                     + BLL.BLLMsg.getMsg(155450) + BLL.BLLMsg.getMsg(155539) + BLL.BLLMsg.getMsg(155628) + BLL.BLLMsg.getMsg(155709);
@@ -230,7 +235,7 @@ namespace zalvolin {
                 lcQuery += BLL.BLLMsg.getMsg(162435) + ldNextday.ToString(lcDateformat) + BLL.BLLMsg.getMsg(602);
                 lcQuery += BLL.BLLMsg.getMsg(162528) + BLL.BLLMsg.getMsg(162563);
 
-                lcBranchConstraintWithOr = (tnIgnorefirmnumber) == 0 ? BLL.BLLMsg.getMsg(162730) + loLdcommon.gcFirmnumber + BLL.BLLMsg.getMsg(23749) : BLL.BLLMsg.getMsg(162634) + tcFirmfilter.Replace(BLL.BLLMsg.getMsg(3931),BLL.BLLMsg.getMsg(162683)) + BLL.BLLMsg.getMsg(4021);
+                lcBranchConstraintWithOr = (tnIgnorefirmnumber) == 0 ? BLL.BLLMsg.getMsg(162730) + loLdcommon.gcFirmnumber + BLL.BLLMsg.getMsg(23749) : BLL.BLLMsg.getMsg(162634) + lcFirmparams.Replace(BLL.BLLMsg.getMsg(3931),BLL.BLLMsg.getMsg(162683)) + BLL.BLLMsg.getMsg(4021);
                 lcCompany=string.Empty;
                 if(loLdcommon.gcBranchid.Substring(0,1)==BLL.BLLMsg.getMsg(154364)) {
                     if(loLdcommon.gcBranchid!=BLL.BLLMsg.getMsg(154367)) {
@@ -418,6 +423,10 @@ namespace zalvolin {
                 lcQuery += BLL.BLLMsg.getMsg(201757) + BLL.BLLMsg.getMsg(201897) + BLL.BLLMsg.getMsg(201926);
 
                 loLdcommon.moDataadapter=new OracleDataAdapter(lcQuery, loLdcommon.gcConn);
+                loLdcommon.moDataadapter.SelectCommand.BindByName = true;
+                for (int lnFirm = 0; lnFirm < laFirmfilter.Length; lnFirm++) {
+                    loLdcommon.moDataadapter.SelectCommand.Parameters.Add(new OracleParameter("firm" + lnFirm.ToString(), laFirmfilter[lnFirm]));
+                }
                 loLdcommon.moDataadapter.Fill(loDT);
 
                 string[] laAmountcols = {
@@ -515,7 +524,7 @@ namespace zalvolin {
                 loColwriter = new System.IO.StreamWriter(lcUnBlockedPath);
                 liErrrecords=0;
                 for(int i=0; i <= loDT.Rows.Count-1; i++) {
-                    if(System.Convert.ToDouble(loDT.Rows[i][laAmountcols[0]])>System.Convert.ToDouble(loDT.Rows[i][BLL.BLLMsg.getMsg(203110)])) {
+                    if(System.Convert.ToDouble(loDT.Rows[i][laAmountcols[0]])<=System.Convert.ToDouble(loDT.Rows[i][BLL.BLLMsg.getMsg(203110)])) {
                         loColwriter.WriteLine(BLL.BLLMsg.getMsg(29084) + System.Convert.ToString(loDT.Rows[i][BLL.BLLMsg.getMsg(5286)]).Trim() + BLL.BLLMsg.getMsg(203417));
                         loColwriter.WriteLine(BLL.BLLMsg.getMsg(29084) + System.Convert.ToString(loDT.Rows[i][BLL.BLLMsg.getMsg(5286)]).Trim() + BLL.BLLMsg.getMsg(203480));
                         liErrrecords=liErrrecords+1;
@@ -547,7 +556,7 @@ namespace zalvolin {
                 int lnErrorline=0;
                 if(System.Text.RegularExpressions.Regex.IsMatch(loError.StackTrace, BLL.BLLMsg.getMsg(326))) {
                     if(System.Text.RegularExpressions.Regex.Match(loError.StackTrace,BLL.BLLMsg.getMsg(326)).Index >0) {
-                        lnErrorline=System.Convert.ToInt32(loError.StackTrace.Substring(loError.StackTrace.IndexOf(BLL.BLLMsg.getMsg(337), 0)+6));
+                        lnErrorline=System.Convert.ToInt32(System.Text.RegularExpressions.Regex.Match(loError.StackTrace.Substring(loError.StackTrace.IndexOf(BLL.BLLMsg.getMsg(337), 0)+6), @"\d+").Value);
                     }
                 }
                 loLdcommon.gcErrormessage=BLL.BLLMsg.getMsg(5432) + loError.Message + System.Environment.NewLine + BLL.BLLMsg.getMsg(5479) + System.Reflection.MethodBase.GetCurrentMethod().Name + BLL.BLLMsg.getMsg(5498) + lnErrorline.ToString();
@@ -567,7 +576,7 @@ namespace zalvolin {
                 }
                 return null;
             } finally {
-                loLdcommon.moDataadapter.Dispose();
+                loLdcommon.moDataadapter?.Dispose();
                 loLdcommon.moDataadapter=null;
                 loLdcommon.gcConn.Dispose();
                 loLdcommon.gcConn=null;
