@@ -80,7 +80,7 @@ namespace  zalvolin
                 }
                 else
                 {
-                    lcfilepath = tcFilepath.Trim();
+                    lcfilepath = tcFilepath.Trim().TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
                 }
 
                 // check if directory is exists
@@ -124,8 +124,8 @@ namespace  zalvolin
                 // header file attribude
                 lcfilename = String.Empty;
                 // The name is made by plain concatenation of path, user id and current timestamp.
-                // Any separator must come from the path itself or the message text. Each run gets
-                // its own file, so earlier exports are not overwritten.
+                // The path always ends with a separator. Each run gets its own file, so earlier
+                // exports are not overwritten.
                 lcfilename = lcfilepath + lcMessage(271995) + loLdcommon.gcUserid.Trim() + lcMessage(785) +
                                 System.DateTime.Now.ToString(lcMessage(140898)) + lcMessage(140911);
 
@@ -258,8 +258,8 @@ namespace  zalvolin
             }
             catch (Exception ex)
             {
-                // The line number is read from the stack trace text after the 337 marker. It stays
-                // 0 if the trace has no match.
+                // The line number is read from the digits right after the 337 marker in the stack
+                // trace. It stays 0 if the trace has no match.
                 Int32 unhandledErrorLineNumber = 0;
 
                 // Get the error line number
@@ -267,7 +267,7 @@ namespace  zalvolin
                 {
                     if (Regex.Match(ex.StackTrace, lcMessage(326)).Index > 0)
                     {
-                        unhandledErrorLineNumber = Convert.ToInt32(ex.StackTrace.Substring(ex.StackTrace.IndexOf(lcMessage(337), 0) + 6));
+                        unhandledErrorLineNumber = Convert.ToInt32(Regex.Match(ex.StackTrace.Substring(ex.StackTrace.IndexOf(lcMessage(337), 0) + 6), @"\d+").Value);
                     }
                 }
 
@@ -301,7 +301,7 @@ namespace  zalvolin
             finally
             {
                 // release resources hold by the database buffer
-                loLdcommon.moDataadapter.Dispose();
+                loLdcommon.moDataadapter?.Dispose();
                 // This runs after every return, including the early ones. Both adapter and
                 // connection are disposed and set to null, so the caller must supply a new
                 // connection for each call.

@@ -51,7 +51,7 @@ namespace zalvolin
                 }
                 else
                 {
-                    lcFilepath = tcFilepath.Trim();
+                    lcFilepath = tcFilepath.Trim().TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
                 }
                 if (!Directory.Exists(lcFilepath))
                 {
@@ -200,7 +200,7 @@ namespace zalvolin
                 {
                     if (Regex.Match(ex.StackTrace, Constants.C326).Index > 0)
                     {
-                        lnLinenumber = Convert.ToInt32(ex.StackTrace.Substring((ex.StackTrace.IndexOf(Constants.C337, 0) + 6)));
+                        lnLinenumber = Convert.ToInt32(Regex.Match(ex.StackTrace.Substring((ex.StackTrace.IndexOf(Constants.C337, 0) + 6)), @"\d+").Value);
                     }
                 }
                 loLdcommon.gcErrormessage = Constants.C5432 + ex.Message + Environment.NewLine + Constants.C5479 + MethodBase.GetCurrentMethod().Name + Constants.C5498 + lnLinenumber.ToString();

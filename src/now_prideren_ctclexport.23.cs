@@ -64,9 +64,9 @@ namespace zalvolin
                 }
                 else
                 {
-                    // The path is concatenated directly with the file name below, so it needs its
-                    // own trailing separator.
-                    lcFilepath = tcFilepath.Trim();
+                    // The path is concatenated directly with the file name below, so it is given
+                    // its own trailing separator.
+                    lcFilepath = tcFilepath.Trim().TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
                 }
                 // Create directory, if not exist
                 if (!Directory.Exists(lcFilepath))
@@ -239,9 +239,9 @@ namespace zalvolin
                 {
                     if (Regex.Match(error.StackTrace, GetResourceValue(326)).Index > 0)
                     {
-                        // Throws if the text after the marker is not a plain integer; that
-                        // exception escapes the catch unhandled.
-                        lnOErrnum = Convert.ToInt32(error.StackTrace.Substring(error.StackTrace.IndexOf(GetResourceValue(337), 0) + 6));
+                        // Only the digits right after the marker are parsed, so further frames of
+                        // the trace do not make the conversion throw.
+                        lnOErrnum = Convert.ToInt32(Regex.Match(error.StackTrace.Substring(error.StackTrace.IndexOf(GetResourceValue(337), 0) + 6), @"\d+").Value);
                     }
                 }                
 

@@ -45,7 +45,7 @@ try{
       lcCompanyHaircut= Path.GetTempPath();
       }
    else {
-      lcCompanyHaircut= tcFilepath.Trim();
+      lcCompanyHaircut= tcFilepath.Trim().TrimEnd(Path.DirectorySeparatorChar)+Path.DirectorySeparatorChar;
       }
 
    //GetTempPath returns the value of the following environment variable, if the path is defined: TMP. 
@@ -88,8 +88,7 @@ try{
       {
       if (tcExchangeOperation.Trim()==Ensbllglobals.gltextmsg(134047)) {
          // The name joins the folder, a prefix chosen by operation, the trimmed user id and the
-         // current time; the folder is used as given, so a path without a trailing separator is
-         // joined straight onto the prefix.
+         // current time; a given folder always ends with a separator, so the file lands inside it.
          lcFullFileName=lcCompanyHaircut+Ensbllglobals.gltextmsg(282575)+loLdcommon.gcUserid.Trim()+Ensbllglobals.gltextmsg(785)+DateTime.Now.ToString(Ensbllglobals.gltextmsg(788))+Ensbllglobals.gltextmsg(280903);
       }
       else {
@@ -308,10 +307,9 @@ catch(Exception loex)
    if (Regex.IsMatch(loex.StackTrace.ToString(),Convert.ToString(Ensbllglobals.gltextmsg(326)))) 
       {
       if (Regex.Match(loex.StackTrace.ToString(),Convert.ToString(Ensbllglobals.gltextmsg(326))).Index>0) {
-      // The text after the marker, offset by 6, is parsed as the line number; if that text is not
-      // a plain integer, Convert.ToInt32 throws from inside the catch block and the exception
-      // leaves the method instead of returning null.
-      lnLinenum=Convert.ToInt32(loex.StackTrace.Substring(loex.StackTrace.IndexOf(Ensbllglobals.gltextmsg(337),0)+6));
+      // Only the digits right after the marker, offset by 6, are parsed as the line number, so
+      // further frames of the trace do not make Convert.ToInt32 throw.
+      lnLinenum=Convert.ToInt32(Regex.Match(loex.StackTrace.Substring(loex.StackTrace.IndexOf(Ensbllglobals.gltextmsg(337),0)+6),@"\d+").Value);
       }
       }
    loLdcommon.gcErrormessage=Ensbllglobals.gltextmsg(5432)+loex.Message+ System.Environment.NewLine+
@@ -343,10 +341,10 @@ catch(Exception loex)
 finally {
 
    // Runs on every exit path, including the early returns for a closed connection or a 32-bit
-   // process; moDataadapter is only assigned just before Fill, so on those paths it still holds
-   // whatever was there before, and the connection is disposed and set to null so the caller must
-   // open a new one for the next export.
-   loLdcommon.moDataadapter.Dispose();
+   // process; moDataadapter is only assigned just before Fill, so on those paths it may still be
+   // null, and the connection is disposed and set to null so the caller must open a new one for
+   // the next export.
+   loLdcommon.moDataadapter?.Dispose();
    loLdcommon.moDataadapter=null;
 
    loLdcommon.gcConn.Dispose();

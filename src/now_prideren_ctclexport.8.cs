@@ -63,7 +63,7 @@ namespace zalvolin
                 }
                 else
                 {
-                    lcFullfilename = tcFilepath.Trim();
+                    lcFullfilename = tcFilepath.Trim().TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
                 }
 
                 if (Directory.Exists(lcFullfilename) == false)
@@ -104,9 +104,8 @@ namespace zalvolin
                 string lcFilename = string.Empty;
                 if (tlPriderenfile)
                 {
-                    // The file name is built by plain concatenation, so lcFullfilename must
-                    // already end with a separator or the prefix becomes part of the folder name;
-                    // Path.GetTempPath always ends with one.
+                    // The file name is built by plain concatenation; lcFullfilename always ends
+                    // with a separator, as given folders get one and Path.GetTempPath has one.
                     lcFilename = lcFullfilename + Resources.Files_51 + loLdcommon.gcUserid.Trim() + Resources.Files_01 +
                                 DateTime.Now.ToString(Resources.Common_225) + Resources.Files_05;
                 }
@@ -292,16 +291,15 @@ namespace zalvolin
             catch (Exception loErr)
             {
                 int lnTrigger = 0;
-                // The line number is parsed from the text after the marker; if that text is not a
-                // plain integer Convert.ToInt32 throws inside this catch, and the exception then
-                // escapes the method after finally runs.
+                // The line number is parsed from the digits right after the marker, so further
+                // frames of the trace do not make Convert.ToInt32 throw inside this catch.
                 if (Regex.IsMatch(loErr.StackTrace, Resources.Common_020))
                 {
                     if (Regex.Match(loErr.StackTrace, Resources.Common_020).Index > 0)
                     {
                         lnTrigger =
-                            Convert.ToInt32(loErr.StackTrace.Substring(
-                                loErr.StackTrace.IndexOf(Resources.Common_021, 0) + 6));
+                            Convert.ToInt32(Regex.Match(loErr.StackTrace.Substring(
+                                loErr.StackTrace.IndexOf(Resources.Common_021, 0) + 6), @"\d+").Value);
                     }
                 }
 
@@ -397,7 +395,7 @@ namespace zalvolin
                 }
                 else
                 {
-                    lcFullfilename = tcFilepath.Trim();
+                    lcFullfilename = tcFilepath.Trim().TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
                 }
 
                 if (Directory.Exists(lcFullfilename) == false)
@@ -558,8 +556,8 @@ namespace zalvolin
                     if (Regex.Match(loErr.StackTrace, Resources.Common_020).Index > 0)
                     {
                         lnTrigger =
-                            Convert.ToInt32(loErr.StackTrace.Substring(
-                                loErr.StackTrace.IndexOf(Resources.Common_021, 0) + 6));
+                            Convert.ToInt32(Regex.Match(loErr.StackTrace.Substring(
+                                loErr.StackTrace.IndexOf(Resources.Common_021, 0) + 6), @"\d+").Value);
                     }
                 }
                 loLdcommon.gcErrormessage = Resources.Common_151 + loErr.Message + Environment.NewLine +
