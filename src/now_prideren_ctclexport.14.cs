@@ -115,11 +115,11 @@ namespace zalvolin
                                             end) tc_receiver_yn
                                             ,MIN23.tc_link1_domain AS tc_carrier_domain
 ,MIN102.tc_link1_domain as tc_carrier_link1_domain,MIN102.tc_link2_domain as tc_carrier_link2_domain,MIN105.tc_link1_domain as tc_rcvr_link1_domain,MIN105.tc_link2_domain as tc_rcvr_link2_domain
-, MIN4314.tc_regno2, cast(null as int) as tn_Providerno, cast(null as number) as tn_bizr, MIN08.tc_name as tc_cp_name, cast(null as VARCHAR2) tc_cp_corpno, NVL(MIN8864.tn_provider_util,0) tc_cp_util
-, NVL(MIN4429.tc_taxbizt,0) as tc_cp_type, MIN15.tc_name as tc_ep_name, MIN15.tc_regno2 as tc_ep_corpno, NVL(MIN8864.tn_rcvr_util,0) tc_ep_util, NVL(MIN4429.tc_taxbizt,0) as tc_ep_type
-,MIN20.tc_name as tc_el_name, MIN20.tc_regno2 as tc_el_corpno, NVL(MIN8864.tn_specrcvr_util,0) as tc_el_util, NVL(MIN4429.tc_taxbizt,0) as tc_el_type
+, MIN4314.tc_regno2, cast(null as int) as tn_Providerno, cast(null as number) as tn_bizr, MIN08.tc_name as tc_cp_name, cast(null as VARCHAR2(4000)) tc_cp_corpno, NVL(MIN8864.tc_provider_util,0) tc_cp_util
+, NVL(MIN4429.tc_taxbizt,0) as tc_cp_type, MIN15.tc_name as tc_ep_name, MIN15.tc_regno2 as tc_ep_corpno, NVL(MIN8864.tc_rcvr_util,0) tc_ep_util, NVL(MIN4429.tc_taxbizt,0) as tc_ep_type
+,MIN20.tc_name as tc_el_name, MIN20.tc_regno2 as tc_el_corpno, NVL(MIN8864.tc_specrcvr_util,0) as tc_el_util, NVL(MIN4429.tc_taxbizt,0) as tc_el_type
 , NVL(MIN23.tc_bizr,0) as tc_carrier_bizr, MIN23.tc_name as tc_carrier_name, MIN23.tc_regno2 as tc_carrier_corpno 
-, NVL(MIN8864.tn_carrier_util,0) as tc_carrier_util, NVL(MIN4429.tc_taxbizt,0) as tc_carrier_type, NVL(MIN4429.tc_clientid,nvl(MIN20.tc_uniqsecu,'9999999999998')) as tc_parent_clientid, MIN105.tc_name as tc_parent_clientname, MIN105.tc_regno2 as tc_parent_corpno, cast(null as int) as tc_parent_util, NVL(MIN4429.tc_taxbizt,0) as tc_parent_type";
+, NVL(MIN8864.tc_carrier_util,0) as tc_carrier_util, NVL(MIN4429.tc_taxbizt,0) as tc_carrier_type, NVL(MIN4429.tc_clientid,nvl(MIN20.tc_uniqsecu,'9999999999998')) as tc_parent_clientid, MIN105.tc_name as tc_parent_clientname, MIN105.tc_regno2 as tc_parent_corpno, cast(null as int) as tc_parent_util, NVL(MIN4429.tc_taxbizt,0) as tc_parent_type";
                 }
                 // The client rows are filtered in a derived table A, closed before the joins below; every
                 // filter starts with AND, so the WHERE is opened here whether or not the firm is filtered.
@@ -134,10 +134,9 @@ namespace zalvolin
                     // same mask, so the time part is dropped; a start of 2024-03-05 14:30 becomes
                     // 2024-03-05 00:00.
                     tcSQL = tcSQL + " AND a.tc_stddt_issueimpossible >= To_date('" + tdStartdate.ToString("yyyy-MM-dd") + "','yyyy-mm-dd')";
-                    // Because the time part is dropped here too, rows whose
-                    // tc_stddt_issueimpossible has a time later than midnight on the end date fall
-                    // outside the range.
-                    tcSQL = tcSQL + " AND a.tc_stddt_issueimpossible <= To_date('" + tdEnddate.ToString("yyyy-MM-dd") + "','yyyy-mm-dd')";
+                    // The end date is inclusive: rows up to midnight after the end day are in the
+                    // range, whatever their time of day.
+                    tcSQL = tcSQL + " AND a.tc_stddt_issueimpossible < To_date('" + tdEnddate.ToString("yyyy-MM-dd") + "','yyyy-mm-dd') + 1";
                 }
                 // Clients with tc_blockyn 'Y' are excluded; a NULL tc_blockyn also fails the <>
                 // test in SQL, so those rows are excluded as well.

@@ -17,6 +17,7 @@ namespace zalvolin.tests
                 Client("101", "C03", "'J3'", "'R3'", "'T3'", "'e3@x'", "'Y'", "2025-01-12 10:00"),
                 Client("101", "C04", "'J4'", "'R4'", "'T4'", "'e4@x'", "null", "2025-01-12 10:00"),
                 Client("102", "C05", "'J5'", "'R5'", "'T5'", "'e5@x'", "'N'", "2025-01-15 10:00"),
+                Client("102", "C06", "'J6'", "'R6'", "'T6'", "'e6@x'", "'N'", "2025-01-21 00:00"),
                 "insert into mfdata.min4429 (tc_userid, tc_clientid, tc_taxbizt, td_date) values ('101', 'C01', '3', to_date('2025-01-01', 'yyyy-mm-dd'))",
                 "insert into mfdata.mbm_client (tc_userid, tc_clientid, tc_taxbizsttax) values ('101', 'C01', 'S1')",
                 "insert into mfdata.mbm_client_etc (tc_userid, tc_clientid, tn_regel3not52in22) values ('101', 'C01', 2)");
@@ -51,11 +52,11 @@ namespace zalvolin.tests
         }
 
         [Fact]
-        public void OtherLayoutWithoutProvider_AllFirms_IssueDateUpToEndDayMidnight_ClientPattern()
+        public void OtherLayoutWithoutProvider_AllFirms_IssueDateThroughTheEndDay_ClientPattern()
         {
             Run(Session(), false, out string lcFile, tnTimeselection: 1, tnIgnorefirm: 1, tnIgnoreProvider: 1);
             Assert.EndsWith(".js", lcFile);
-            Assert.Equal(new[] { "C01§J1§ R1 §T1§e1@x", "C05§J5§R5§T5§e5@x" }, Lines(lcFile).OrderBy(l => l));
+            Assert.Equal(new[] { "C01§J1§ R1 §T1§e1@x", "C02§§§§", "C05§J5§R5§T5§e5@x" }, Lines(lcFile).OrderBy(l => l));
             Assert.Equal("다산", Statistics(lcFile)["filetype"]);
 
             Run(Session(), true, out lcFile, tcClientlike: "C_2");
