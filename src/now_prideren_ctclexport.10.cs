@@ -149,7 +149,7 @@ namespace zalvolin
 						if (tnEntiredate == 0)
 						{
 							lcSql = lcSql + @"AND c.updated_at >= '" + tdStartdate.ToString("yyyy-MM-dd") + @"' ";
-							lcSql = lcSql + @"AND c.updated_at <= '" + tdEnddate.ToString("yyyy-MM-dd") + @"' ";
+							lcSql = lcSql + @"AND c.updated_at < '" + tdEnddate.AddDays(1).ToString("yyyy-MM-dd") + @"' ";
 						}
 						lcSql = lcSql + @"AND CURRENT_DATE >=d.start_date AND CURRENT_DATE <= d.end_date ";
 					}
@@ -208,7 +208,7 @@ namespace zalvolin
 						if (tnOnlymodified.Equals(0))
 						{
 							lcSql = lcSql + @"AND c.updated_at >= '" + tdStartdate.ToString("yyyy-MM-dd") + @"' ";
-							lcSql = lcSql + @"AND c.updated_at <= '" + tdEnddate.ToString("yyyy-MM-dd") + @"' ";
+							lcSql = lcSql + @"AND c.updated_at < '" + tdEnddate.AddDays(1).ToString("yyyy-MM-dd") + @"' ";
 						}
 					}
 					if (tnOnlymodified == 1)
@@ -247,7 +247,7 @@ namespace zalvolin
 						if (tnEntiredate == 0)
 						{
 							lcSql = lcSql + @"AND c.updated_at >= '" + tdStartdate.ToString("yyyy-MM-dd") + @"' ";
-							lcSql = lcSql + @"AND c.updated_at <= '" + tdEnddate.ToString("yyyy-MM-dd") + @"' ";
+							lcSql = lcSql + @"AND c.updated_at < '" + tdEnddate.AddDays(1).ToString("yyyy-MM-dd") + @"' ";
 						}
 						lcSql = lcSql + @"AND CURRENT_DATE >=d.start_date AND CURRENT_DATE <= d.end_date ";
 					}
@@ -295,7 +295,7 @@ namespace zalvolin
 					if (tnEntiredate.Equals(0))
 					{
 						lcSql = lcSql + @"AND c.updated_at >= '" + tdStartdate.ToString("yyyy-MM-dd") + @"' ";
-						lcSql = lcSql + @"AND c.updated_at <= '" + tdEnddate.ToString("yyyy-MM-dd") + @"' ";
+						lcSql = lcSql + @"AND c.updated_at < '" + tdEnddate.AddDays(1).ToString("yyyy-MM-dd") + @"' ";
 					}
 					lcSql = lcSql + @"ORDER BY masteracct, c.userdef2 || c.userdef3, cl.custno";
 				}
@@ -378,13 +378,13 @@ namespace zalvolin
 			catch (Exception pException)
 			{
 				int lnLength = 0;
-				// Takes the number after a trailing ":line N" in the stack trace. It stays 0 when
-				// no line information is present.
+				// When the stack trace ends in ":line N", takes the number after its first ":line ".
+				// It stays 0 when no line information is present.
 				if (Regex.IsMatch(pException.StackTrace, @":line [0-9]+$"))
 				{
 					if (Regex.Match(pException.StackTrace, @":line [0-9]+$").Index > 0)
 					{
-						lnLength = Convert.ToInt32(pException.StackTrace.Substring(pException.StackTrace.IndexOf(@":line ", 0) + 6));
+						lnLength = Convert.ToInt32(Regex.Match(pException.StackTrace, @":line (\d+)").Groups[1].Value);
 					}
 				}
 				loLdcommon.gcErrormessage = "Occured on " + pException.Message + Environment.NewLine + "Function Name : " + MethodBase.GetCurrentMethod().Name + " On line no : " + lnLength.ToString();

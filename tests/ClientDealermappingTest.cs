@@ -94,6 +94,10 @@ namespace zalvolin.tests
             // Only mappings changed since their client, of the session's firm, with a current dealer.
             Assert.Equal(new[] { "C001" }, Customers(Run(Session(), out _, tnOnlymodified: 1)));
             Assert.Empty(Run(Session("102"), out _, tnOnlymodified: 1).Rows);
+            // A mapping changed during the end day, after midnight, is in the range.
+            Mapping("C004", "V", "2025-01-20", "A", "2025-01-10", "N4", "M4", "");
+            Sql("update lddealerxref set updated_at = updated_at + 0.5 where custno = 'C004'");
+            Assert.Equal(new[] { "C001", "C004" }, Customers(Run(Session(), out _, tnEntiredate: 0)));
         }
 
         [Fact]
