@@ -313,9 +313,9 @@ namespace zalvolin{
                 {
                     if (Regex.Match(ex.StackTrace, zalvolin.Properties.Resources.Resource1.ldclasslibraryGetLinenumber_000001).Index > 0)
                     {
-                        // The number read after the marker in the stack trace must parse as an
-                        // integer, otherwise Convert throws inside this handler.
-                        lnLinenumber = Convert.ToInt32(ex.StackTrace.Substring(ex.StackTrace.IndexOf(zalvolin.Properties.Resources.Resource1.ldclasslibraryGetLinenumber_000002, 0) + 6));
+                        // Only the digits that follow the marker in the stack trace are read, so
+                        // further frames after it do not make Convert throw inside this handler.
+                        lnLinenumber = Convert.ToInt32(Regex.Match(ex.StackTrace.Substring(ex.StackTrace.IndexOf(zalvolin.Properties.Resources.Resource1.ldclasslibraryGetLinenumber_000002, 0) + 6), @"\d+").Value);
                     }
                 }
 
@@ -341,7 +341,7 @@ namespace zalvolin{
             {
 
                 //  Clean up
-                loLdcommon.moDataadapter.Dispose();
+                loLdcommon.moDataadapter?.Dispose();
                 loLdcommon.moDataadapter = null;
                 // The connection is disposed and nulled on every exit, so the caller must open a
                 // new connection on loLdcommon before calling this method again.

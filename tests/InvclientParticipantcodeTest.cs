@@ -26,8 +26,8 @@ namespace zalvolin.tests
         }
 
         private DataTable Run(ldclasslibrary loLdcommon, bool tlPriderenfile, out string tcFile, string tcFirmfilter = "", int tnEntireclient = 1, string tcClientlike = "",
-                              int tnOnlyactive = 0, int tnTimeselection = 0, int tnIgnoreprovider = 0) =>
-            Export.InvclientParticipantcode(Folder, loLdcommon, tnEntireclient, tcClientlike, tnOnlyactive, tcFirmfilter, out tcFile, "V1", tlPriderenfile, tnTimeselection,
+                              int tnOnlyactive = 0, int tnTimeselection = 0, int tnIgnoreprovider = 0, string tcFolder = null) =>
+            Export.InvclientParticipantcode(tcFolder ?? Folder, loLdcommon, tnEntireclient, tcClientlike, tnOnlyactive, tcFirmfilter, out tcFile, "V1", tlPriderenfile, tnTimeselection,
                                             new DateTime(2025, 1, 10, 9, 0, 0), new DateTime(2025, 1, 20, 9, 0, 0), tnIgnoreprovider);
 
         private static string Clients(DataTable toRows) => string.Join(",", toRows.Rows.Cast<DataRow>().Select(r => (string)r["client_id"]).OrderBy(c => c, StringComparer.Ordinal));
@@ -94,6 +94,15 @@ namespace zalvolin.tests
             Assert.Null(Run(loLdcommon, true, out string lcFile));
             Assert.Null(lcFile);
             Assert.Null(loLdcommon.gcErrormessage);
+        }
+
+        [Fact]
+        public void FolderThatCannotBeCreated_StillDisposesTheConnection()
+        {
+            // The handlers' line pattern is a hidden string, null here, so the job throws from its handler instead of returning null.
+            var loLdcommon = Session();
+            Assert.ThrowsAny<ArgumentNullException>(() => Run(loLdcommon, true, out _, tcFolder: FolderUnderAFile()));
+            Assert.Null(loLdcommon.gcConn);
         }
     }
 }
