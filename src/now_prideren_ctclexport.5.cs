@@ -90,13 +90,13 @@ namespace zalvolin
                     }
                 }
                 string lcFilter = string.Empty;
-                // Both bounds are formatted to the day only, so TO_DATE compares against midnight
-                // of each date. For example, a start of 05-Mar-2024 14:30 becomes 05-Mar-2024
-                // 00:00.
+                // Both bounds are formatted to the day only, so TO_DATE gives midnight of each
+                // date. For example, a start of 05-Mar-2024 14:30 becomes 05-Mar-2024 00:00; the
+                // end is taken up to midnight after its day, so the whole end day is included.
                 if (tnTimeselection == 1)
                 {
                     lcFilter = " AND  NATE_SENT  >= TO_DATE('" + tdStartdate.ToString("dd-MMM-yyyy") + "','dd-MON-yyyy') ";
-                    lcFilter = lcFilter + " AND NATE_SENT  <= TO_DATE('" + tdEnddate.ToString("dd-MMM-yyyy") + "','dd-MON-yyyy') ";
+                    lcFilter = lcFilter + " AND NATE_SENT  < TO_DATE('" + tdEnddate.ToString("dd-MMM-yyyy") + "','dd-MON-yyyy')+1 ";
                 }
 
                 OracleCommand loCommand = new OracleCommand();
@@ -159,7 +159,7 @@ namespace zalvolin
                         lcScript += " WHERE LM.FIRMID IN " + lcFirmIn + "";
                     }
                     lcScript += " AND LM.MODIFIED_DATE>= TO_DATE('" + tdStartdate.ToString("dd-MMM-yyyy") + "','dd-MON-yyyy') ";
-                    lcScript += " AND LM.MODIFIED_DATE<= TO_DATE('" + tdEnddate.ToString("dd-MMM-yyyy") + "','dd-MON-yyyy') ";
+                    lcScript += " AND LM.MODIFIED_DATE< TO_DATE('" + tdEnddate.ToString("dd-MMM-yyyy") + "','dd-MON-yyyy')+1 ";
                     lcScript += " UNION ALL ";
                     lcScript += " SELECT PO.ORDER_CLIENTCODE ";
                     lcScript += " FROM PHY_ORDER_UPLOAD PO ";
@@ -172,7 +172,7 @@ namespace zalvolin
                         lcScript += " WHERE PO.FIRMID IN " + lcFirmIn + "";
                     }
                     lcScript += " AND PO.MODIFIED_DATE>= TO_DATE('" + tdStartdate.ToString("dd-MMM-yyyy") + "','dd-MON-yyyy') ";
-                    lcScript += " AND PO.MODIFIED_DATE<= TO_DATE('" + tdEnddate.ToString("dd-MMM-yyyy") + "','dd-MON-yyyy') ";
+                    lcScript += " AND PO.MODIFIED_DATE< TO_DATE('" + tdEnddate.ToString("dd-MMM-yyyy") + "','dd-MON-yyyy')+1 ";
                     lcScript += " UNION ALL ";
                     lcScript += " SELECT OB.ORDER_CLIENTCODE ";
                     lcScript += " FROM ORDER_BOOK OB ";
@@ -185,7 +185,7 @@ namespace zalvolin
                         lcScript += " WHERE OB.FIRMID IN " + lcFirmIn + "";
                     }
                     lcScript += " AND OB.MODIFIED_DATE>= TO_DATE('" + tdStartdate.ToString("dd-MMM-yyyy") + "','dd-MON-yyyy') ";
-                    lcScript += " AND OB.MODIFIED_DATE<= TO_DATE('" + tdEnddate.ToString("dd-MMM-yyyy") + "','dd-MON-yyyy') ";
+                    lcScript += " AND OB.MODIFIED_DATE< TO_DATE('" + tdEnddate.ToString("dd-MMM-yyyy") + "','dd-MON-yyyy')+1 ";
                     lcScript += " UNION ALL ";
                     lcScript += " SELECT OM.NOW_USERID ";
                     lcScript += " FROM ORDER_MASTER OM ";
@@ -198,7 +198,7 @@ namespace zalvolin
                         lcScript += " WHERE OM.FIRMID IN " + lcFirmIn + "";
                     }
                     lcScript += " AND OM.MODIFIED_DATE>= TO_DATE('" + tdStartdate.ToString("dd-MMM-yyyy") + "','dd-MON-yyyy') ";
-                    lcScript += " AND OM.MODIFIED_DATE<= TO_DATE('" + tdEnddate.ToString("dd-MMM-yyyy") + "','dd-MON-yyyy') ";
+                    lcScript += " AND OM.MODIFIED_DATE< TO_DATE('" + tdEnddate.ToString("dd-MMM-yyyy") + "','dd-MON-yyyy')+1 ";
                     lcScript += " UNION ALL ";
                     lcScript += " SELECT SA.NOW_USERID ";
                     lcScript += " FROM STK_ALLOCATION SA ";
@@ -211,7 +211,7 @@ namespace zalvolin
                         lcScript += " WHERE SA.FIRMID IN " + lcFirmIn + "";
                     }
                     lcScript += " AND SA.MODIFIED_DATE>= TO_DATE('" + tdStartdate.ToString("dd-MMM-yyyy") + "','dd-MON-yyyy') ";
-                    lcScript += " AND SA.MODIFIED_DATE<= TO_DATE('" + tdEnddate.ToString("dd-MMM-yyyy") + "','dd-MON-yyyy') ";
+                    lcScript += " AND SA.MODIFIED_DATE< TO_DATE('" + tdEnddate.ToString("dd-MMM-yyyy") + "','dd-MON-yyyy')+1 ";
                     lcScript += " UNION ALL ";
                     lcScript += " SELECT SM.NOW_USERID ";
                     lcScript += " FROM INSTRUMENT_TYPE_MASTER SM ";
@@ -224,7 +224,7 @@ namespace zalvolin
                         lcScript += " WHERE SM.FIRMID IN " + lcFirmIn + "";
                     }
                     lcScript += " AND SM.MODIFIED_DATE>= TO_DATE('" + tdStartdate.ToString("dd-MMM-yyyy") + "','dd-MON-yyyy') ";
-                    lcScript += " AND SM.MODIFIED_DATE<= TO_DATE('" + tdEnddate.ToString("dd-MMM-yyyy") + "','dd-MON-yyyy') ";
+                    lcScript += " AND SM.MODIFIED_DATE< TO_DATE('" + tdEnddate.ToString("dd-MMM-yyyy") + "','dd-MON-yyyy')+1 ";
                     lcScript += " UNION ALL ";
                     lcScript += " SELECT OU.ORDER_CLIENTCODE ";
                     lcScript += " FROM ORDER_UPLOAD OU ";
@@ -237,7 +237,7 @@ namespace zalvolin
                         lcScript += " WHERE OU.FIRMID IN " + lcFirmIn + "";
                     }
                     lcScript += " AND OU.MODIFIED_DATE>= TO_DATE('" + tdStartdate.ToString("dd-MMM-yyyy") + "','dd-MON-yyyy') ";
-                    lcScript += " AND OU.MODIFIED_DATE<= TO_DATE('" + tdEnddate.ToString("dd-MMM-yyyy") + "','dd-MON-yyyy') ";
+                    lcScript += " AND OU.MODIFIED_DATE< TO_DATE('" + tdEnddate.ToString("dd-MMM-yyyy") + "','dd-MON-yyyy')+1 ";
                     lcScript += " UNION ALL ";
                     lcScript += " SELECT RT.AMLT_USERID ";
                     lcScript += " FROM AMLT_RSM_TRNS RT ";
@@ -250,7 +250,7 @@ namespace zalvolin
                         lcScript += " WHERE RT.FIRMID IN " + lcFirmIn + "";
                     }
                     lcScript += " AND RT.MODIFIED_DATE>= TO_DATE('" + tdStartdate.ToString("dd-MMM-yyyy") + "','dd-MON-yyyy') ";
-                    lcScript += " AND RT.MODIFIED_DATE<= TO_DATE('" + tdEnddate.ToString("dd-MMM-yyyy") + "','dd-MON-yyyy') ";
+                    lcScript += " AND RT.MODIFIED_DATE< TO_DATE('" + tdEnddate.ToString("dd-MMM-yyyy") + "','dd-MON-yyyy')+1 ";
                     lcScript += " UNION ALL ";
                     lcScript += " SELECT AM.CLN_NO ";
                     lcScript += " FROM ACCOUNT_M AM ";
@@ -263,7 +263,7 @@ namespace zalvolin
                         lcScript += " WHERE AM.FIRMID IN " + lcFirmIn + "";
                     }
                     lcScript += " AND AM.MODIFIED_DATE>= TO_DATE('" + tdStartdate.ToString("dd-MMM-yyyy") + "','dd-MON-yyyy') ";
-                    lcScript += " AND AM.MODIFIED_DATE<= TO_DATE('" + tdEnddate.ToString("dd-MMM-yyyy") + "','dd-MON-yyyy') ";
+                    lcScript += " AND AM.MODIFIED_DATE< TO_DATE('" + tdEnddate.ToString("dd-MMM-yyyy") + "','dd-MON-yyyy')+1 ";
                     lcScript += " ) ";
                 }
 
@@ -314,7 +314,7 @@ namespace zalvolin
                 // Each row is written to the file as one line taken from the CsvFormat column,
                 // with no header line added.
                 int lnValue = loLdcommon.moDataadapter.Fill(loProduct);
-                int lnCount = 0;
+                int lnCount = lnValue;
                 int lnActive = 0;
                 loStreamwriter = new StreamWriter(lcProductfile);
 

@@ -86,11 +86,14 @@ namespace zalvolin.tests
             Order("U3", 103, tcOrderstatus: "OP");
             Order("U4", 104, tcTransfer: "XX");
             Order("U5", 105, tcSent: "2025-01-25");
+            Order("U6", 106, tcSent: "2025-01-20");
 
             Assert.True(Found("( '!101'! , '109')"));
             Assert.False(Found("102,103,104"));
             Assert.True(Found("105"));
             Assert.False(Found("105", tnTimeselection: 1));
+            // The period's end day counts in full: U6's order went at 10:00 on it.
+            Assert.True(Found("106", tnTimeselection: 1));
         }
 
         [Fact]
@@ -117,9 +120,12 @@ namespace zalvolin.tests
         {
             Order("U1", 101);
             Order("U2", 102, tcModified: "2025-01-25");
+            Order("U3", 103, tcModified: "2025-01-25");
+            Sql("update login_m set modified_date = to_date('2025-01-20 10:00', 'yyyy-mm-dd hh24:mi') where now_userid = 'U3'");
 
             Assert.True(Found("101", tnOnlymodified: 1));
             Assert.False(Found("102", tnOnlymodified: 1));
+            Assert.True(Found("103", tnOnlymodified: 1));
         }
 
         [Fact]
