@@ -187,13 +187,12 @@ namespace zalvolin
                     return null;
                 }
             }
-            // The table is first filled with every existing scripenom row. File rows are then
-            // appended to it, so the returned table holds database rows plus imported rows.
+            // Only the column layout of scripenom is read; the rows come from the file alone.
             DataTable dtBan = new DataTable();
             lcSql = "select nvl(lSegmentCode,' ') as lSegmentCode ,nvl(cInstrument,' ') as cInstrument, nvl(ctradingSymbol,' ') as ctradingSymbol, nvl(strikePrice,' ') as strikePrice, nvl(coptionType,' ') as coptionType, ";
             lcSql = lcSql + "nvl(lmultiplier,' ') as lmultiplier, nvl(nVolumeFreezeSize,' ') as nVolumeFreezeSize, nvl(lValidGTT,' ') as lValidGTT, nvl(coe,' ') as coe,nvl(cdpr,' ') as cdpr, ";
             lcSql = lcSql + "nvl(d__Rate_r,0) as d__Rate_r, nvl(c_Rate,0) as c_Rate, nvl(l_Rate,0) as l_Rate, nvl(vol_Rate,0) as vol_Rate, nvl(lcom,0) as lcom, nvl(qty_froz,' ') as qty_froz ";
-            lcSql = lcSql + "from scripenom ";
+            lcSql = lcSql + "from scripenom where 1 = 0 ";
 			loLdcommon.moDataadapter = new Oracle.ManagedDataAccess.Client.OracleDataAdapter(lcSql, loLdcommon.gcConn);
             int lnFill = loLdcommon.moDataadapter.Fill(dtBan);
 
@@ -487,9 +486,8 @@ namespace zalvolin
 
             #region wide range
             DataTable dtBanned = new DataTable();
-            // Only the column layout matters here. The adapter also loads every existing symbol,
-            // and those rows are kept alongside the ban-file rows.
-            lcSql = "select nvl(ctradingSymbol,' ') as ctradingSymbol from scripenom ";
+            // Only the column layout matters here; the rows come from the ban file alone.
+            lcSql = "select nvl(ctradingSymbol,' ') as ctradingSymbol from scripenom where 1 = 0 ";
 			loLdcommon.moDataadapter = new Oracle.ManagedDataAccess.Client.OracleDataAdapter(lcSql, loLdcommon.gcConn);
             int lnFills = loLdcommon.moDataadapter.Fill(dtBanned);
 
@@ -518,7 +516,7 @@ namespace zalvolin
             reader.Close();
             reader = null;
             // The key is set only after loading because Rows.Find needs a primary key. Duplicate
-            // symbols across the database rows and the ban file make this assignment throw.
+            // symbols in the ban file make this assignment throw.
             dtBanned.PrimaryKey = new DataColumn[] { dtBanned.Columns["ctradingsymbol"] };
             #endregion
 
@@ -610,8 +608,7 @@ namespace zalvolin
             //unban file
             lnLogCount = 0;
           
-            // The second file applies the same filter and layout as the first, so both files
-            // receive the same lines.
+            // The second file takes the same layout for every contract the first file leaves out.
             for (int lnCounter = 0; lnCounter <= dtBan.Rows.Count - 1; lnCounter++)
             {
                 bool filecompare = false;
@@ -624,7 +621,7 @@ namespace zalvolin
                 #endregion
 
                 #region file writing
-                if ((DateTime.Compare(Convert.ToDateTime(dtBan.Rows[lnCounter]["lValidGTT"]), Convert.ToDateTime(dtAllow.ToString("dd/MM"))) >= 0) | (filecompare == true))
+                if (!((DateTime.Compare(Convert.ToDateTime(dtBan.Rows[lnCounter]["lValidGTT"]), Convert.ToDateTime(dtAllow.ToString("dd/MM"))) >= 0) | (filecompare == true)))
                 {
 
                     DateTime ldtCompare = DateTime.ParseExact(dtBan.Rows[lnCounter]["lValidGTT"].ToString(), "dd/MM", System.Globalization.CultureInfo.InvariantCulture);

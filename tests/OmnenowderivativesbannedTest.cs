@@ -62,34 +62,33 @@ namespace zalvolin.tests
 
             Assert.StartsWith(Folder + @"\omnelog_", lcBanned);
             Assert.StartsWith(Folder + @"\omcomLog_", lcUnbanned);
-            // NIFTY is valid past the cutoff (10/03), BANKNIFTY is banned, TCS is neither.
-            string[] laExpected = { $"MKT1|NIFTY|2|||{Year}1220|", $"MKT1|BANKNIFTY|2|CE|45000|01/02/{Year}|" };
-            Assert.Equal(laExpected, Lines(lcBanned));
-            Assert.Equal(laExpected, Lines(lcUnbanned));
+            // NIFTY is valid past the cutoff (10/03), BANKNIFTY is banned, TCS is neither and so unbanned.
+            Assert.Equal(new[] { $"MKT1|NIFTY|2|||{Year}1220|", $"MKT1|BANKNIFTY|2|CE|45000|01/02/{Year}|" }, Lines(lcBanned));
+            Assert.Equal(new[] { $"MKT1|TCS|2|||{Year}0201|" }, Lines(lcUnbanned));
             Assert.Equal(new[] { "NIFTY", "BANKNIFTY", "TCS" }, loRows.Rows.Cast<DataRow>().Select(r => (string)r["ctradingsymbol"]));
             Assert.Equal("20/12", loRows.Rows[0]["lvalidgtt"]);
             Assert.Equal(6m, loRows.Rows[0]["lcom"]);
             Assert.Equal("OK", loLdcommon.gcErrormessage);
             Assert.Null(loLdcommon.gcConn);
 
-            foreach (var (lcFile, lcType) in new[] { (lcBanned, "NmDerivBan"), (lcUnbanned, "NmDrUnBN") })
-            {
-                AssertStatistics(lcFile, lcType, 3, 2, lcFile);
-            }
+            AssertStatistics(lcBanned, "NmDerivBan", 3, 2, lcBanned);
+            AssertStatistics(lcUnbanned, "NmDrUnBN", 3, 1, lcUnbanned);
         }
 
         [Fact]
-        public void EquityMode_OneColumnBanLines_AndStoredContractsAlwaysWritten()
+        public void EquityMode_OneColumnBanLines_AndStoredContractsIgnored()
         {
-            Sql("insert into scripenom (lsegmentcode, ctradingsymbol, strikeprice, coptiontype, lvalidgtt) values ('1', 'RELIANCE', '0', '00', '05/01')");
+            Sql("insert into scripenom (lsegmentcode, ctradingsymbol, strikeprice, coptiontype, lvalidgtt) values ('1', 'RELIANCE', '0', '00', '05/01')",
+                "insert into scripenom (lsegmentcode, ctradingsymbol, strikeprice, coptiontype, lvalidgtt) values ('1', 'BANKNIFTY', '0', '00', '05/01')");
             Input("market.csv", "header\n" + Market);
             Input("banned.csv", "Symbol\nTCS");
             DataTable loRows = Run(Session(), out string lcBanned, out string lcUnbanned, false);
 
             Assert.StartsWith(Folder + @"\ommelog_", lcBanned);
-            // A stored contract is found in the ban list, which also holds every stored symbol.
-            Assert.Equal(new[] { $"MKT1|RELIANCE|1|||{Year}0105|", $"MKT1|NIFTY|2|||{Year}1220|", $"MKT1|TCS|2|||{Year}0201|" }, Lines(lcBanned));
-            Assert.Equal(4, loRows.Rows.Count);
+            // The stored contracts are neither exported nor on the ban list.
+            Assert.Equal(new[] { $"MKT1|NIFTY|2|||{Year}1220|", $"MKT1|TCS|2|||{Year}0201|" }, Lines(lcBanned));
+            Assert.Equal(new[] { $"MKT1|BANKNIFTY|2|CE|45000|01/02/{Year}|" }, Lines(lcUnbanned));
+            Assert.Equal(3, loRows.Rows.Count);
             Assert.Equal("NmEqDerBan", Statistics(lcBanned)["filetype"]);
             Assert.Equal("NmEqDeUB", Statistics(lcUnbanned)["filetype"]);
         }
