@@ -64,7 +64,7 @@ namespace zalvolin {
                 if (tcFilepath.Trim() == "") {
                     lcFilepath = Path.GetTempPath();
                 } else {
-                    lcFilepath = tcFilepath.Trim();
+                    lcFilepath = tcFilepath.Trim().TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
                 }
 
                 if (!Directory.Exists(lcFilepath)) {
@@ -110,9 +110,9 @@ namespace zalvolin {
 						Int32 i = 1;
 						lcBranchHO = " and (";
 						// Each non-empty branch code becomes one bind variable. The list closes
-						// with ")" only when an empty entry follows it. Example: codes A, B, ""
-						// give " and (ho_branch_code = :hobranch0 or ho_branch_code =
-						// :hobranch1)".
+						// with ")" at the first empty entry or at the end of the array. Example:
+						// codes A, B, "" give " and (ho_branch_code = :hobranch0 or
+						// ho_branch_code = :hobranch1)".
 						for (i = 0; i <= loLdcommon.gaSubbranchho.Length - 1; i++) {
 							lcBranchHO += "ho_branch_code = :hobranch" + i.ToString() + "";
 							loParameters.Add(new OracleParameter("hobranch" + i.ToString(), loLdcommon.gaSubbranchho[i] ?? string.Empty));
@@ -124,6 +124,8 @@ namespace zalvolin {
 									lcBranchHO += ")";
 									break;
 								}
+							} else {
+								lcBranchHO += ")";
 							}
 						}
 
@@ -158,6 +160,8 @@ namespace zalvolin {
 										lcBranch += ")";
 										break;
 									}
+								} else {
+									lcBranch += ")";
 								}
 							}
 
@@ -364,8 +368,7 @@ namespace zalvolin {
                 }
 
                 lcFilename = string.Empty;
-                // lcFilepath is joined with no separator, so a path supplied without a trailing
-                // backslash runs into the file name; GetTempPath already ends with one.
+                // lcFilepath ends with a separator (GetTempPath already ends with one).
                 lcFilename = lcFilepath + "RiskLimit_" + tdTransactiondate.ToString("yyyyMMdd") + ".csv";
 
                 // The constructor overwrites any earlier file for the same transaction date.
@@ -488,12 +491,11 @@ namespace zalvolin {
             } catch (Exception loError) {
 
                 var myError2 = 0;
-                // The stack trace text after ":line " is converted to a line number for the
-                // message; a trace with more text after the number makes this conversion throw
-                // inside the catch.
+                // The digits after the first ":line " of the stack trace give the line number
+                // for the message.
                 if (Regex.IsMatch(loError.StackTrace, @":line (\d+)")) {
                     if (Regex.Match(loError.StackTrace, @":line (\d+)").Index > 0) {
-                        myError2 = Convert.ToInt32(loError.StackTrace.Substring(loError.StackTrace.IndexOf(":line") + 6));
+                        myError2 = Convert.ToInt32(Regex.Match(loError.StackTrace, @":line (\d+)").Groups[1].Value);
                     }
                 }
 

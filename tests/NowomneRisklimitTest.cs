@@ -40,8 +40,8 @@ namespace zalvolin.tests
         }
 
         private DataTable Run(ldclasslibrary loLdcommon, out DataTable toExport, bool tlRms = false, bool tlPriderenfile = false, int tnIgnoreprovider = 0,
-                              int tnUnreco = 0, int tnIgnorezero = 0, int tnCashcombined = 0, int tnOnlyactive = 0, int tnEndday = 20) =>
-            Export.NowomneRisklimit(Folder, "x", loLdcommon, 9, 9, 9, 9, new DateTime(2025, 1, 10), new DateTime(2025, 1, tnEndday), "V1", "B", tlPriderenfile,
+                              int tnUnreco = 0, int tnIgnorezero = 0, int tnCashcombined = 0, int tnOnlyactive = 0, int tnEndday = 20, string tcFolder = null) =>
+            Export.NowomneRisklimit(tcFolder ?? Folder, "x", loLdcommon, 9, 9, 9, 9, new DateTime(2025, 1, 10), new DateTime(2025, 1, tnEndday), "V1", "B", tlPriderenfile,
                                     tnIgnoreprovider, 9, tlRms, out toExport, tnUnreco, tnIgnorezero, tnCashcombined, tnOnlyactive);
 
         private string File => Folder + "RiskLimit_20250110.csv";
@@ -80,7 +80,8 @@ namespace zalvolin.tests
         [Fact]
         public void UnrecoveredInAdhocAndCashCombined_MoveAndAddToTheRecoverableAmount()
         {
-            Run(Risk(), out _, tnUnreco: 1);
+            // A folder given without a trailing separator still holds the file.
+            Run(Risk(), out _, tnUnreco: 1, tcFolder: Folder.TrimEnd(Path.DirectorySeparatorChar));
             Assert.Equal("C,C1,,-2500,121,NSE,", Lines(File)[3]);
 
             // A cash margin leg adds tr_amount * (selling - 1.1 * cost) = 100 * (50 - 44).
@@ -120,6 +121,14 @@ namespace zalvolin.tests
             loLdcommon = Risk(tcBranchid: "9001");
             loLdcommon.gnSubho = 1;
             loLdcommon.gaSubbranchho = new[] { "HO1", "" };
+            Assert.Equal(new[] { "C4", "C3", "C1" }, Clients(Run(loLdcommon, out _, tnIgnoreprovider: 1)));
+
+            // Lists without an empty last entry close too.
+            loLdcommon = Risk(tcBranchid: "9001");
+            loLdcommon.gnSubho = 1;
+            loLdcommon.gaSubbranchho = new[] { "HO1", "HO2" };
+            loLdcommon.gnDealerfilter = 1;
+            loLdcommon.gaSubbranchcode = new[] { "D1" };
             Assert.Equal(new[] { "C4", "C3", "C1" }, Clients(Run(loLdcommon, out _, tnIgnoreprovider: 1)));
         }
 
