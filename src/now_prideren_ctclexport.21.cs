@@ -145,17 +145,17 @@ namespace zalvolin
                 lcSqlcmd += "               customer.entity_name AS companycode, customer.entity_code AS productcode, '' AS outputoption, ";
                 lcSqlcmd += "               CAST(rl_recddt AS DATE) AS enddate, ";
                 lcSqlcmd += "               protocatego AS rl_assayvtl, protocatego, rl_assayid, ";
-                lcSqlcmd += "               (SELECT CASE WHEN translationdata IS NULL OR translationdata = '' THEN input_data ";
+                lcSqlcmd += "               NVL((SELECT CASE WHEN translationdata IS NULL OR translationdata = '' THEN input_data ";
                 lcSqlcmd += "                   ELSE translationdata END AS translationdata ";
                 lcSqlcmd += "                  FROM nowservices.now_translationdata ";
                 // One named bind :firmnumber is used in both lookups; BindByName below lets a
                 // single parameter fill both places.
                 lcSqlcmd += "                 WHERE entityid = :firmnumber ";
-                lcSqlcmd += "                   AND thefilename = '' ";
+                lcSqlcmd += "                   AND thefilename IS NULL ";
                 lcSqlcmd += "                   AND tablecode = 'GROWER' ";
                 lcSqlcmd += "                   AND tabletype = 'THC' ";
-                lcSqlcmd += "                   AND input_data = RLNS.rl_grower) AS rl_grower, ";
-                lcSqlcmd += "               CAST((SELECT CASE WHEN translationdata IS NULL OR translationdata = ''  THEN input_data ";
+                lcSqlcmd += "                   AND input_data = RLNS.rl_grower), RLNS.rl_grower) AS rl_grower, ";
+                lcSqlcmd += "               CAST(NVL((SELECT CASE WHEN translationdata IS NULL OR translationdata = ''  THEN input_data ";
                 lcSqlcmd += "                       ELSE translationdata END AS translationdata ";
                 lcSqlcmd += "                  FROM nowservices.now_translationdata ";
                 lcSqlcmd += "                 WHERE entityid = :firmnumber ";
@@ -167,11 +167,11 @@ namespace zalvolin
                 }
                 else
                 {
-                    lcSqlcmd += "                   AND thefilename = '' ";
+                    lcSqlcmd += "                   AND thefilename IS NULL ";
                 }
                 lcSqlcmd += "                   AND tablecode = 'CROP' ";
                 lcSqlcmd += "                   AND tabletype = 'THC' ";
-                lcSqlcmd += "                   AND input_data = RLNS.rl_commonname) AS VARCHAR(50)) AS rl_commonname, ";
+                lcSqlcmd += "                   AND input_data = RLNS.rl_commonname), RLNS.rl_commonname) AS VARCHAR(50)) AS rl_commonname, ";
                 lcSqlcmd += "               RLNS.rl_lotnbr AS rl_prod_lot, RLNS.rl_strain AS rl_strain, rl_batch, ";
                 // Builds the matrix-collection text from hold status, matrix, notes and class
                 // description. T and OF both read as Official Sample, and each part gets a leading
@@ -409,7 +409,7 @@ namespace zalvolin
                     {
                         // Uses the first ":line" in the trace, which is the innermost frame, and
                         // not always the line in this method.
-                        lnError = Convert.ToInt32(oErr.StackTrace.Substring(oErr.StackTrace.IndexOf(@":line", 0) + 6));
+                        lnError = Convert.ToInt32(Regex.Match(oErr.StackTrace, @":line (\d+)").Groups[1].Value);
                     }
                 }
 

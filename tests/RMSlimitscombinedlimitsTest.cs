@@ -52,6 +52,7 @@ namespace zalvolin.tests
             Assert.Equal("STATE", loRow["rl_assayvtl"]);
             Assert.Equal("Active Ingredients", loRow["rl_batch"]);
             Assert.Equal("MAIZE", loRow["rl_commonname"]);
+            Assert.Equal("GROWER ONE", loRow["rl_grower"]);
             Assert.Equal("Hold Status- Official Sample - Matrix- LEAF - Notes- NOTE. Proto desc", loRow["rl_matrixg"]);
             Assert.Equal("Completed export of 1", loLdcommon.gcErrormessage);
             Assert.Null(loLdcommon.gcConn);
@@ -100,7 +101,10 @@ namespace zalvolin.tests
         [Fact]
         public void OtherLayouts_PackageLayoutWithoutHeader_AndUnknownLayoutEmpty()
         {
-            Run(Session(), false, out string lcPackage, 2);
+            // The plain file has no cultivar translation, so the cultivar stays as it is.
+            DataRow loRow = Run(Session(), false, out string lcPackage, 2).Rows[0];
+            Assert.Equal("CORN", loRow["rl_commonname"]);
+            Assert.Equal("GROWER ONE", loRow["rl_grower"]);
             Assert.StartsWith(Folder + "priderenLimits.AB.", lcPackage);
             Assert.Equal(new[] { "1,STATE,OWN1| |,|" }, Lines(lcPackage));
             Assert.Equal("PRIDEREN", Statistics(lcPackage + ".V1")["filetype"]);
