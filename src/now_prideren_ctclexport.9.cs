@@ -2,6 +2,7 @@
 
 using System;
 using System.Data;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -186,8 +187,8 @@ namespace zalvolin
 
                 if (tnEntiredate.Equals(0))
                 {
-                    lcQuery = lcQuery + "and cl.ndlstupddt >= " + "to_date(" + "'" + tdStartdate.ToString("d") + "'" + ",'" + "mm/dd/yy" + "'" + ")" + " ";
-                    lcQuery = lcQuery + "and cl.ndlstupddt <= " + "to_date(" + "'" + tdEnddate.ToString("d") + "'" + ",'" + "mm/dd/yy" + "'" + ")" + " ";
+                    lcQuery = lcQuery + "and cl.ndlstupddt >= " + "to_date(" + "'" + tdStartdate.ToString("MM/dd/yyyy", CultureInfo.InvariantCulture) + "'" + ",'" + "mm/dd/yyyy" + "'" + ")" + " ";
+                    lcQuery = lcQuery + "and cl.ndlstupddt < " + "to_date(" + "'" + tdEnddate.ToString("MM/dd/yyyy", CultureInfo.InvariantCulture) + "'" + ",'" + "mm/dd/yyyy" + "'" + ") + 1" + " ";
                 }
 
                 loLdcommon.moDataadapter = new OracleDataAdapter(lcQuery, loLdcommon.gcConn);

@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using Ldcommon;
@@ -63,8 +64,13 @@ namespace zalvolin.tests
             Run(Session(), out lcFile, tcClientlike: "PHA");
             Assert.Equal(new[] { "D1,F1" }, Lines(lcFile));
 
-            Run(Session(), out lcFile, tnActiveclient: 0, tnEntiredate: 0);
-            Assert.Equal(new[] { "D1,F1", "D3,F3" }, Lines(lcFile).OrderBy(l => l));
+            // The end day counts whole, and the dates reach the SQL alike under a day/month culture.
+            Sql(Client("D4", "F4", "K4", "101", "Delta", "N", "2025-01-20"));
+            CultureInfo loCulture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("en-GB");
+            try { Run(Session(), out lcFile, tnActiveclient: 0, tnEntiredate: 0); }
+            finally { CultureInfo.CurrentCulture = loCulture; }
+            Assert.Equal(new[] { "D1,F1", "D3,F3", "D4,F4" }, Lines(lcFile).OrderBy(l => l));
         }
 
         [Fact]
