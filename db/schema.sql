@@ -549,12 +549,17 @@ create table md_investor_mapping_branch (
     investorcode_u       VARCHAR2(20)
 );
 create table md_investor_mapping_branch_hist (
-    firmnumber   NUMBER,
-    arc1subrcd   VARCHAR2(20),
-    acctno       VARCHAR2(20),
-    investorcode VARCHAR2(20),
-    investorname VARCHAR2(100),
-    logdatetime  DATE
+    firmnumber           NUMBER,
+    arc1subrcd           VARCHAR2(20),
+    acctno               VARCHAR2(20),
+    investorcode         VARCHAR2(20),
+    investorname         VARCHAR2(100),
+    logdatetime          DATE,
+    deleted              NUMBER,
+    markfordeletion      NUMBER,
+    investorscreen       VARCHAR2(50),
+    investorclientname_u VARCHAR2(100),
+    investorcode_u       VARCHAR2(20)
 );
 create table acno (
     acctno               VARCHAR2(20),

@@ -88,7 +88,7 @@ namespace zalvolin {
                 sSql = sSql + " ,MD_INVESTOR_MAPPING_BRANCH.INVESTORCODE ,MD_INVESTOR_MAPPING_BRANCH.INVESTORNAME,";
                 sSql = sSql + " TO_CHAR(MD_INVESTOR_MAPPING_BRANCH.LOGDATETIME,'dd-mon-yyyy HH12:MI:SS') AS LOGDATETIME ";
 
-                sSql = sSql + " FROM MD_INVESTOR_MAPPING_BRANCH WHERE";
+                sSql = sSql + " FROM MD_INVESTOR_MAPPING_BRANCH, ROOTBRANCH WHERE";
                 if (string.IsNullOrEmpty(tcFirmfilter)) {
                     sSql = sSql + " MD_INVESTOR_MAPPING_BRANCH.FIRMNUMBER = :FIRMNUMBER ";
                 }
@@ -98,6 +98,10 @@ namespace zalvolin {
 
                 sSql = sSql + " AND TRUNC(MD_INVESTOR_MAPPING_BRANCH.LOGDATETIME) >= TO_DATE('" + tdStartdate.ToString(@"MM/dd/yyyy") + "','mm/dd/yyyy') ";
                 sSql = sSql + " AND TRUNC(MD_INVESTOR_MAPPING_BRANCH.LOGDATETIME) <=  TO_DATE('" + tdEnddate.ToString(@"MM/dd/yyyy") + "','mm/dd/yyyy') ";
+                sSql = sSql + " AND ((MD_INVESTOR_MAPPING_BRANCH.DELETED IN (0,1,2) AND  MD_INVESTOR_MAPPING_BRANCH.MARKFORDELETION=1) AND MD_INVESTOR_MAPPING_BRANCH.INVESTORSCREEN='Change Of Branch') ";
+                sSql = sSql + (tnInvestorclient == 1 ? " AND MD_INVESTOR_MAPPING_BRANCH.INVESTORCLIENTNAME_U=(SELECT INVESTORCLIENTNAME_U FROM acno WHERE ACNO.ACCAT=10 AND ACNO.acctno=MD_INVESTOR_MAPPING_BRANCH.ACCTNO AND ROWNUM=1) "
+                    : " AND MD_INVESTOR_MAPPING_BRANCH.INVESTORCODE_U=(SELECT INVESTORCODE_U FROM acno WHERE ACNO.ACCAT=10 AND ACNO.acctno=MD_INVESTOR_MAPPING_BRANCH.ACCTNO AND ROWNUM=1) ");
+                sSql = sSql + (tlPriderenfile == true ? " AND MD_INVESTOR_MAPPING_BRANCH.ARC1SUBRCD=ROOTBRANCH.ROOTBRANCH " : " AND MD_INVESTOR_MAPPING_BRANCH.ARC1SUBRCD<> ROOTBRANCH.ROOTBRANCH ");
 
                 sSql = sSql + " UNION";
 
@@ -106,7 +110,7 @@ namespace zalvolin {
                 sSql = sSql + " ,MD_INVESTOR_MAPPING_BRANCH.INVESTORCODE ,MD_INVESTOR_MAPPING_BRANCH.INVESTORNAME,";
                 sSql = sSql + " TO_CHAR(MD_INVESTOR_MAPPING_BRANCH.LOGDATETIME,'dd-mon-yyyy HH12:MI:SS') AS LOGDATETIME ";
 
-                sSql = sSql + " FROM MD_INVESTOR_MAPPING_BRANCH_HIST MD_INVESTOR_MAPPING_BRANCH WHERE";
+                sSql = sSql + " FROM MD_INVESTOR_MAPPING_BRANCH_HIST MD_INVESTOR_MAPPING_BRANCH, ROOTBRANCH WHERE";
                 if (string.IsNullOrEmpty(tcFirmfilter)) {
                     sSql = sSql + " MD_INVESTOR_MAPPING_BRANCH.FIRMNUMBER = :FIRMNUMBER ";
                 }
@@ -116,6 +120,10 @@ namespace zalvolin {
 
                 sSql = sSql + " AND TRUNC(MD_INVESTOR_MAPPING_BRANCH.LOGDATETIME) >= TO_DATE('" + tdStartdate.ToString(@"MM/dd/yyyy") + "','mm/dd/yyyy') ";
                 sSql = sSql + " AND TRUNC(MD_INVESTOR_MAPPING_BRANCH.LOGDATETIME) <=  TO_DATE('" + tdEnddate.ToString(@"MM/dd/yyyy") + "','mm/dd/yyyy') ";
+                sSql = sSql + " AND ((MD_INVESTOR_MAPPING_BRANCH.DELETED IN (0,1,2) AND  MD_INVESTOR_MAPPING_BRANCH.MARKFORDELETION=1) AND MD_INVESTOR_MAPPING_BRANCH.INVESTORSCREEN='Change Of Branch') ";
+                sSql = sSql + (tnInvestorclient == 1 ? " AND MD_INVESTOR_MAPPING_BRANCH.INVESTORCLIENTNAME_U=(SELECT INVESTORCLIENTNAME_U FROM acno WHERE ACNO.ACCAT=10 AND ACNO.acctno=MD_INVESTOR_MAPPING_BRANCH.ACCTNO AND ROWNUM=1) "
+                    : " AND MD_INVESTOR_MAPPING_BRANCH.INVESTORCODE_U=(SELECT INVESTORCODE_U FROM acno WHERE ACNO.ACCAT=10 AND ACNO.acctno=MD_INVESTOR_MAPPING_BRANCH.ACCTNO AND ROWNUM=1) ");
+                sSql = sSql + (tlPriderenfile == true ? " AND MD_INVESTOR_MAPPING_BRANCH.ARC1SUBRCD=ROOTBRANCH.ROOTBRANCH " : " AND MD_INVESTOR_MAPPING_BRANCH.ARC1SUBRCD<> ROOTBRANCH.ROOTBRANCH ");
 
 
                 sSql = sSql + " UNION";
