@@ -79,7 +79,7 @@ namespace zalvolin
                 }
                 else
                 {
-                    lcFilepath = tcFilepath.Trim();
+                    lcFilepath = tcFilepath.Trim().TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
                 }
 
                 // CreateDirectory also creates any missing parent folders.
@@ -105,8 +105,8 @@ namespace zalvolin
                 DataTable RMSlimitscombinedlimits;
                 if (tlPriderenfile == true)
                 {
-                    // The file name is joined directly to the folder, so a given tcFilepath needs
-                    // a trailing separator; Path.GetTempPath already ends with one. Example name:
+                    // The file name is joined directly to the folder, which ends with a separator
+                    // (added above to a given tcFilepath; Path.GetTempPath has one). Example name:
                     // RMSLimitCombinedLimitsV1.JDOE.2024-03-05.141502.csv. The seconds in the
                     // stamp keep repeated runs by the same user from overwriting each other unless
                     // two start in the same second.

@@ -48,7 +48,7 @@ namespace zalvolin {
                     sFilepath = Path.GetTempPath();
                 }
                 else {
-                    sFilepath = tcFilepath.Trim();
+                    sFilepath = tcFilepath.Trim().TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
                 }
 
                 if (Directory.Exists(sFilepath) == false) {

@@ -26,8 +26,8 @@ namespace zalvolin.tests
             $"insert into {tcTable} (firmnumber, arc1subrcd, acctno, investorcode, investorname, logdatetime, deleted, markfordeletion, investorscreen, investorclientname_u) " +
             $"values ({tnFirm}, '{tcBranch}', '{tcAccount}', '{tcInvestor}', '{tcName}', to_date('{tcLogged}', 'mm/dd/yyyy hh24:mi'), 0, {tnMark}, 'Change Of Branch', 'NAME')";
 
-        private DataTable Run(ldclasslibrary loLdcommon, bool tlPriderenfile, out string tcFile, string tcFirmfilter = "") =>
-            Export.Investorbranchchange(Folder, loLdcommon, tcFirmfilter, out tcFile, "V1", tlPriderenfile, 0,
+        private DataTable Run(ldclasslibrary loLdcommon, bool tlPriderenfile, out string tcFile, string tcFirmfilter = "", string tcFolder = null) =>
+            Export.Investorbranchchange(tcFolder ?? Folder, loLdcommon, tcFirmfilter, out tcFile, "V1", tlPriderenfile, 0,
                                         new DateTime(2025, 1, 1), new DateTime(2025, 1, 20), 1);
 
         [Fact]
@@ -52,7 +52,8 @@ namespace zalvolin.tests
         [Fact]
         public void FirmFilter_ReplacesTheSessionFirm_AndBranchLinkFileHasNoHeader()
         {
-            Run(Session("999"), false, out string lcFile, "SQLIN (101, 102)");
+            // A folder given without its trailing separator still holds the file.
+            Run(Session("999"), false, out string lcFile, "SQLIN (101, 102)", Folder.TrimEnd(Path.DirectorySeparatorChar));
             Assert.StartsWith(Folder + "ctclbranchinvestorlinkAB-", lcFile);
             Assert.Equal(new[] { "BR3,INV3,Name Three,AC3,", "BR4,INV4,Name Four,AC4," }, Lines(lcFile));
             Assert.Equal("CTCLBRANCHINVESTORLINK", Statistics(lcFile + "-V1")["filetype"]);

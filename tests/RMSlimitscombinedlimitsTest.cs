@@ -35,8 +35,8 @@ namespace zalvolin.tests
 
         private static string Text(string tcValue) => tcValue == null ? "null" : "'" + tcValue + "'";
 
-        private DataTable Run(ldclasslibrary loLdcommon, bool tlPriderenfile, out string tcFile, int tnAngleselection = 1) =>
-            Export.RMSlimitscombinedlimits(Folder, loLdcommon, out tcFile, "V1", tlPriderenfile, 0, DateTime.Today, DateTime.Today, 0, 77, tnAngleselection);
+        private DataTable Run(ldclasslibrary loLdcommon, bool tlPriderenfile, out string tcFile, int tnAngleselection = 1, string tcFolder = null) =>
+            Export.RMSlimitscombinedlimits(tcFolder ?? Folder, loLdcommon, out tcFile, "V1", tlPriderenfile, 0, DateTime.Today, DateTime.Today, 0, 77, tnAngleselection);
 
         [Fact]
         public void StandardLayout_WritesHeaderAndSamples_RecordsStatistics()
@@ -114,7 +114,9 @@ namespace zalvolin.tests
             Sql("delete from ldclasslibrary.userimportfilesstat");
 
             var loLdcommon = Session();
-            Run(loLdcommon, true, out string lcUnknown, 3);
+            // A folder given without its trailing separator still holds the file.
+            Run(loLdcommon, true, out string lcUnknown, 3, Folder.TrimEnd(Path.DirectorySeparatorChar));
+            Assert.StartsWith(Folder + "RMSLimitCombinedLimitsV1.AB.", lcUnknown);
             Assert.Empty(Lines(lcUnknown));
             Assert.Equal(DBNull.Value, Statistics(lcUnknown + ".V1")["filetype"]);
             Assert.Equal(1m, Statistics(lcUnknown + ".V1")["exportedrows"]);
