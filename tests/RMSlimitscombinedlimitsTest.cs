@@ -35,8 +35,8 @@ namespace zalvolin.tests
 
         private static string Text(string tcValue) => tcValue == null ? "null" : "'" + tcValue + "'";
 
-        private DataTable Run(ldclasslibrary loLdcommon, bool tlPriderenfile, out string tcFile, int tnAngleselection = 1) =>
-            Export.RMSlimitscombinedlimits(Folder, loLdcommon, out tcFile, "V1", tlPriderenfile, 0, DateTime.Today, DateTime.Today, 0, 77, tnAngleselection);
+        private DataTable Run(ldclasslibrary loLdcommon, bool tlPriderenfile, out string tcFile, int tnAngleselection = 1, string tcFolder = null) =>
+            Export.RMSlimitscombinedlimits(tcFolder ?? Folder, loLdcommon, out tcFile, "V1", tlPriderenfile, 0, DateTime.Today, DateTime.Today, 0, 77, tnAngleselection);
 
         [Fact]
         public void StandardLayout_WritesHeaderAndSamples_RecordsStatistics()
@@ -52,6 +52,7 @@ namespace zalvolin.tests
             Assert.Equal("STATE", loRow["rl_assayvtl"]);
             Assert.Equal("Active Ingredients", loRow["rl_batch"]);
             Assert.Equal("MAIZE", loRow["rl_commonname"]);
+            Assert.Equal("GROWER ONE", loRow["rl_grower"]);
             Assert.Equal("Hold Status- Official Sample - Matrix- LEAF - Notes- NOTE. Proto desc", loRow["rl_matrixg"]);
             Assert.Equal("Completed export of 1", loLdcommon.gcErrormessage);
             Assert.Null(loLdcommon.gcConn);
@@ -100,7 +101,10 @@ namespace zalvolin.tests
         [Fact]
         public void OtherLayouts_PackageLayoutWithoutHeader_AndUnknownLayoutEmpty()
         {
-            Run(Session(), false, out string lcPackage, 2);
+            // The plain file has no cultivar translation, so the cultivar stays as it is.
+            DataRow loRow = Run(Session(), false, out string lcPackage, 2).Rows[0];
+            Assert.Equal("CORN", loRow["rl_commonname"]);
+            Assert.Equal("GROWER ONE", loRow["rl_grower"]);
             Assert.StartsWith(Folder + "priderenLimits.AB.", lcPackage);
             Assert.Equal(new[] { "1,STATE,OWN1| |,|" }, Lines(lcPackage));
             Assert.Equal("PRIDEREN", Statistics(lcPackage + ".V1")["filetype"]);
@@ -110,7 +114,9 @@ namespace zalvolin.tests
             Sql("delete from ldclasslibrary.userimportfilesstat");
 
             var loLdcommon = Session();
-            Run(loLdcommon, true, out string lcUnknown, 3);
+            // A folder given without its trailing separator still holds the file.
+            Run(loLdcommon, true, out string lcUnknown, 3, Folder.TrimEnd(Path.DirectorySeparatorChar));
+            Assert.StartsWith(Folder + "RMSLimitCombinedLimitsV1.AB.", lcUnknown);
             Assert.Empty(Lines(lcUnknown));
             Assert.Equal(DBNull.Value, Statistics(lcUnknown + ".V1")["filetype"]);
             Assert.Equal(1m, Statistics(lcUnknown + ".V1")["exportedrows"]);
