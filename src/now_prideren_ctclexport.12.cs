@@ -144,11 +144,15 @@ namespace zalvolin
                 lcSqlstmt = lcSqlstmt + "from zalvolin_active_inactive_client ";
 
                 // The dates are put into the SQL as MM-dd-yyyy text and parsed back with the
-                // matching Oracle mask. The two formats have to change together. Because only the
-                // date part is kept, the range covers the start day at midnight through the end
-                // day at midnight.
-                lcSqlstmt = lcSqlstmt + "where Updatedate between " + "to_date('" + tdStartdate.ToString("MM-dd-yyyy") + "','mm-dd-yyyy')";
-                lcSqlstmt = lcSqlstmt + " and " + "to_date('" + tdEnddate.ToString("MM-dd-yyyy") + "','mm-dd-yyyy')   ";
+                // matching Oracle mask. The two formats have to change together. Updatedate is
+                // compared by its day, so the range covers the whole start day through the whole
+                // end day. When tnEntiredate is 1 the date filter is left out.
+                lcSqlstmt = lcSqlstmt + "where 1 = 1 ";
+                if (tnEntiredate.Equals(0))
+                {
+                    lcSqlstmt = lcSqlstmt + "and trunc(Updatedate) between " + "to_date('" + tdStartdate.ToString("MM-dd-yyyy") + "','mm-dd-yyyy')";
+                    lcSqlstmt = lcSqlstmt + " and " + "to_date('" + tdEnddate.ToString("MM-dd-yyyy") + "','mm-dd-yyyy')   ";
+                }
 
                 // tnIgnorefirm 0 limits the rows to the current firm, and any other value exports
                 // all firms. The bind variable is added only on that same branch, so the SQL
@@ -262,16 +266,16 @@ namespace zalvolin
                 int lnLinenum = 0;
 
                 // This pulls the line number out of the stack trace when it is there. If there is
-                // no ":line" text, or the match sits at index 0, the number stays 0.
-                // Convert.ToInt32 needs the trace to end right after the number, otherwise it
-                // throws inside this catch block.
+                // no "line" text, or the match sits at index 0, the number stays 0.
+                // Only the digits of the first match are converted, so further frames after it
+                // do no harm.
                 if (System.Text.RegularExpressions.Regex.IsMatch(oEr.StackTrace, "line [0-9][0-9]*"))
                 {
                     if (System.Text.RegularExpressions.Regex.Match(oEr.StackTrace, "line [0-9][0-9]*").Index > 0)
                     {
-                        lnLinenum = System.Convert.ToInt32(oEr.StackTrace
-                                .Substring(oEr.StackTrace.IndexOf(":" +
-                                "line", 0) + 6));
+                        lnLinenum = System.Convert.ToInt32(System.Text.RegularExpressions.Regex
+                                .Match(oEr.StackTrace, "line [0-9][0-9]*").Value
+                                .Substring(5));
                     }
                 }
 
@@ -491,11 +495,11 @@ namespace zalvolin
                     lcSqlstmt = lcSqlstmt + "and Eclientcode = :clientcode ";
                 }
 
-                // When tnEntiredate is 1 the date filter is left out. In the other method that
-                // flag is ignored, and the date range is always applied there.
+                // When tnEntiredate is 1 the date filter is left out. Updatedate is compared by
+                // its day, so the whole end day is in the range.
                 if (tnEntiredate.Equals(0))
                 {
-                    lcSqlstmt = lcSqlstmt + "and Updatedate between " + "to_date('" + tdStartdate.ToString("MM-dd-yyyy") + "','mm-dd-yyyy')";
+                    lcSqlstmt = lcSqlstmt + "and trunc(Updatedate) between " + "to_date('" + tdStartdate.ToString("MM-dd-yyyy") + "','mm-dd-yyyy')";
                     lcSqlstmt = lcSqlstmt + " and " + "to_date('" + tdEnddate.ToString("MM-dd-yyyy") + "','mm-dd-yyyy')   ";
                 }
 
@@ -582,12 +586,10 @@ namespace zalvolin
                 {
                     if (System.Text.RegularExpressions.Regex.Match(oEr.StackTrace, "line [0-9][0-9]*").Index > 0)
                     {
-                        // This uses the same stack-trace parsing as in Nowinactiveclient. If the
-                        // parsed text holds anything after the number, the conversion throws from
-                        // inside the handler.
-                        lnLinenum = System.Convert.ToInt32(oEr.StackTrace
-                                .Substring(oEr.StackTrace.IndexOf(":" +
-                                "line", 0) + 6));
+                        // This uses the same stack-trace parsing as in Nowinactiveclient.
+                        lnLinenum = System.Convert.ToInt32(System.Text.RegularExpressions.Regex
+                                .Match(oEr.StackTrace, "line [0-9][0-9]*").Value
+                                .Substring(5));
                     }
                 }
 

@@ -17,13 +17,14 @@ namespace zalvolin.tests
                 "insert into ukkid2 values ('U3', 'PRO', null)",
                 Mapping(101, "C1", "E1", "NSE,BSE", "P1", "U1", "2025-01-12"), Mapping(101, "C2", "E2", null, null, "U2", "2025-01-12"),
                 Mapping(101, "C3", "E3", "NSE", "P3", "UX", "2025-01-12"), Mapping(101, null, "E4", "NSE", "P4", "U1", "2025-01-12"),
-                Mapping(102, "C5", "E5", "NSE", "P5", "U3", "2025-01-12"), Mapping(101, "C6", "E6", "NSE", "P6", "U3", "2025-02-01"));
+                Mapping(102, "C5", "E5", "NSE", "P5", "U3", "2025-01-12"), Mapping(101, "C6", "E6", "NSE", "P6", "U3", "2025-02-01"),
+                Mapping(101, "C7", "E7", "NSE", "P7", "UX", "2025-01-20 10:30"));
         }
 
         private static string Text(string tcValue) => tcValue == null ? "null" : "'" + tcValue + "'";
 
         private static string Mapping(int tnFirm, string tcClient, string tcEclient, string tcExchange, string tcProvider, string tcUserdefined, string tcUpdated) =>
-            $"insert into zalvolin_clexchmapping values ({tnFirm}, {Text(tcClient)}, '{tcEclient}', {Text(tcExchange)}, {Text(tcProvider)}, '{tcUserdefined}', to_date('{tcUpdated}', 'yyyy-mm-dd'))";
+            $"insert into zalvolin_clexchmapping values ({tnFirm}, {Text(tcClient)}, '{tcEclient}', {Text(tcExchange)}, {Text(tcProvider)}, '{tcUserdefined}', to_date('{tcUpdated}', 'yyyy-mm-dd hh24:mi'))";
 
         private DataTable Run(ldclasslibrary loLdcommon, bool tlPriderenfile, int tnUserdefined, out string tcFile, int tnIgnorefirm = 0,
                               string tcClientcode = null, int tnEntiredate = 1, int tnIgnoreprovider = 0, string tcFolder = null) =>
@@ -65,7 +66,7 @@ namespace zalvolin.tests
         {
             Run(Session(), false, 1, out string lcFile, tnEntiredate: 0);
             Assert.StartsWith(Folder + @"\nowclexch_AB_", lcFile);
-            Assert.Equal(new[] { "C1,C1", "C3,C3" }, Lines(lcFile).OrderBy(l => l));
+            Assert.Equal(new[] { "C1,C1", "C3,C3", "C7,C7" }, Lines(lcFile).OrderBy(l => l));
             Assert.Equal("EXCEL", Statistics(lcFile)["filetype"]);
 
             Run(Session(), false, 1, out string lcClient, tcClientcode: "E2", tnIgnoreprovider: 1);

@@ -19,8 +19,8 @@ namespace zalvolin.tests
         private static string Client(int tnFirm, string tcClient, string tcFlag, string tcUpdated) =>
             $"insert into zalvolin_active_inactive_client values ({tnFirm}, '{tcClient}', 'x@y', {(tcFlag == null ? "null" : "'" + tcFlag + "'")}, to_date('{tcUpdated}', 'yyyy-mm-dd hh24:mi'))";
 
-        private DataTable Run(ldclasslibrary loLdcommon, bool tlPriderenfile, out string tcActive, out string tcInactive, int tnIgnorefirm = 0, string tcFolder = null) =>
-            Export.Nowinactiveclient(loLdcommon, tcFolder ?? Folder, tnIgnorefirm, 0, new DateTime(2025, 1, 10, 9, 0, 0), new DateTime(2025, 1, 20, 9, 0, 0),
+        private DataTable Run(ldclasslibrary loLdcommon, bool tlPriderenfile, out string tcActive, out string tcInactive, int tnIgnorefirm = 0, string tcFolder = null, int tnEntiredate = 0) =>
+            Export.Nowinactiveclient(loLdcommon, tcFolder ?? Folder, tnIgnorefirm, tnEntiredate, new DateTime(2025, 1, 10, 9, 0, 0), new DateTime(2025, 1, 20, 9, 0, 0),
                                      tlPriderenfile, out tcActive, out tcInactive);
 
         [Fact]
@@ -47,10 +47,13 @@ namespace zalvolin.tests
             Assert.Equal("OMNENOWACT", loStat["filetype"]);
             Assert.Equal(2m, loStat["totalrecords"]);
             Assert.Equal(1m, loStat["exportedrows"]);
+
+            Run(Session(), true, out lcActive, out lcInactive, tnEntiredate: 1);
+            Assert.Equal(new[] { "C1", "C3" }, Lines(lcActive).OrderBy(l => l));
         }
 
         [Fact]
-        public void OtherLayout_AllFirms_ExactTrimmedActiveOnly_EndDayUpToMidnight()
+        public void OtherLayout_AllFirms_ExactTrimmedActiveOnly_WholeEndDay()
         {
             Sql(Client(102, "C4", "ACTIVE", "2025-01-11 08:00"), Client(101, "C5", " ACTIVE ", "2025-01-20 00:00"),
                 Client(101, "C6", "active", "2025-01-13 08:00"), Client(101, "C7", null, "2025-01-14 08:00"),
@@ -59,7 +62,7 @@ namespace zalvolin.tests
             Run(Session(), false, out string lcActive, out string lcInactive, 1);
             Assert.StartsWith(Folder + @"\nowactive_AB_", lcActive);
             Assert.StartsWith(Folder + @"\nowactAB_", lcInactive);
-            Assert.Equal(new[] { "C1", "C4", "C5" }, Lines(lcActive).OrderBy(l => l));
+            Assert.Equal(new[] { "C1", "C4", "C5", "C8" }, Lines(lcActive).OrderBy(l => l));
             Assert.Equal(new[] { "C2,C2", "C6,C6", "C7,C7" }, Lines(lcInactive).OrderBy(l => l));
             Assert.Equal("EXCEL", Statistics(lcActive)["filetype"]);
             Assert.Equal("OMNENOWACT", Statistics(lcInactive)["filetype"]);
