@@ -55,6 +55,7 @@ namespace zalvolin
                 else
                 {
                     lcFolder = tcFilepath.Trim();
+                    if (!Path.EndsInDirectorySeparator(lcFolder)) lcFolder = lcFolder + Path.DirectorySeparatorChar;
                 }
                 if (!Directory.Exists(lcFolder))
                 {
@@ -85,9 +86,7 @@ namespace zalvolin
 
                 if (tlPriderenfile)
                 {
-                    // The folder and the name are joined without a separator, so a user-supplied
-                    // path must end with one. Otherwise the file lands beside the folder with the
-                    // folder name as a prefix.
+                    // The folder ends with a separator by now, so the name is joined to it directly.
                     lcFilename = lcFolder + "PRIDEREN" + loLdcommon.gcUserid.Trim() + "_" + DateTime.Now.ToString("yyyyMMdd") + ".txt";
                 }
                 else
@@ -235,6 +234,7 @@ namespace zalvolin
                             {
                                 lcCurrentHV = lcCurrentHV + "," + Convert.ToString(dt.Rows[r]["MAILADDRESS"]);
                             }
+                            else lcCurrentHV = Convert.ToString(dt.Rows[r]["MAILADDRESS"]);
                         }
                         if (!string.IsNullOrWhiteSpace(Convert.ToString(dt.Rows[r]["HYDRAKEY"])))
                         {
@@ -242,19 +242,21 @@ namespace zalvolin
                             {
                                 lcCurrentMIG = lcCurrentMIG + "," + Convert.ToString(dt.Rows[r]["HYDRAKEY"]);
                             }
+                            else lcCurrentMIG = Convert.ToString(dt.Rows[r]["HYDRAKEY"]);
                         }
                         lcLine = lcLine + Convert.ToString(dt.Rows[r]["MAILADDRESS"]).Trim() + ";" + Convert.ToString(dt.Rows[r]["HYDRAKEY"]).Trim() + ";";
 
                     }
                     else
                     {
-                        // This starts a new account line. Trim is applied here, but the HV and MIG
-                        // lists append values without trimming.
+                        // This starts a new account line, and the HV and MIG lists start over. Trim is
+                        // applied here, but the HV and MIG lists append values without trimming.
+                        lcCurrentHV = string.Empty; lcCurrentMIG = string.Empty;
                         lcLine = Convert.ToString(dt.Rows[r]["ACCNT"]).Trim() + ";" + Convert.ToString(dt.Rows[r]["MAILADDRESS"]).Trim() + ";" + Convert.ToString(dt.Rows[r]["HYDRAKEY"]).Trim() + ";";
 
-                        if (!string.IsNullOrWhiteSpace(Convert.ToString(dt.Rows[r]["MAILADDRESS"])) && !string.IsNullOrWhiteSpace(lcCurrentHV))
+                        if (!string.IsNullOrWhiteSpace(Convert.ToString(dt.Rows[r]["MAILADDRESS"])))
                         {
-                            lcCurrentHV = lcCurrentHV + ",";
+                            if (!string.IsNullOrWhiteSpace(lcCurrentHV)) lcCurrentHV = lcCurrentHV + ",";
                             lcCurrentHV = lcCurrentHV + Convert.ToString(dt.Rows[r]["MAILADDRESS"]);
                         }
                         if (!string.IsNullOrWhiteSpace(Convert.ToString(dt.Rows[r]["HYDRAKEY"])))
@@ -263,6 +265,7 @@ namespace zalvolin
                             {
                                 lcCurrentMIG = lcCurrentMIG + "," + Convert.ToString(dt.Rows[r]["HYDRAKEY"]);
                             }
+                            else lcCurrentMIG = Convert.ToString(dt.Rows[r]["HYDRAKEY"]);
                         }
                     }
 

@@ -16,6 +16,7 @@ namespace zalvolin.tests
                 Master("prideren1", "ftp", "a@b.com", "101", "K1", 1, "A1", "S1", "m1@x", "H1"),
                 Master("prideren1", "ftp", "c@d.com", "101", "K1", 1, "A1", "S2", "m2@x", "H2"),
                 Master("prideren2", "ftp", "e@f.com", "101", "K2", 0, "A2", "S1", "m3@x", "H3", "2025-01-13"),
+                Master("prideren2", "ftp", "o@p.com", "101", "K2", 0, "A2", "S2", "m3b@x", "H3b"),
                 Master("prideren1", "ftp", "two@@x.com", "101", "K3", 1, "A3", "S1", "m4@x", "H4"),
                 Master("prideren1", "ftp", "nobody", "101", "K3", 1, "A4", "S1", "m5@x", "H5"),
                 Master("other", "ftp", "g@h.com", "101", "K3", 1, "A5", "S1", "m6@x", "H6"),
@@ -40,12 +41,15 @@ namespace zalvolin.tests
             Assert.True(loRows != null, loLdcommon.gcErrormessage);
 
             Assert.Equal(Folder + "PRIDERENAB_" + DateTime.Now.ToString("yyyyMMdd") + ".txt", lcFile);
-            Assert.Equal(new[] { "A1;m1@x;H1;", "A1;;;", "m2@x;H2;", "A2;m3@x;H3;" }, Lines(lcFile));
-            Assert.Equal(new[] { "A1", "A1", "A2" }, loRows.Rows.Cast<DataRow>().Select(r => (string)r["accnt"]));
-            Assert.Equal("Datei wurde erfolgreich erstellt, Datensätze: 3", loLdcommon.gcErrormessage);
+            Assert.Equal(new[] { "A1;m1@x;H1;", "A1;m1@x;H1;", "m2@x;H2;", "A2;m3@x;H3;", "A2;m3@x;H3;", "m3b@x;H3b;" }, Lines(lcFile));
+            Assert.Equal(new[] { "A1", "A1", "A2", "A2" }, loRows.Rows.Cast<DataRow>().Select(r => (string)r["accnt"]));
+            Assert.Equal("Datei wurde erfolgreich erstellt, Datensätze: 4", loLdcommon.gcErrormessage);
             Assert.Null(loLdcommon.gcConn);
             // The job records no statistics row.
             Assert.Equal(0L, Query("select count(*) from ldclasslibrary.userimportfilesstat where filename = '" + lcFile + "'").Rows[0][0]);
+
+            Run(Session(), true, out string lcSamefile, Folder.TrimEnd(Path.DirectorySeparatorChar));
+            Assert.Equal(lcFile, lcSamefile);
         }
 
         [Fact]
@@ -56,7 +60,7 @@ namespace zalvolin.tests
                 Master("prideren1", "ftp", "m@n.com", "101", "K2", 1, "A9", "S1", "m0@x", "H0", "2025-01-14"));
 
             Run(Session(), true, out string lcFile, tnIgnorefirm: 1, tnActiveclient: 1, tnAcrossdealer: 0);
-            Assert.Equal(new[] { "A1;m1@x;H1;", "A1;;;", "m2@x;H2;", "A7;m8@x;H8;", "A9;m0@x;H0;" }, Lines(lcFile));
+            Assert.Equal(new[] { "A1;m1@x;H1;", "A1;m1@x;H1;", "m2@x;H2;", "A7;m8@x;H8;", "A9;m0@x;H0;" }, Lines(lcFile));
 
             Run(Session(), false, out lcFile, tcClientcode: "K2", tnEntiredate: 0);
             Assert.Equal(Folder + "OI_PRIDEREN_AB_" + DateTime.Now.ToString("yyyyMMdd") + ".txt", lcFile);
