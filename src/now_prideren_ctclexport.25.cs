@@ -64,6 +64,7 @@ namespace zalvolin
                 else
                 {
                     tcFilepath = tcFilepath.Trim();
+                    if (!Path.EndsInDirectorySeparator(tcFilepath)) tcFilepath = tcFilepath + Path.DirectorySeparatorChar;
                 }
                 // The folder is created on demand. If creation fails, the error is logged with "\"
                 // in the firm and user fields and the method returns null, leaving no files
@@ -104,10 +105,9 @@ namespace zalvolin
                 {
                     if (tcExchangeOperation.Trim() == "NSE")
                     {
-                        // The folder is joined to the name with no separator. tcFilepath must
-                        // therefore already end with a path separator; GetTempPath always returns
-                        // one. The name is the prefix, the exchange and the user id, followed by a
-                        // timestamp to the second.
+                        // The folder is joined to the name with no separator: tcFilepath ends
+                        // with one by now. The name is the prefix, the exchange and the user id,
+                        // followed by a timestamp to the second.
                         lcFileName = tcFilepath + @"Omnecm." + tcExchangeOperation.Trim() + "_" + loLdcommon.gcUserid.Trim() + "_" + DateTime.Now.ToString("yyyyMMddhhmmss") + ".txt";
                     }
                     else
@@ -405,7 +405,7 @@ namespace zalvolin
                 {
                     if (Regex.Match(ex.StackTrace, @"\.cs").Index > 0)
                     {
-                        liLineNumber = Convert.ToInt32(ex.StackTrace.Substring((ex.StackTrace.IndexOf(@":line", 0)) + 6));
+                        liLineNumber = Convert.ToInt32(Regex.Match(ex.StackTrace, @":line (\d+)").Groups[1].Value);
                     }
                 }
                 // The message holds the exception text, the method name and the parsed line

@@ -24,8 +24,8 @@ namespace zalvolin.tests
 
         private static string Text(string tcValue) => tcValue == null ? "null" : "'" + tcValue + "'";
 
-        private DataTable Run(ldclasslibrary loLdcommon, string tcExchange, bool tlPriderenfile, out string tcFile, out string tcSpecialfile) =>
-            Export.CompanyMtfHaircut(Folder, loLdcommon, tcExchange, out tcFile, "V1", tlPriderenfile, new DateTime(2025, 1, 15), out tcSpecialfile);
+        private DataTable Run(ldclasslibrary loLdcommon, string tcExchange, bool tlPriderenfile, out string tcFile, out string tcSpecialfile, string tcFolder = null) =>
+            Export.CompanyMtfHaircut(tcFolder ?? Folder, loLdcommon, tcExchange, out tcFile, "V1", tlPriderenfile, new DateTime(2025, 1, 15), out tcSpecialfile);
 
         private const string Header = "SCRIP_CD,EASIE_LIQ_PER,PROMO_MARGIN,CLIENT_MARGIN,MF_SHARE_SCRIP_FLG,BASE_MTF_CASH_MARGIN_RATE,BASE_MTF_FNO_MARGIN_RATE," +
             "ISIN_CODE,SCRIP_GROUP_NAME,DEL_QTY_PER,DELIVERABLE_VALUE,UPSIDE_CIRCUIT,DOWNSIDE_CIRCUIT,MTF_CONCENTRATION_MRGN_RATE,MTF_LC_PER,MTF_SCRIPWISE_LIMIT," +
@@ -69,7 +69,7 @@ namespace zalvolin.tests
         [Fact]
         public void OtherExchange_LeavesOutScripCode_UnderItsOwnPrefixes()
         {
-            Run(Session("F101"), "BSE", false, out string lcFile, out string lcSpecialfile);
+            Run(Session("F101"), "BSE", false, out string lcFile, out string lcSpecialfile, Folder.TrimEnd(Path.DirectorySeparatorChar));
             Assert.StartsWith(Folder + "Omnefuo.BSE_AB_", lcFile);
             Assert.StartsWith(Folder + "Omnefub.BSE_AB_", lcSpecialfile);
             Assert.Equal(new[] { Header, "Y,Y" }, Lines(lcFile));
