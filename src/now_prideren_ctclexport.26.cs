@@ -146,7 +146,7 @@ namespace zalvolin
 
                 loLdcommon.moDataadapter.Fill(dtCtclExport);
                 il_file = new StreamWriter(ls_productfile);
-                il_file.WriteLine("SYMBOL,PERC");
+                il_file.WriteLine("SYMBOL|PERC");
 
                 llRows = dtCtclExport.Rows.Count;
                 llSuccess = 0;

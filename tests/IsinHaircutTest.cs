@@ -34,7 +34,7 @@ namespace zalvolin.tests
 
             Assert.StartsWith(Folder + @"\CTCL_AB_", lcFile);
             Assert.EndsWith(".csv", lcFile);
-            Assert.Equal(new[] { "SYMBOL,PERC", "ISIN2|7", "ISIN1|12.5" }, Lines(lcFile));
+            Assert.Equal(new[] { "SYMBOL|PERC", "ISIN2|7", "ISIN1|12.5" }, Lines(lcFile));
             DataRow[] laRows = loRows.Rows.Cast<DataRow>().ToArray();
             Assert.Equal(new[] { 7m, 8m, 9m, 0m, 0m, 0m, 0m }, new[] { "LEVEL_1", "LEVEL_2", "LEVEL_3", "LEVEL_4", "LEVEL_5", "LEVEL_6", "IDIC_HAIRCUT" }.Select(c => (decimal)laRows[0][c]));
             Assert.Equal(new[] { 17.5m, 25m, 35m, 5m }, new[] { "LEVEL_4", "LEVEL_5", "LEVEL_6", "IDIC_HAIRCUT" }.Select(c => (decimal)laRows[1][c]));
@@ -50,7 +50,7 @@ namespace zalvolin.tests
             Sql(Market("C4", 101, "N", "0", "A", "D"), Market("C5", 102, "N", "1", "A", "E"), Market("C6", 101, "N", "1", "X", "F"),
                 Market("C7", 101, "N", "1", "A", "G"));
             Run(Session(), out string lcFile);
-            Assert.Equal(new[] { "SYMBOL,PERC", "ISIN2|7", "ISIN1|12.5", "|0" }, Lines(lcFile));
+            Assert.Equal(new[] { "SYMBOL|PERC", "ISIN2|7", "ISIN1|12.5", "|0" }, Lines(lcFile));
         }
 
         [Fact]
