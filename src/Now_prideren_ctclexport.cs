@@ -140,7 +140,7 @@ namespace zalvolin {
                 if (tnTimeselection == 1)
                 {
                     lcFiledefault = " and lccdscheckdate >= " + "to_date('" + tdStartdate.ToString("MM/dd/yyyy") + "','mm/dd/yyyy')";
-                    lcFiledefault = lcFiledefault + " and lccdscheckdate <= " + "to_date('" + tdEnddate.ToString("MM/dd/yyyy") + "','mm/dd/yyyy')";
+                    lcFiledefault = lcFiledefault + " and lccdscheckdate < " + "to_date('" + tdEnddate.ToString("MM/dd/yyyy") + "','mm/dd/yyyy') + 1 ";
                 }
 
 
@@ -149,9 +149,8 @@ namespace zalvolin {
                 if (tlPriderenfile)
                 {
                     // The file name carries the user id and a second-resolution stamp, e.g. user
-                    // AB at 14:05:09 on 3 Feb 2025 gives AB_250203140509.txt. The Prideren and
-                    // Oecs_export subfolders are not created here; only lcFilepath itself is
-                    // checked and created above.
+                    // AB at 14:05:09 on 3 Feb 2025 gives AB_250203140509.txt. The Prideren or
+                    // Oecs_export subfolder is created just before the file is opened.
                     lcFilestream = lcFilepath + @"\Prideren\" + loLdcommon.gcUserid.Trim() + "_" + System.DateTime.Now.ToString("yyMMddHHmmss") + ".txt";
                 }
                 else
@@ -236,9 +235,6 @@ namespace zalvolin {
                 lcQuery += @"AND lffirm.llaccountgrp || lffirm.llaccounttype <> '0100RETAILSTUDENT' ";
                 lcQuery += @" AND lffirm.llaccountgrp <> 'STCM' ";
                 lcQuery += @" AND lccusalaccount <> 'Y' ";
-                // This condition applies in every case, so tnOnlyactiveclient adds no further
-                // restriction.
-                lcQuery += "AND lffirm.llactive = 'Y' ";
 
                 lcQuery += lcFiledefault;
                 lcQuery += "and upper(lccdscountrycode) = 'US' ";
@@ -279,6 +275,7 @@ namespace zalvolin {
 
                 // The file is written only after the query succeeds, so a failed query leaves no
                 // file behind.
+                System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(lcFilestream));
                 lcTxtwriter = new StreamWriter(lcFilestream);
 
 
@@ -354,10 +351,9 @@ namespace zalvolin {
                 {
                     if (Regex.Match(loError.StackTrace.ToString(), @":line\s([0-9]+)$").Index > 0)
                     {
-                        // This parses everything after ":line " up to the end of the trace. If
-                        // that text is not a plain number, the conversion throws inside the catch
-                        // block, and the error escapes after the finally block runs.
-                        lnErrorlinenumber = Convert.ToInt32((loError.StackTrace.Substring(loError.StackTrace.IndexOf(":line", 0) + 6)));
+                        // Only the digits after the first ":line " are parsed, so a trace with
+                        // several frames still gives the innermost line.
+                        lnErrorlinenumber = Convert.ToInt32(Regex.Match(loError.StackTrace.ToString(), @":line\s([0-9]+)").Groups[1].Value);
                     }
                 }
                 loLdcommon.gcErrormessage = "Error: " + loError.Message + Environment.NewLine +

@@ -26,8 +26,8 @@ namespace zalvolin.tests
             $"insert into apcustomerinformation values (to_date('{tcCheckdate} 10:30', 'mm/dd/yyyy hh24:mi'), '{tcClient}', '1', '{tcCustomer}', 'LOC', '01', 'sb', 'N', 9, {tnFirm}, '{tcCountry}')";
 
         private DataTable Run(ldclasslibrary loLdcommon, bool tlPriderenfile, out string tcFile, string tcFirmfilter = "", int tnEntireclient = 1,
-                              string tcClientlike = "", int tnTimeselection = 0, int tnIgnoreprovider = 0) =>
-            Export.Productenabled(Folder, loLdcommon, tnEntireclient, tcClientlike, 1, tcFirmfilter, out tcFile, "V1", tlPriderenfile,
+                              string tcClientlike = "", int tnTimeselection = 0, int tnIgnoreprovider = 0, int tnOnlyactiveclient = 1) =>
+            Export.Productenabled(Folder, loLdcommon, tnEntireclient, tcClientlike, tnOnlyactiveclient, tcFirmfilter, out tcFile, "V1", tlPriderenfile,
                                   tnTimeselection, new DateTime(2025, 1, 10), new DateTime(2025, 1, 20), tnIgnoreprovider, 0);
 
         [Fact]
@@ -72,6 +72,11 @@ namespace zalvolin.tests
         {
             Run(Session(), true, out string lcFile, "103,104,106,105");
             Assert.Equal(new[] { "C8,CUST8" }, Lines(lcFile));
+            Sql("delete from ldclasslibrary.userimportfilesstat");
+
+            // Inactive firms come in when only active clients are not asked for.
+            Run(Session(), true, out lcFile, "103,104,106,105", tnOnlyactiveclient: 0);
+            Assert.Equal(new[] { "C6,CUST6", "C8,CUST8" }, Lines(lcFile).OrderBy(l => l));
         }
 
         [Fact]
@@ -80,8 +85,10 @@ namespace zalvolin.tests
             Run(Session(), true, out string lcLike, tnEntireclient: 0, tcClientlike: "C2%");
             Assert.Equal(new[] { "C2,CUST2" }, Lines(lcLike));
 
+            // A check during the end day is inside the range.
+            Sql(Customer(101, "C4", "CUST4", "01/20/2025"));
             Run(Session(), true, out string lcRange, tnTimeselection: 1);
-            Assert.Equal(new[] { "C1,CUST1" }, Lines(lcRange));
+            Assert.Equal(new[] { "C1,CUST1", "C4,CUST4" }, Lines(lcRange).OrderBy(l => l));
         }
 
         [Fact]
@@ -102,6 +109,12 @@ namespace zalvolin.tests
             Assert.StartsWith("Error: ", loLdcommon.gcErrormessage);
             Assert.Null(loLdcommon.gcConn);
             Assert.Empty(Directory.GetFiles(Folder));
+
+            // A null firm filter fails inside SplitFirmfilter, so the trace has two frames with lines.
+            loLdcommon = Session();
+            Assert.Null(Run(loLdcommon, true, out lcFile, null));
+            Assert.StartsWith("Error: Object reference not set", loLdcommon.gcErrormessage);
+            Assert.Null(loLdcommon.gcConn);
         }
     }
 }
