@@ -97,7 +97,7 @@ namespace zalvolin
 						// days. This is only built when the time selection is 1 and the
 						// modified-only flag is 0.
 						lcTimeselection = lcTimeselection + " AND ((cttc.datein) - to_date('01-01-1970', 'dd-mm-yyyy')) * 24 * 60 * 60 >= (86400 * (TRUNC((TO_DATE(" + tdStartdate.ToString("yyyyMMdd") + ",'YYYYmmdd'))) - TO_DATE('01-JAN-70')))";
-						lcTimeselection = lcTimeselection + " AND ((cttc.datein) - to_date('01-01-1970', 'dd-mm-yyyy')) * 24 * 60 * 60 <= (86400 * (TRUNC((TO_DATE(" + tdEnddate.ToString("yyyyMMdd") + ",'YYYYmmdd'))) - TO_DATE('01-JAN-70')))";
+						lcTimeselection = lcTimeselection + " AND ((cttc.datein) - to_date('01-01-1970', 'dd-mm-yyyy')) * 24 * 60 * 60 < (86400 * (TRUNC((TO_DATE(" + tdEnddate.ToString("yyyyMMdd") + ",'YYYYmmdd'))) - TO_DATE('01-JAN-70') + 1))";
 					}
 				}
 				var lcTwistadd = string.Empty;
@@ -182,12 +182,12 @@ namespace zalvolin
 					else
 					{
 						lcSql = lcSql + " AND ccnt.branchcode IN (" + lcFirmlist + ") ";
-						// dalstupdt is compared as text in yyyyMMddHHmmss form. For example,
-						// 2024-03-05 14:30:00 becomes '20240305143000'. This ordering holds only
-						// if the stored values use the same fixed-width layout.
-						lcSql = lcSql + " AND (cttc.dalstupdt>='" + tdStartdate.ToString("yyyyMMddHHmmss") + "'";
-						lcSql = lcSql + " AND cttc.dalstupdt<='" + tdEnddate.ToString("yyyyMMddHHmmss") + "')";
 					}
+					// dalstupdt is compared as text in yyyyMMddHHmmss form. For example,
+					// 2024-03-05 14:30:00 becomes '20240305143000'. This ordering holds only
+					// if the stored values use the same fixed-width layout.
+					lcSql = lcSql + " AND (cttc.dalstupdt>='" + tdStartdate.ToString("yyyyMMddHHmmss") + "'";
+					lcSql = lcSql + " AND cttc.dalstupdt<='" + tdEnddate.ToString("yyyyMMddHHmmss") + "')";
 				}
 
 				if (tlPriderenfile == true)
@@ -343,9 +343,9 @@ namespace zalvolin
 				{
 					if (Regex.Match(ex.StackTrace, "(?<=:line )(\\d+)").Index > 0)
 					{
-						// Convert.ToInt32 parses everything after the first ":line ". That parse
-						// succeeds only when the stack trace ends right after the number.
-						lnStepstack = Convert.ToInt32(ex.StackTrace.Substring(ex.StackTrace.IndexOf(":line ", 0) + 6));
+						// Convert.ToInt32 parses only the digits after the first ":line ", so a
+						// trace with several frames still gives a number.
+						lnStepstack = Convert.ToInt32(Regex.Match(ex.StackTrace, "(?<=:line )(\\d+)").Value);
 					}
 				}
 
