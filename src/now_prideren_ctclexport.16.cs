@@ -54,6 +54,7 @@ namespace zalvolin
 				else
 				{
 					lcFilepath = tcFilepath.Trim();
+					if (!lcFilepath.EndsWith(Path.DirectorySeparatorChar.ToString())) { lcFilepath += Path.DirectorySeparatorChar; }
 				}
 
 				if (Directory.Exists(lcFilepath) == false)
@@ -103,8 +104,7 @@ namespace zalvolin
 				var lcTwistadd = string.Empty;
 				if (tlPriderenfile == true)
 				{
-					// The folder path is concatenated without a separator, so a custom tcFilepath
-					// needs a trailing backslash; Path.GetTempPath already ends with one. The
+					// The folder path ends with a separator (added above where it is missing). The
 					// stamp has one-second resolution, and StreamWriter overwrites an existing
 					// file. So two runs by the same user within the same second and mode write to
 					// the same name.
