@@ -235,6 +235,8 @@ namespace zalvolin {
                 lcQuery += @"AND lffirm.llaccountgrp || lffirm.llaccounttype <> '0100RETAILSTUDENT' ";
                 lcQuery += @" AND lffirm.llaccountgrp <> 'STCM' ";
                 lcQuery += @" AND lccusalaccount <> 'Y' ";
+                // Like the test above, this holds only when tnOnlyactiveclient is 1.
+                lcQuery += tnOnlyactiveclient == 1 ? "AND lffirm.llactive = 'Y' " : "";
 
                 lcQuery += lcFiledefault;
                 lcQuery += "and upper(lccdscountrycode) = 'US' ";

@@ -54,8 +54,7 @@ namespace zalvolin
                 }
                 else
                 {
-                    lcFolder = tcFilepath.Trim();
-                    if (!Path.EndsInDirectorySeparator(lcFolder)) lcFolder = lcFolder + Path.DirectorySeparatorChar;
+                    lcFolder = tcFilepath.Trim().TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
                 }
                 if (!Directory.Exists(lcFolder))
                 {

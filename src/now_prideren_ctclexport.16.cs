@@ -53,8 +53,7 @@ namespace zalvolin
 				}
 				else
 				{
-					lcFilepath = tcFilepath.Trim();
-					if (!lcFilepath.EndsWith(Path.DirectorySeparatorChar.ToString())) { lcFilepath += Path.DirectorySeparatorChar; }
+					lcFilepath = tcFilepath.Trim().TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
 				}
 
 				if (Directory.Exists(lcFilepath) == false)

@@ -63,8 +63,7 @@ namespace zalvolin
                 }
                 else
                 {
-                    tcFilepath = tcFilepath.Trim();
-                    if (!Path.EndsInDirectorySeparator(tcFilepath)) tcFilepath = tcFilepath + Path.DirectorySeparatorChar;
+                    tcFilepath = tcFilepath.Trim().TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
                 }
                 // The folder is created on demand. If creation fails, the error is logged with "\"
                 // in the firm and user fields and the method returns null, leaving no files
