@@ -140,7 +140,7 @@ namespace zalvolin
 				lcCommand = lcCommand + "  cgr_date as IC_SRV_START_DATE,";
 				lcCommand = lcCommand + "  (CASE";
 				lcCommand = lcCommand + "	       WHEN NVL(ULC_ACTIVE,0) = 1";
-				lcCommand = lcCommand + "	   THEN NVL((CASE WHEN NVL(Ctcl_DBASSIGN,'')<>''";
+				lcCommand = lcCommand + "	   THEN NVL((CASE WHEN Ctcl_DBASSIGN is not null";
 				lcCommand = lcCommand + "	                  THEN Ctcl_DBASSIGN";
 				lcCommand = lcCommand + "	                ELSE ULC_ENDDATE";
 				// An active link with no assign or end date is treated as open-ended and gets
@@ -148,13 +148,13 @@ namespace zalvolin
 				lcCommand = lcCommand + "	           END),to_date('01-jan-2039','dd-MON-yyyy'))";
 				// An inactive row without an assign date ends one day before the latest related
 				// cgr_date. A missing cgr_date counts as 31-dec-2100.
-				lcCommand = lcCommand + "	       ELSE (CASE WHEN ctc_dbassign is  null then (select max(Nvl(cgR_date,'31-dec-2100'))-1 from codetail where refcgl=ctc_glrefno)";
+				lcCommand = lcCommand + "	       ELSE (CASE WHEN ctc_dbassign is  null then (select max(Nvl(cgR_date,'31-dec-2100'))-1 from codetail ctr where refcgl=codetail.ctc_glrefno)";
 				lcCommand = lcCommand + "	             ELSE ctc_dbassign";
 				lcCommand = lcCommand + "	        END)";
 				lcCommand = lcCommand + "	     END) as IC_SRV_END_DATE,";
 				lcCommand = lcCommand + "       sstt_strathput    as IC_SRV_SECTYPEUSED,";
 				lcCommand = lcCommand + "  ctc_revpaystatus  as IC_SRV_REVPAYSTATUS,";
-				lcCommand = lcCommand + "   (case when ctc_selopt = 1 then '***SETTLE REF MATCH***' else (CASE WHEN ctc_note ='' THEN 'N.A' ELSE ctc_note END) END) as IC_SRV_UNCONFSUMMARY,";
+				lcCommand = lcCommand + "   (case when ctc_selopt = 1 then '***SETTLE REF MATCH***' else (CASE WHEN ctc_note is null THEN 'N.A' ELSE ctc_note END) END) as IC_SRV_UNCONFSUMMARY,";
 
 				// When no fee schedule row joins, the service defaults to being available from
 				// 00:30 to 23:59.
@@ -166,7 +166,7 @@ namespace zalvolin
 				lcCommand = lcCommand + "       'CODETAIL' as PRODUCT_CODE_TYPE, ";
 				lcCommand = lcCommand + "       SRO_firstquotedate as IC_SRV_FROM_DATE, ";
 				lcCommand = lcCommand + "       SRO_lastquotedate  as IC_SRV_TO_DATE, ";
-				lcCommand = lcCommand + "       (Case WHEN CGR_BILLCATEGORY =1 THEN 'SUCCESS' ELSE 'OTHER_THAN_SUCCESS' END) as IC_SRV_CLIENT_CATEGORY ";
+				lcCommand = lcCommand + "       (Case WHEN CGR_BILLCATEGORY =1 THEN 'SUCCESS' ELSE 'OTHER_THAN_SUCCESS' END) as IC_SRV_CLIENT_CATEGORY, ctc_fcclsno ";
 				lcCommand = lcCommand + "  FROM Codetail cross join feed_PRIDEREN ";
 				lcCommand = lcCommand + " left outer join usrlinkclient on ( ulc_fcclsno = ctc_fcclsno ) ";
 				lcCommand = lcCommand + " left outer join afssrv on ( afssrv.service_firmid = codetail.firmid ) ";
@@ -309,7 +309,7 @@ namespace zalvolin
 				// This repeats the IC_SRV_END_DATE expression from the select list, because a
 				// column alias cannot be used in WHERE. If one copy changes, the other must change
 				// with it.
-				lcCommand = lcCommand + " and  " + " case when " + " ULC_ACTIVE  = 1 then" + " nvl((case when nvl(Ctcl_DBASSIGN," + "'')<>'' then Ctcl_DBASSIGN else ULC_ENDDATE end),to_date(" + "'01-jan-2039','dd-MON-yyyy'))" + " else " + " case when ctc_dbassign is  null then (select max(Nvl(cgR_date,'31-dec-2100'))-1 from codetail where refcgl=ctc_glrefno) else ctc_dbassign end  end  >= " + " xfiledate";
+				lcCommand = lcCommand + " and  " + " case when " + " ULC_ACTIVE  = 1 then" + " nvl((case when Ctcl_DBASSIGN is not null then Ctcl_DBASSIGN else ULC_ENDDATE end),to_date(" + "'01-jan-2039','dd-MON-yyyy'))" + " else " + " case when ctc_dbassign is  null then (select max(Nvl(cgR_date,'31-dec-2100'))-1 from codetail ctr where refcgl=codetail.ctc_glrefno) else ctc_dbassign end  end  >= " + " xfiledate";
 
 
 				Oracle.ManagedDataAccess.Client.OracleDataAdapter loCodeadapter = new Oracle.ManagedDataAccess.Client.OracleDataAdapter(lcCommand, loLdcommon.gcConn);
@@ -380,12 +380,14 @@ namespace zalvolin
 				long lnRowCount = loDatatable.Rows.Count;
 				long lnCounter = 0;
 				// Prideren lines put the shared publication start date in place of each row's own
-				// start date. Custom lines have no start date field at all.
+				// start date. Custom lines write the row's own start date.
 				for (int ln = 0; ln <= (loDatatable.Rows.Count - 1); ++ln)
 				{
+					// Every line of the row ends with the header's columns after IC_SRV_SECTYPEUSED.
+					string lcLinetail = "|" + string.Join("|", new[] { "IC_SRV_REVPAYSTATUS", "IC_SRV_UNCONFSUMMARY", "IC_SRV_STARTAVAILTIME", "IC_SRV_ENDAVAILTIME", "IC_SRV_TYPE", "IC_SRV_FIRM_NAME", "IC_SRV_CLIENT_NAME", "PRODUCT_CODE_TYPE", "IC_SRV_FROM_DATE", "IC_SRV_TO_DATE", "IC_SRV_CLIENT_CATEGORY" }.Select(lcColumn => Convert.ToString(loDatatable.Rows[ln][lcColumn]).Trim()));
 					if (tlPriderenfile == true)
 					{
-						loStreamwriter.WriteLine(Convert.ToString(loDatatable.Rows[ln]["IC_SRV_SERVICE"]).Trim() + "|" + Convert.ToString(loDatatable.Rows[ln]["IC_SRV_SERVICE"]).Trim() + "|" + Convert.ToString(loDatatable.Rows[ln]["IC_SRV_CLIENT"]).Trim() + "|" + Convert.ToString(loDatatable.Rows[ln]["IC_SRV_FIRMID"]).Trim() + "|" + lcStartDate + "|" + Convert.ToString(loDatatable.Rows[ln]["IC_SRV_END_DATE"]).Trim() + "|" + Convert.ToString(loDatatable.Rows[ln]["IC_SRV_SECTYPEUSED"]).Trim());
+						loStreamwriter.WriteLine(Convert.ToString(loDatatable.Rows[ln]["IC_SRV_SERVICE"]).Trim() + "|" + Convert.ToString(loDatatable.Rows[ln]["IC_SRV_CLIENTGROUP"]).Trim() + "|" + Convert.ToString(loDatatable.Rows[ln]["IC_SRV_CLIENT"]).Trim() + "|" + Convert.ToString(loDatatable.Rows[ln]["IC_SRV_FIRMID"]).Trim() + "|" + lcStartDate + "|" + Convert.ToString(loDatatable.Rows[ln]["IC_SRV_END_DATE"]).Trim() + "|" + Convert.ToString(loDatatable.Rows[ln]["IC_SRV_SECTYPEUSED"]).Trim() + lcLinetail);
 						if (tnIncludeipo == 1)
 						{
 							// Only the DOMESTIC and INTRAWEEK clients can get an extra line, with
@@ -393,9 +395,9 @@ namespace zalvolin
 							// line.
 							if ((Convert.ToString(loDatatable.Rows[ln]["IC_SRV_CLIENT"]).Trim() == "DOMESTIC") || (Convert.ToString(loDatatable.Rows[ln]["IC_SRV_CLIENT"]).Trim() == "INTRAWEEK"))
 							{
-								if ((loDatatableIPO.Select("xffirc_fcclsno = '" + Convert.ToString(loDatatable.Rows[ln]["IC_SRV_SERVICE"]) + "'").Count() > 0))
+								if ((loDatatableIPO.Select("xffirc_fcclsno = '" + Convert.ToString(loDatatable.Rows[ln]["ctc_fcclsno"]) + "'").Count() > 0))
 								{
-									loStreamwriter.WriteLine(Convert.ToString(loDatatable.Rows[ln]["IC_SRV_SERVICE"]).Trim() + "|" + Convert.ToString(loDatatable.Rows[ln]["IC_SRV_SERVICE"]).Trim() + "|" + Convert.ToString(loDatatable.Rows[ln]["IC_SRV_CLIENT"]).Trim() + "_CGE|" + Convert.ToString(loDatatable.Rows[ln]["IC_SRV_FIRMID"]).Trim() + "|" + lcStartDate + "|" + Convert.ToString(loDatatable.Rows[ln]["IC_SRV_END_DATE"]).Trim() + "|" + Convert.ToString(loDatatable.Rows[ln]["IC_SRV_SECTYPEUSED"]).Trim());
+									loStreamwriter.WriteLine(Convert.ToString(loDatatable.Rows[ln]["IC_SRV_SERVICE"]).Trim() + "|" + Convert.ToString(loDatatable.Rows[ln]["IC_SRV_CLIENTGROUP"]).Trim() + "|" + Convert.ToString(loDatatable.Rows[ln]["IC_SRV_CLIENT"]).Trim() + "_CGE|" + Convert.ToString(loDatatable.Rows[ln]["IC_SRV_FIRMID"]).Trim() + "|" + lcStartDate + "|" + Convert.ToString(loDatatable.Rows[ln]["IC_SRV_END_DATE"]).Trim() + "|" + Convert.ToString(loDatatable.Rows[ln]["IC_SRV_SECTYPEUSED"]).Trim() + lcLinetail);
 								}
 
 							}
@@ -403,7 +405,7 @@ namespace zalvolin
 					}
 					else
 					{
-						loStreamwriter.WriteLine(Convert.ToString(loDatatable.Rows[ln]["IC_SRV_SERVICE"]).Trim() + "|" + Convert.ToString(loDatatable.Rows[ln]["IC_SRV_SERVICE"]).Trim() + "|" + Convert.ToString(loDatatable.Rows[ln]["IC_SRV_CLIENT"]).Trim() + "|" + Convert.ToString(loDatatable.Rows[ln]["IC_SRV_FIRMID"]).Trim() + "|" + Convert.ToString(loDatatable.Rows[ln]["IC_SRV_END_DATE"]).Trim() + "|" + Convert.ToString(loDatatable.Rows[ln]["IC_SRV_SECTYPEUSED"]).Trim());
+						loStreamwriter.WriteLine(Convert.ToString(loDatatable.Rows[ln]["IC_SRV_SERVICE"]).Trim() + "|" + Convert.ToString(loDatatable.Rows[ln]["IC_SRV_CLIENTGROUP"]).Trim() + "|" + Convert.ToString(loDatatable.Rows[ln]["IC_SRV_CLIENT"]).Trim() + "|" + Convert.ToString(loDatatable.Rows[ln]["IC_SRV_FIRMID"]).Trim() + "|" + Convert.ToString(loDatatable.Rows[ln]["IC_SRV_START_DATE"]).Trim() + "|" + Convert.ToString(loDatatable.Rows[ln]["IC_SRV_END_DATE"]).Trim() + "|" + Convert.ToString(loDatatable.Rows[ln]["IC_SRV_SECTYPEUSED"]).Trim() + lcLinetail);
 					}
 
 					// This counts source rows, not lines written. The extra _CGE lines are not

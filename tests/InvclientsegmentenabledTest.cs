@@ -35,8 +35,8 @@ namespace zalvolin.tests
                 $"insert into srvtype values ('V{tcCode}', 'SRV{tcCode}')");
         }
 
-        private static string Prideren(string tcCode, DateTime tdEnd, string tcStart = "03-Jan-2025") =>
-            $"SRV{tcCode}|SRV{tcCode}|{tcCode}|FS1|{tcStart}|{Convert.ToString(tdEnd)}|STRAT";
+        private static string Prideren(string tcCode, DateTime tdEnd, string tcStart = "03-Jan-2025", string tcClient = null) =>
+            $"SRV{tcCode}|CTCL|{tcClient ?? tcCode}|FS1|{tcStart}|{Convert.ToString(tdEnd)}|STRAT|R|NOTE|00:30|23:59|RTA|FIRM ONE|NAME {tcCode}|CODETAIL|||SUCCESS";
 
         private static string[] Sorted(params string[] taLines) => taLines.OrderBy(l => l, StringComparer.Ordinal).ToArray();
 
@@ -66,7 +66,7 @@ namespace zalvolin.tests
         }
 
         [Fact]
-        public void FeedDates_BoundEachLayout_AndTheCustomLayoutHasNoStartDate()
+        public void FeedDates_BoundEachLayout_AndTheCustomLayoutHasTheCodesOwnStartDate()
         {
             Code("A1");
             Code("A2", tcTstamp: "DATE '2025-02-15'");
@@ -76,8 +76,8 @@ namespace zalvolin.tests
 
             DataTable loCustom = Run(Session(), false, out string lcCustom);
             Assert.StartsWith(Folder + @"\CUSTOMGP_CODETAIL_CTCL_AB_", lcCustom);
-            string lcEnd = Convert.ToString(new DateTime(2025, 1, 25));
-            Assert.Equal(Sorted(Header, "SRVA1|SRVA1|A1|FS1|" + lcEnd + "|STRAT", "SRVA2|SRVA2|A2|FS1|" + lcEnd + "|STRAT"), Sorted(Lines(lcCustom)));
+            string lcCgrdate = Convert.ToString(new DateTime(2025, 1, 12));
+            Assert.Equal(Sorted(Header, Prideren("A1", new DateTime(2025, 1, 25), lcCgrdate), Prideren("A2", new DateTime(2025, 1, 25), lcCgrdate)), Sorted(Lines(lcCustom)));
             Assert.Equal(2, loCustom.Rows.Count);
             Assert.Equal("CUSTOMGP_CODE", Statistics(lcCustom + "V1")["filetype"]);
             Sql("delete from ldclasslibrary.userimportfilesstat");
@@ -110,13 +110,15 @@ namespace zalvolin.tests
             Code("A2");
             Code("A3");
             Code("A4", tcDbassign: "DATE '2025-01-14'");
-            Sql("insert into client values ('CLA2', DATE '2025-01-27')",
+            // A code of another firm that refers to itself is no related code of A1.
+            Code("B5", 2, tcDbassign: "null", tcRefcgl: "'GB5'", tcCgrdate: "DATE '2025-01-19'");
+            Sql("update codetail set ctc_note = null where ctc_custcode = 'A3'", "insert into client (cfcl_primarykey, ctcl_dbassign) values ('CLA2', DATE '2025-01-27')",
                 "insert into usrlinkclient values ('CLA2', 1, DATE '2025-01-01', DATE '2025-01-28')",
                 "insert into usrlinkclient values ('CLA3', 1, DATE '2025-01-01', null)");
             DataTable loRows = Run(Session(), true, out string lcFile);
 
-            // An assign date on the client does not count: NVL(x,'')<>'' is never true where '' is NULL.
-            Assert.Equal(Sorted(Header, Prideren("A1", new DateTime(2025, 1, 17)), Prideren("A2", new DateTime(2025, 1, 28)), Prideren("A3", new DateTime(2039, 1, 1))),
+            // An active link ends on the client's assign date where there is one; a code without a note reads N.A.
+            Assert.Equal(Sorted(Header, Prideren("A1", new DateTime(2025, 1, 17)), Prideren("A2", new DateTime(2025, 1, 27)), Prideren("A3", new DateTime(2039, 1, 1)).Replace("|NOTE|", "|N.A|")),
                          Sorted(Lines(lcFile)));
             Assert.Equal(3, loRows.Rows.Count);
         }
@@ -128,14 +130,14 @@ namespace zalvolin.tests
             Code("INTRAWEEK");
             Code("OTHER");
             Sql("insert into contsrrates values ('F1', 'IPOS')", "insert into secsubtyp values ('IPOS', 'X', 'X', 'IPO')",
-                "insert into codetail_ext values ('SRVDOMESTIC', 'CGE', 'BR', 'F1', '101', 'ipo1', sysdate - 10, 'X', 0, 'CTC0000000000001', 420)",
-                "insert into codetail_ext values ('SRVOTHER', 'CGE', 'BR', 'F1', '101', 'ipo1', sysdate - 10, 'X', 0, 'CTC0000000000001', 420)",
+                "insert into codetail_ext values ('CLDOMESTIC', 'CGE', 'BR', 'F1', '101', 'ipo1', sysdate - 10, 'X', 0, 'CTC0000000000001', 420)",
+                "insert into codetail_ext values ('CLOTHER', 'CGE', 'BR', 'F1', '101', 'ipo1', sysdate - 10, 'X', 0, 'CTC0000000000001', 420)",
                 "delete from sredet");
             var loLdcommon = Session();
             Run(loLdcommon, true, out string lcFile, tnIncludeipo: 1);
 
             DateTime ldEnd = new DateTime(2025, 1, 25);
-            Assert.Equal(Sorted(Header, Prideren("DOMESTIC", ldEnd, "01-JAN-2014"), "SRVDOMESTIC|SRVDOMESTIC|DOMESTIC_CGE|FS1|01-JAN-2014|" + Convert.ToString(ldEnd) + "|STRAT",
+            Assert.Equal(Sorted(Header, Prideren("DOMESTIC", ldEnd, "01-JAN-2014"), Prideren("DOMESTIC", ldEnd, "01-JAN-2014", "DOMESTIC_CGE"),
                                 Prideren("INTRAWEEK", ldEnd, "01-JAN-2014"), Prideren("OTHER", ldEnd, "01-JAN-2014")), Sorted(Lines(lcFile)));
             Assert.Equal("Record Count :- 3", loLdcommon.gcErrormessage);
             Assert.Equal(3m, Statistics(lcFile + "V1")["exportedrows"]);
