@@ -1012,7 +1012,8 @@ create table atgexpinvtranloginv (
     "ACCESS"      VARCHAR2(10),
     datejoined    DATE,
     userjoined    VARCHAR2(20),
-    now           DATE
+    now           DATE,
+    dateexp       DATE
 );
 create table atginvtranloginv (
     systemkey     VARCHAR2(20),
@@ -1029,7 +1030,8 @@ create table atginvtranloginv (
     srtotalp      NUMBER,
     "ACCESS"      VARCHAR2(10),
     datejoined    DATE,
-    userjoined    VARCHAR2(20)
+    userjoined    VARCHAR2(20),
+    dateexp       DATE
 );
 create table atgnvtranloginv (
     systemkey     VARCHAR2(20),
@@ -1046,7 +1048,8 @@ create table atgnvtranloginv (
     srtotalp      NUMBER,
     "ACCESS"      VARCHAR2(10),
     datejoined    DATE,
-    userjoined    VARCHAR2(20)
+    userjoined    VARCHAR2(20),
+    dateexp       DATE
 );
 create table aepinvtranlog (
     systemkey     VARCHAR2(20),
@@ -1065,7 +1068,8 @@ create table aepinvtranlog (
     datejoined    DATE,
     userjoined    VARCHAR2(20),
     now           DATE,
-    onetimerecord NUMBER
+    onetimerecord NUMBER,
+    dateexp       DATE
 );
 create table pbcont1 (
     pbar      VARCHAR2(20),
@@ -1077,7 +1081,7 @@ create table pbcont1 (
     osrtotalp NUMBER,
     srtotal   NUMBER,
     srtotalp  NUMBER,
-    dateexp   NUMBER
+    dateexp   DATE
 );
 -- InvautoSqroffenabled
 create table login_m (

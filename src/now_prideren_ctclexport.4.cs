@@ -182,7 +182,7 @@ namespace zalvolin
                     insertsql += "              (a.pbarsell <> b.osellcost) or";
                     insertsql += "              (a.pbarprc <> b.objprice) or";
                     insertsql += "              (a.pbarsellp <> b.osrtotalp) or";
-                    insertsql += "              (a.pbarsellp <> b.dateexp)";
+                    insertsql += "              (a.dateexp <> b.dateexp)";
                     insertsql += "          )";
                     // Each select in the union carries its own branch, datejoined and user
                     // conditions, because a WHERE clause binds only to the select it follows.
@@ -239,7 +239,7 @@ namespace zalvolin
                     insertsql += "                   (a.pbarsell <> b.osellcost) or";
                     insertsql += "                   (a.pbarprc <> b.objprice) or";
                     insertsql += "                   (a.pbarsellp <> b.osrtotalp) or";
-                    insertsql += "                   (a.pbarsellp <> b.dateexp)";
+                    insertsql += "                   (a.dateexp <> b.dateexp)";
                     insertsql += "                 ) ";
                     
                     if (string.IsNullOrEmpty(tcFirmfilter))
@@ -292,7 +292,7 @@ namespace zalvolin
                     insertsql += "              (a.pbarsell <> b.osellcost) or";
                     insertsql += "              (a.pbarprc <> b.objprice) or";
                     insertsql += "              (a.pbarsellp <> b.osrtotalp) or";
-                    insertsql += "              (a.pbarsellp <> b.dateexp)";
+                    insertsql += "              (a.dateexp <> b.dateexp)";
                     insertsql += "          )";
                     if (string.IsNullOrEmpty(tcFirmfilter))
                     {
@@ -344,7 +344,7 @@ namespace zalvolin
                     insertsql += "              (a.pbarsell <> b.osellcost) or";
                     insertsql += "              (a.pbarprc <> b.objprice) or";
                     insertsql += "              (a.pbarsellp <> b.osrtotalp) or";
-                    insertsql += "              (a.pbarsellp <> b.dateexp)";
+                    insertsql += "              (a.dateexp <> b.dateexp)";
                     insertsql += "          )";
 
                     if (string.IsNullOrEmpty(tcFirmfilter))
@@ -412,8 +412,8 @@ namespace zalvolin
                 lnTotalrecs = dtData.Rows.Count;
                 lnPrintedrecs = 0;
 
-                // Only detailnum and custid are written per row, in both modes, and custid keeps
-                // its surrounding quotes.
+                // A client line holds only detailnum and custid; a firm line holds every column of
+                // its header. custid keeps its surrounding quotes.
                 for (var i = 0; i <= dtData.Rows.Count - 1; i++)
                 {
                     if (tlPriderenfile == true)
@@ -424,9 +424,9 @@ namespace zalvolin
                     }
                     else
                     {
-                        sw.WriteLine(
-                                Convert.ToString(dtData.Rows[i]["detailnum"]).Trim() + @"|" +
-                                Convert.ToString(dtData.Rows[i]["custid"]).Trim());
+                        sw.WriteLine(string.Join(@"|", new[] { "detailnum", "custid", "a_pbarbuy", "s_buycost", "a_pbarsell", "s_sellcost", "a_pbarprc", "s_buyprice",
+                                "a_sellprice", "s_sellprice", "a_sellprc2", "s_sellprc2", "a_specialprice", "s_specialprice", "a_specialpricep", "s_specialpricep",
+                                "a_finalprice", "s_finalprice", "a_pbar", "upc" }.Select(lcColumn => Convert.ToString(dtData.Rows[i][lcColumn]).Trim())));
                     }
                     // lnPrintedrecs always ends equal to lnTotalrecs, since every row is written.
                     ++lnPrintedrecs;

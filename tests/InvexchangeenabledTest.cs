@@ -30,7 +30,11 @@ namespace zalvolin.tests
         }
 
         private static void Priced(string tcDetail, decimal tnBuycost) =>
-            Sql($"insert into pbcont1 values ('PB{tcDetail}', 'CU{tcDetail}', {tnBuycost}, 20, 25, 40, 0, 0, 0, 0)");
+            Sql($"insert into pbcont1 values ('PB{tcDetail}', 'CU{tcDetail}', {tnBuycost}, 20, 25, 40, 0, 0, 0, null)");
+
+        // A firm line of a Log row: every header column; the sell price 2 comes from pbcont1.
+        private static string Firm(string tcDetail, string tcSellprc2 = "|") =>
+            $"{tcDetail}|'CU{tcDetail}'|12.50|12.5|20.00|20|25.00|25|30.00|30|{tcSellprc2}|.0000|0|.0000|0|31.00|31|PB{tcDetail}|UPC";
 
         private DataTable Run(ldclasslibrary loLdcommon, bool tlPriderenfile, out string tcFile, string tcFirmfilter = "", int tnTimeselection = 0,
                               int tnOnlymodified = 0, int tnIgnoreprovider = 0, DateTime? tdStart = null, DateTime? tdEnd = null) =>
@@ -71,12 +75,12 @@ namespace zalvolin.tests
 
             Run(Session(), false, out string lcFirm, "101,102");
             Assert.StartsWith(Folder + "FIRMFILE_AB_", lcFirm);
-            Assert.Equal(new[] { FirmHeader, "D1|'CUD1'" }, Lines(lcFirm));
+            Assert.Equal(new[] { FirmHeader, Firm("D1") }, Lines(lcFirm));
             Assert.Equal("Firm File Export", Statistics(lcFirm + "|V1")["filetype"]);
 
             // Sorted by the quoted firm number, then the detail number.
             Run(Session(), false, out string lcAll, "101,102", tnIgnoreprovider: 1);
-            Assert.Equal(new[] { FirmHeader, "D2|'CUD2'", "D3|'CUD3'", "D1|'CUD1'" }, Lines(lcAll));
+            Assert.Equal(new[] { FirmHeader, Firm("D2"), Firm("D3"), Firm("D1") }, Lines(lcAll));
         }
 
         [Fact]
@@ -112,9 +116,13 @@ namespace zalvolin.tests
             Log("D6");
             Log("D7", 102, "atginvtranloginv");
             Priced("D7", 10);
+            // Only the expiry date changed.
+            Log("D8", tcTable: "atgnvtranloginv");
+            Priced("D8", 12.5m);
+            Sql("update atgnvtranloginv set dateexp = DATE '2025-03-01' where detailnum = 'D8'", "update pbcont1 set dateexp = DATE '2025-02-01' where pbar = 'PBD8'");
 
             Run(Session(), false, out string lcFile, tnOnlymodified: 1);
-            Assert.Equal(new[] { FirmHeader, "D1|'CUD1'", "D2|'CUD2'", "D5|'CUD5'" }, Lines(lcFile));
+            Assert.Equal(new[] { FirmHeader, Firm("D1", "40.00|40"), Firm("D2", "40.00|40"), Firm("D5", "40.00|40"), Firm("D8", "40.00|40") }, Lines(lcFile));
         }
 
         [Fact]
