@@ -337,14 +337,14 @@ namespace zalvolin
 				lcCommand = lcCommand + " from sredet";
 
 				lcCommand = lcCommand + " LEFT OUTER JOIN SROHDR_EXTLNK ON (SROHDR_EXTLNK.fcsro_primarykey = sredet.fcsro_primarykey)";
-				lcCommand = lcCommand + " where nvl(sredet.sro_status,0) <> 999  and nvl(sredet.sro_ditemid,'*') <>'*BR*' group by afsfirmid";
+				lcCommand = lcCommand + " where nvl(sredet.sro_status,0) <> 999  and nvl(sredet.sro_ditemid,'*') <>'*BR*' group by afsfirmid order by max(sro_version) desc nulls last";
 
 				loLdcommon.moDataadapter = new Oracle.ManagedDataAccess.Client.OracleDataAdapter(lcCommand, loLdcommon.gcConn);
 				int lnRowPublnStaring = loLdcommon.moDataadapter.Fill(loDatatablePublication);
 				if (loDatatablePublication.Rows.Count > 0)
 				{
-					// Only the first row's SRO_VERSION is used. It becomes the start date written
-					// on every Prideren line, formatted as dd-MMM-yyyy.
+					// Only the first row's SRO_VERSION, the latest of all firms, is used. It becomes
+					// the start date written on every Prideren line, formatted as dd-MMM-yyyy.
 					lcStartDate = Convert.ToDateTime(loDatatablePublication.Rows[0]["SRO_VERSION"]).ToString("dd-MMM-yyyy");
 				}
 				else

@@ -50,12 +50,14 @@ namespace zalvolin.tests
         {
             Code("A1");
             Code("B1", 2);
+            Sql("insert into sredet values ('PUB2', 2, DATE '2025-01-09', 0, null, null, null)", "insert into sredet values ('PUB3', 3, DATE '2025-01-06', 0, null, null, null)");
             var loLdcommon = Session("101");
             DataTable loRows = Run(loLdcommon, true, out string lcFile);
             Assert.True(loRows != null, loLdcommon.gcErrormessage);
 
             Assert.StartsWith(Folder + @"\PRIDEREN_CODETAIL_CTCL_AB_", lcFile);
-            Assert.Equal(new[] { Header, Prideren("A1", new DateTime(2025, 1, 25)) }, Lines(lcFile));
+            // The start date is the latest publication of all firms.
+            Assert.Equal(new[] { Header, Prideren("A1", new DateTime(2025, 1, 25), "09-Jan-2025") }, Lines(lcFile));
             DataRow loRow = Assert.Single(loRows.Rows.Cast<DataRow>());
             Assert.Equal("A1", loRow["ic_srv_client"]);
             Assert.Equal("00:30", loRow["ic_srv_startavailtime"]);
