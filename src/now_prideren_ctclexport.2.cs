@@ -115,7 +115,7 @@ namespace zalvolin
 					// comparison depends on the session's date language and format accepting that
 					// string. The two parts together open and close one bracketed condition.
 					lcTimefilter = "and ((cgr_date >= '" + tdStartdate.ToString("dd-MMM-yyyy") + "')";
-					lcTimefilter = lcTimefilter + " and cgr_date <= '" + tdEnddate.ToString("dd-MMM-yyyy") + "')";
+					lcTimefilter = lcTimefilter + " and cgr_date < '" + tdEnddate.AddDays(1).ToString("dd-MMM-yyyy") + "')";
 				}
 
 				string lcProductfilepath = String.Empty;

@@ -96,13 +96,15 @@ namespace zalvolin.tests
             Code("B1", 2);
             Code("B2", 2, tcCgrdate: "DATE '2025-01-05'");
             Code("A9");
+            Code("B3", 2, tcCgrdate: "to_date('2025-01-20 15:00', 'yyyy-mm-dd hh24:mi')");
             Sql("insert into usrlinkclient values ('CLB1', 1, DATE '2025-01-01', DATE '2025-01-30')", "update codetail set firmid = 2 where ctc_custcode = 'A9'");
             string Clients(DataTable toRows) => string.Join(",", toRows.Rows.Cast<DataRow>().Select(r => (string)r["ic_srv_client"]).OrderBy(c => c));
 
-            Assert.Equal("A1,B1,B2", Clients(Run(Session("999"), true, out _, " 101 , 102")));
+            Assert.Equal("A1,B1,B2,B3", Clients(Run(Session("999"), true, out _, " 101 , 102")));
             Assert.Equal("B2", Clients(Run(Session("102"), true, out _, tnEntireclient: 0, tcClientlike: "2")));
             Assert.Equal("B1", Clients(Run(Session("102"), true, out _, tnOnlyactive: 1)));
-            Assert.Equal("B1", Clients(Run(Session("102"), true, out _, tnTimeselection: 1)));
+            // The period's end day counts whole.
+            Assert.Equal("B1,B3", Clients(Run(Session("102"), true, out _, tnTimeselection: 1)));
         }
 
         [Fact]
