@@ -35,8 +35,8 @@ namespace zalvolin.tests
                 $"insert into srvtype values ('V{tcCode}', 'SRV{tcCode}')");
         }
 
-        private static string Prideren(string tcCode, DateTime tdEnd, string tcStart = "03-Jan-2025") =>
-            $"SRV{tcCode}|SRV{tcCode}|{tcCode}|FS1|{tcStart}|{Convert.ToString(tdEnd)}|STRAT";
+        private static string Prideren(string tcCode, DateTime tdEnd, string tcStart = "03-Jan-2025", string tcClient = null) =>
+            $"SRV{tcCode}|CTCL|{tcClient ?? tcCode}|FS1|{tcStart}|{Convert.ToString(tdEnd)}|STRAT|R|NOTE|00:30|23:59|RTA|FIRM ONE|NAME {tcCode}|CODETAIL|||SUCCESS";
 
         private static string[] Sorted(params string[] taLines) => taLines.OrderBy(l => l, StringComparer.Ordinal).ToArray();
 
@@ -50,12 +50,14 @@ namespace zalvolin.tests
         {
             Code("A1");
             Code("B1", 2);
+            Sql("insert into sredet values ('PUB2', 2, DATE '2025-01-09', 0, null, null, null)", "insert into sredet values ('PUB3', 3, DATE '2025-01-06', 0, null, null, null)");
             var loLdcommon = Session("101");
             DataTable loRows = Run(loLdcommon, true, out string lcFile);
             Assert.True(loRows != null, loLdcommon.gcErrormessage);
 
             Assert.StartsWith(Folder + @"\PRIDEREN_CODETAIL_CTCL_AB_", lcFile);
-            Assert.Equal(new[] { Header, Prideren("A1", new DateTime(2025, 1, 25)) }, Lines(lcFile));
+            // The start date is the latest publication of all firms.
+            Assert.Equal(new[] { Header, Prideren("A1", new DateTime(2025, 1, 25), "09-Jan-2025") }, Lines(lcFile));
             DataRow loRow = Assert.Single(loRows.Rows.Cast<DataRow>());
             Assert.Equal("A1", loRow["ic_srv_client"]);
             Assert.Equal("00:30", loRow["ic_srv_startavailtime"]);
@@ -66,7 +68,7 @@ namespace zalvolin.tests
         }
 
         [Fact]
-        public void FeedDates_BoundEachLayout_AndTheCustomLayoutHasNoStartDate()
+        public void FeedDates_BoundEachLayout_AndTheCustomLayoutHasTheCodesOwnStartDate()
         {
             Code("A1");
             Code("A2", tcTstamp: "DATE '2025-02-15'");
@@ -76,8 +78,8 @@ namespace zalvolin.tests
 
             DataTable loCustom = Run(Session(), false, out string lcCustom);
             Assert.StartsWith(Folder + @"\CUSTOMGP_CODETAIL_CTCL_AB_", lcCustom);
-            string lcEnd = Convert.ToString(new DateTime(2025, 1, 25));
-            Assert.Equal(Sorted(Header, "SRVA1|SRVA1|A1|FS1|" + lcEnd + "|STRAT", "SRVA2|SRVA2|A2|FS1|" + lcEnd + "|STRAT"), Sorted(Lines(lcCustom)));
+            string lcCgrdate = Convert.ToString(new DateTime(2025, 1, 12));
+            Assert.Equal(Sorted(Header, Prideren("A1", new DateTime(2025, 1, 25), lcCgrdate), Prideren("A2", new DateTime(2025, 1, 25), lcCgrdate)), Sorted(Lines(lcCustom)));
             Assert.Equal(2, loCustom.Rows.Count);
             Assert.Equal("CUSTOMGP_CODE", Statistics(lcCustom + "V1")["filetype"]);
             Sql("delete from ldclasslibrary.userimportfilesstat");
@@ -94,13 +96,15 @@ namespace zalvolin.tests
             Code("B1", 2);
             Code("B2", 2, tcCgrdate: "DATE '2025-01-05'");
             Code("A9");
+            Code("B3", 2, tcCgrdate: "to_date('2025-01-20 15:00', 'yyyy-mm-dd hh24:mi')");
             Sql("insert into usrlinkclient values ('CLB1', 1, DATE '2025-01-01', DATE '2025-01-30')", "update codetail set firmid = 2 where ctc_custcode = 'A9'");
             string Clients(DataTable toRows) => string.Join(",", toRows.Rows.Cast<DataRow>().Select(r => (string)r["ic_srv_client"]).OrderBy(c => c));
 
-            Assert.Equal("A1,B1,B2", Clients(Run(Session("999"), true, out _, " 101 , 102")));
+            Assert.Equal("A1,B1,B2,B3", Clients(Run(Session("999"), true, out _, " 101 , 102")));
             Assert.Equal("B2", Clients(Run(Session("102"), true, out _, tnEntireclient: 0, tcClientlike: "2")));
             Assert.Equal("B1", Clients(Run(Session("102"), true, out _, tnOnlyactive: 1)));
-            Assert.Equal("B1", Clients(Run(Session("102"), true, out _, tnTimeselection: 1)));
+            // The period's end day counts whole.
+            Assert.Equal("B1,B3", Clients(Run(Session("102"), true, out _, tnTimeselection: 1)));
         }
 
         [Fact]
@@ -110,13 +114,15 @@ namespace zalvolin.tests
             Code("A2");
             Code("A3");
             Code("A4", tcDbassign: "DATE '2025-01-14'");
-            Sql("insert into client values ('CLA2', DATE '2025-01-27')",
+            // A code of another firm that refers to itself is no related code of A1.
+            Code("B5", 2, tcDbassign: "null", tcRefcgl: "'GB5'", tcCgrdate: "DATE '2025-01-19'");
+            Sql("update codetail set ctc_note = null where ctc_custcode = 'A3'", "insert into client (cfcl_primarykey, ctcl_dbassign) values ('CLA2', DATE '2025-01-27')",
                 "insert into usrlinkclient values ('CLA2', 1, DATE '2025-01-01', DATE '2025-01-28')",
                 "insert into usrlinkclient values ('CLA3', 1, DATE '2025-01-01', null)");
             DataTable loRows = Run(Session(), true, out string lcFile);
 
-            // An assign date on the client does not count: NVL(x,'')<>'' is never true where '' is NULL.
-            Assert.Equal(Sorted(Header, Prideren("A1", new DateTime(2025, 1, 17)), Prideren("A2", new DateTime(2025, 1, 28)), Prideren("A3", new DateTime(2039, 1, 1))),
+            // An active link ends on the client's assign date where there is one; a code without a note reads N.A.
+            Assert.Equal(Sorted(Header, Prideren("A1", new DateTime(2025, 1, 17)), Prideren("A2", new DateTime(2025, 1, 27)), Prideren("A3", new DateTime(2039, 1, 1)).Replace("|NOTE|", "|N.A|")),
                          Sorted(Lines(lcFile)));
             Assert.Equal(3, loRows.Rows.Count);
         }
@@ -128,14 +134,14 @@ namespace zalvolin.tests
             Code("INTRAWEEK");
             Code("OTHER");
             Sql("insert into contsrrates values ('F1', 'IPOS')", "insert into secsubtyp values ('IPOS', 'X', 'X', 'IPO')",
-                "insert into codetail_ext values ('SRVDOMESTIC', 'CGE', 'BR', 'F1', '101', 'ipo1', sysdate - 10, 'X', 0, 'CTC0000000000001', 420)",
-                "insert into codetail_ext values ('SRVOTHER', 'CGE', 'BR', 'F1', '101', 'ipo1', sysdate - 10, 'X', 0, 'CTC0000000000001', 420)",
+                "insert into codetail_ext values ('CLDOMESTIC', 'CGE', 'BR', 'F1', '101', 'ipo1', sysdate - 10, 'X', 0, 'CTC0000000000001', 420)",
+                "insert into codetail_ext values ('CLOTHER', 'CGE', 'BR', 'F1', '101', 'ipo1', sysdate - 10, 'X', 0, 'CTC0000000000001', 420)",
                 "delete from sredet");
             var loLdcommon = Session();
             Run(loLdcommon, true, out string lcFile, tnIncludeipo: 1);
 
             DateTime ldEnd = new DateTime(2025, 1, 25);
-            Assert.Equal(Sorted(Header, Prideren("DOMESTIC", ldEnd, "01-JAN-2014"), "SRVDOMESTIC|SRVDOMESTIC|DOMESTIC_CGE|FS1|01-JAN-2014|" + Convert.ToString(ldEnd) + "|STRAT",
+            Assert.Equal(Sorted(Header, Prideren("DOMESTIC", ldEnd, "01-JAN-2014"), Prideren("DOMESTIC", ldEnd, "01-JAN-2014", "DOMESTIC_CGE"),
                                 Prideren("INTRAWEEK", ldEnd, "01-JAN-2014"), Prideren("OTHER", ldEnd, "01-JAN-2014")), Sorted(Lines(lcFile)));
             Assert.Equal("Record Count :- 3", loLdcommon.gcErrormessage);
             Assert.Equal(3m, Statistics(lcFile + "V1")["exportedrows"]);
