@@ -84,6 +84,13 @@ namespace zalvolin {
 
                 DataTable loDatatable = new DataTable();
 
+                // The first two parts take the same branch-change, investor and root-branch filters
+                // that the last part builds below.
+                string sPartfilter = " AND ((MD_INVESTOR_MAPPING_BRANCH.DELETED IN (0,1,2) AND  MD_INVESTOR_MAPPING_BRANCH.MARKFORDELETION=1) AND MD_INVESTOR_MAPPING_BRANCH.INVESTORSCREEN='Change Of Branch') "
+                    + (tnInvestorclient == 1 ? " AND MD_INVESTOR_MAPPING_BRANCH.INVESTORCLIENTNAME_U=(SELECT INVESTORCLIENTNAME_U FROM acno WHERE ACNO.ACCAT=10 AND ACNO.acctno=MD_INVESTOR_MAPPING_BRANCH.ACCTNO AND ROWNUM=1) "
+                    : " AND MD_INVESTOR_MAPPING_BRANCH.INVESTORCODE_U=(SELECT INVESTORCODE_U FROM acno WHERE ACNO.ACCAT=10 AND ACNO.acctno=MD_INVESTOR_MAPPING_BRANCH.ACCTNO AND ROWNUM=1) ")
+                    + (tlPriderenfile == true ? " AND MD_INVESTOR_MAPPING_BRANCH.ARC1SUBRCD=ROOTBRANCH.ROOTBRANCH " : " AND MD_INVESTOR_MAPPING_BRANCH.ARC1SUBRCD<> ROOTBRANCH.ROOTBRANCH ");
+
                 sSql = sSql + " SELECT MD_INVESTOR_MAPPING_BRANCH.ARC1SUBRCD,MD_INVESTOR_MAPPING_BRANCH.ACCTNO ";
                 sSql = sSql + " ,MD_INVESTOR_MAPPING_BRANCH.INVESTORCODE ,MD_INVESTOR_MAPPING_BRANCH.INVESTORNAME,";
                 sSql = sSql + " TO_CHAR(MD_INVESTOR_MAPPING_BRANCH.LOGDATETIME,'dd-mon-yyyy HH12:MI:SS') AS LOGDATETIME ";
@@ -98,10 +105,7 @@ namespace zalvolin {
 
                 sSql = sSql + " AND TRUNC(MD_INVESTOR_MAPPING_BRANCH.LOGDATETIME) >= TO_DATE('" + tdStartdate.ToString(@"MM/dd/yyyy") + "','mm/dd/yyyy') ";
                 sSql = sSql + " AND TRUNC(MD_INVESTOR_MAPPING_BRANCH.LOGDATETIME) <=  TO_DATE('" + tdEnddate.ToString(@"MM/dd/yyyy") + "','mm/dd/yyyy') ";
-                sSql = sSql + " AND ((MD_INVESTOR_MAPPING_BRANCH.DELETED IN (0,1,2) AND  MD_INVESTOR_MAPPING_BRANCH.MARKFORDELETION=1) AND MD_INVESTOR_MAPPING_BRANCH.INVESTORSCREEN='Change Of Branch') ";
-                sSql = sSql + (tnInvestorclient == 1 ? " AND MD_INVESTOR_MAPPING_BRANCH.INVESTORCLIENTNAME_U=(SELECT INVESTORCLIENTNAME_U FROM acno WHERE ACNO.ACCAT=10 AND ACNO.acctno=MD_INVESTOR_MAPPING_BRANCH.ACCTNO AND ROWNUM=1) "
-                    : " AND MD_INVESTOR_MAPPING_BRANCH.INVESTORCODE_U=(SELECT INVESTORCODE_U FROM acno WHERE ACNO.ACCAT=10 AND ACNO.acctno=MD_INVESTOR_MAPPING_BRANCH.ACCTNO AND ROWNUM=1) ");
-                sSql = sSql + (tlPriderenfile == true ? " AND MD_INVESTOR_MAPPING_BRANCH.ARC1SUBRCD=ROOTBRANCH.ROOTBRANCH " : " AND MD_INVESTOR_MAPPING_BRANCH.ARC1SUBRCD<> ROOTBRANCH.ROOTBRANCH ");
+                sSql = sSql + sPartfilter;
 
                 sSql = sSql + " UNION";
 
@@ -120,10 +124,7 @@ namespace zalvolin {
 
                 sSql = sSql + " AND TRUNC(MD_INVESTOR_MAPPING_BRANCH.LOGDATETIME) >= TO_DATE('" + tdStartdate.ToString(@"MM/dd/yyyy") + "','mm/dd/yyyy') ";
                 sSql = sSql + " AND TRUNC(MD_INVESTOR_MAPPING_BRANCH.LOGDATETIME) <=  TO_DATE('" + tdEnddate.ToString(@"MM/dd/yyyy") + "','mm/dd/yyyy') ";
-                sSql = sSql + " AND ((MD_INVESTOR_MAPPING_BRANCH.DELETED IN (0,1,2) AND  MD_INVESTOR_MAPPING_BRANCH.MARKFORDELETION=1) AND MD_INVESTOR_MAPPING_BRANCH.INVESTORSCREEN='Change Of Branch') ";
-                sSql = sSql + (tnInvestorclient == 1 ? " AND MD_INVESTOR_MAPPING_BRANCH.INVESTORCLIENTNAME_U=(SELECT INVESTORCLIENTNAME_U FROM acno WHERE ACNO.ACCAT=10 AND ACNO.acctno=MD_INVESTOR_MAPPING_BRANCH.ACCTNO AND ROWNUM=1) "
-                    : " AND MD_INVESTOR_MAPPING_BRANCH.INVESTORCODE_U=(SELECT INVESTORCODE_U FROM acno WHERE ACNO.ACCAT=10 AND ACNO.acctno=MD_INVESTOR_MAPPING_BRANCH.ACCTNO AND ROWNUM=1) ");
-                sSql = sSql + (tlPriderenfile == true ? " AND MD_INVESTOR_MAPPING_BRANCH.ARC1SUBRCD=ROOTBRANCH.ROOTBRANCH " : " AND MD_INVESTOR_MAPPING_BRANCH.ARC1SUBRCD<> ROOTBRANCH.ROOTBRANCH ");
+                sSql = sSql + sPartfilter;
 
 
                 sSql = sSql + " UNION";
