@@ -1,8 +1,5 @@
-using System;
-using System.Data;
 using System.IO;
 using Oracle.ManagedDataAccess.Client;
-using Ldcommon;
 
 namespace zalvolin {
     public partial class now_prideren_ctclexport : BLL.BllDisposable {

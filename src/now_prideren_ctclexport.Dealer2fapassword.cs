@@ -2,7 +2,6 @@ using BLL;
 using System;
 using Oracle.ManagedDataAccess.Client;
 using System.Data;
-using System.Diagnostics;
 using System.IO;
 using System.Text.RegularExpressions;
 

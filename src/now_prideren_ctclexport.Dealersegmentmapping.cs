@@ -4,7 +4,6 @@ using BLL;
 using System.Text.RegularExpressions;
 using System.IO;
 using System.Data;
-using System.Diagnostics;
 using Ldcommon;
 using Oracle.ManagedDataAccess.Client;
 

@@ -1,9 +1,7 @@
 using System;
 using System.Data;
-using System.Data.Common;
 using System.IO;
 using System.Reflection;
-using System.Text.RegularExpressions;
 using BLL;
 using Ldcommon;
 using Oracle.ManagedDataAccess.Client;

@@ -4,7 +4,6 @@ using System.Data;
 using System.IO;
 using Oracle.ManagedDataAccess.Client;
 using System.Text.RegularExpressions;
-using System.Reflection;
 
 using Ldcommon;
 

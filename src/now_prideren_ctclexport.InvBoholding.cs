@@ -3,10 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.IO;
 using System.Text.RegularExpressions;
-using System.Net.Mail;
-using System.Diagnostics;
 using System.Reflection;
-using System.Data.Common;
 using Oracle.ManagedDataAccess.Client;
 
 namespace zalvolin

@@ -2,7 +2,6 @@ using System;
 using System.Data;
 using System.IO;
 using Oracle.ManagedDataAccess.Client;
-using BLL;
 using System.Text.RegularExpressions;
 namespace zalvolin
 {

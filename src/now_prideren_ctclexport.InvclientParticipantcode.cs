@@ -1,10 +1,8 @@
 using System;
 using System.Data;
 using System.Text.RegularExpressions;
-using System.Net.Sockets;
 using System.IO;
 using Ldcommon;
-using System.Diagnostics;
 
 namespace zalvolin{
     public partial class now_prideren_ctclexport : BLL.BllDisposable

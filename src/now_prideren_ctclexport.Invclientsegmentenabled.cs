@@ -4,10 +4,8 @@ namespace zalvolin
 	using System.Data;
 	using System.IO;
 	using System.Linq;
-	using System.Reflection;
 	using System.Text.RegularExpressions;
 	using BLL;
-	using Ldcommon;
 	using Oracle.ManagedDataAccess.Client;
 
 	/// <summary>
@@ -24,9 +22,9 @@ namespace zalvolin
 
 		public System.Data.DataTable Invclientsegmentenabled(string tcFilepath, Ldcommon.ldclasslibrary loLdcommon, int tnEntireclient, string tcClientlike, int tnOnlyactiveclient, string tcFirmfilter, out string tcProductfile, string tcVersionnumber, bool tlPriderenfile, int tnTimeselection, System.DateTime tdStartdate, System.DateTime tdEnddate, int tnOnlymodified, int tnIgnoreprovider, int tnIncludeipo)
 		{
-			// The cast means gcConn must hold an OracleConnection. Any other type throws here,
-			// before the try block, so neither the catch nor the finally runs.
-			if (((Oracle.ManagedDataAccess.Client.OracleConnection)loLdcommon.gcConn).State != System.Data.ConnectionState.Open)
+			// This check runs before the try block, so on this path neither the catch nor the
+			// finally runs.
+			if (loLdcommon.gcConn.State != System.Data.ConnectionState.Open)
 			{
 				loLdcommon.gcErrormessage = "There is no database connection";
 				tcProductfile = null;
@@ -41,9 +39,9 @@ namespace zalvolin
 				if (Environment.Is64BitProcess == false)
 				{
 					loLdcommon.gcErrormessage = "You are using a 32 bit version of Databridge on a 64 bit machine. Please check the documentation and install the 64 bit version of Databridge.";
-					if (((Oracle.ManagedDataAccess.Client.OracleConnection)loLdcommon.gcConn).State == System.Data.ConnectionState.Open)
+					if (loLdcommon.gcConn.State == System.Data.ConnectionState.Open)
 					{
-						((Oracle.ManagedDataAccess.Client.OracleConnection)loLdcommon.gcConn).Close();
+						loLdcommon.gcConn.Close();
 					}
 					tcProductfile = null;
 					return null;
@@ -94,9 +92,9 @@ namespace zalvolin
 
 						loLdcommon.gcErrormessage = "Directory:- " + lcLocalfilepath + " does not exist. Please check with the Report Folder under Preference";
 						loLdcommon.WriteToErrorLog("Error Stacktrace", loErr.StackTrace, loLdcommon.gcErrormessage, "", "", lcCommand);
-						if (((Oracle.ManagedDataAccess.Client.OracleConnection)loLdcommon.gcConn).State == System.Data.ConnectionState.Open)
+						if (loLdcommon.gcConn.State == System.Data.ConnectionState.Open)
 						{
-							((Oracle.ManagedDataAccess.Client.OracleConnection)loLdcommon.gcConn).Close();
+							loLdcommon.gcConn.Close();
 						}
 						tcProductfile = null;
 						// An early return from inside the try still runs the finally block, so the
@@ -435,9 +433,9 @@ namespace zalvolin
 
 				// On success, gcErrormessage holds the record count instead of an error.
 				loLdcommon.gcErrormessage = "Record Count :- " + loDatatable.Rows.Count.ToString();
-				if (((Oracle.ManagedDataAccess.Client.OracleConnection)loLdcommon.gcConn).State == System.Data.ConnectionState.Open)
+				if (loLdcommon.gcConn.State == System.Data.ConnectionState.Open)
 				{
-					((Oracle.ManagedDataAccess.Client.OracleConnection)loLdcommon.gcConn).Close();
+					loLdcommon.gcConn.Close();
 				}
 
 				loStreamwriter?.Dispose();
@@ -466,9 +464,9 @@ namespace zalvolin
 
 				loLdcommon.gcErrormessage = "Error : " + loErr.Message + System.Environment.NewLine + "Methodname : " + System.Reflection.MethodBase.GetCurrentMethod().Name + "Linenumber : " + lnErrorLineNumber.ToString();
 				loLdcommon.WriteToErrorLog("Error Stacktrace", loErr.StackTrace, loLdcommon.gcErrormessage, loLdcommon.gcFirmnumber, loLdcommon.gcUserid, lcCommand);
-				if (((Oracle.ManagedDataAccess.Client.OracleConnection)loLdcommon.gcConn).State == System.Data.ConnectionState.Open)
+				if (loLdcommon.gcConn.State == System.Data.ConnectionState.Open)
 				{
-					((Oracle.ManagedDataAccess.Client.OracleConnection)loLdcommon.gcConn).Close();
+					loLdcommon.gcConn.Close();
 				}
 				if (loStreamwriter != null)
 				{
@@ -489,12 +487,12 @@ namespace zalvolin
 			{
 
 
-				((Oracle.ManagedDataAccess.Client.OracleDataAdapter)loLdcommon.moDataadapter)?.Dispose();
+				loLdcommon.moDataadapter?.Dispose();
 				// The finally block runs on every return path inside the try, including the early
 				// directory-failure return. It disposes the adapter and the connection and clears
 				// both fields, so this object no longer has a usable connection afterwards.
 				loLdcommon.moDataadapter = null;
-				((Oracle.ManagedDataAccess.Client.OracleConnection)loLdcommon.gcConn).Dispose();
+				loLdcommon.gcConn.Dispose();
 				loLdcommon.gcConn = null;
 			}
 		}

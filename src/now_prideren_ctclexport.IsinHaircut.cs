@@ -1,9 +1,7 @@
 using System;
-using System.Data;
 using System.IO;
 using System.Text.RegularExpressions;
 using BLL;
-using System.Data.Common;
 using Oracle.ManagedDataAccess.Client;
 
 namespace zalvolin

@@ -1,10 +1,8 @@
 using System;
 using System.Data;
-using System.Runtime.InteropServices;
 using System.IO;
 using Oracle.ManagedDataAccess.Client;
-using System.Text.RegularExpressions;
- 
+
 namespace zalvolin
 {
     public partial class now_prideren_ctclexport : BLL.BllDisposable

@@ -1,10 +1,7 @@
 using System;
-using System.Linq;
 using System.IO;
 using System.Data;
-using System.Runtime.InteropServices;
 using System.Reflection;
-using BLL;
 using Oracle.ManagedDataAccess.Client;
 
 namespace zalvolin

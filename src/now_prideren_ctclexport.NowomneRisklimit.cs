@@ -2,12 +2,8 @@ using System;
 using System.Data;
 using System.Text.RegularExpressions;
 using System.IO;
-using System.Security.Cryptography;
 using System.Collections.Generic;
-using Ldcommon;
-using System.Reflection;
 using Oracle.ManagedDataAccess.Client;
-using BLL;
 
 namespace zalvolin {
     public partial class now_prideren_ctclexport: BLL.BllDisposable {

@@ -1,7 +1,5 @@
 using System;
-using System.Linq;
 using System.IO;
-using System.Diagnostics;
 using System.Data;
 using System.Text.RegularExpressions;
 using Oracle.ManagedDataAccess.Client;

@@ -1,13 +1,9 @@
 using System;
-using System.Linq;
 using System.Data;
 using System.IO;
-using Ldcommon;
 using Oracle.ManagedDataAccess.Client;
 using BLL;
-using System.IO.Compression;
 using System.Text.RegularExpressions;
-using System.Reflection;
 
 namespace zalvolin
 {
@@ -24,9 +20,9 @@ namespace zalvolin
         {
             // This check runs before the try block, so the finally cleanup does not apply here and
             // the connection is left as the caller passed it.
-            if (((Ldcommon.ldclasslibrary)loLdcommon).gcConn.State != ConnectionState.Open)
+            if (loLdcommon.gcConn.State != ConnectionState.Open)
             {
-                ((Ldcommon.ldclasslibrary)loLdcommon).gcErrormessage = "No Open Connection";
+                loLdcommon.gcErrormessage = "No Open Connection";
                 tcDealerfile = null;
                 return (null);
             }
@@ -37,10 +33,10 @@ namespace zalvolin
             {
                 if (!Environment.Is64BitProcess)
                 {
-                    ((Ldcommon.ldclasslibrary)loLdcommon).gcErrormessage = "Please run using version";
-                    if (((Ldcommon.ldclasslibrary)loLdcommon).gcConn.State == ConnectionState.Open)
+                    loLdcommon.gcErrormessage = "Please run using version";
+                    if (loLdcommon.gcConn.State == ConnectionState.Open)
                     {
-                        ((Ldcommon.ldclasslibrary)loLdcommon).gcConn.Close();
+                        loLdcommon.gcConn.Close();
                     }
                     tcDealerfile = null;
                     return (null);
@@ -84,11 +80,11 @@ namespace zalvolin
                                 String sErrVal = Convert.ToString(loProcessException.StackTrace.Substring(loProcessException.StackTrace.IndexOf(@":line", 0) + 6));
                             }
                         }
-                        ((Ldcommon.ldclasslibrary)loLdcommon).gcErrormessage = "Creating file directory " + lcFilepath + " failed. Contact Admin to create this directory manually.";
-                        loLdcommon.WriteToErrorLog(System.Reflection.MethodBase.GetCurrentMethod().Name, loProcessException.StackTrace, ((Ldcommon.ldclasslibrary)loLdcommon).gcErrormessage, String.Empty, "sys", lcSql);
-                        if (((Ldcommon.ldclasslibrary)loLdcommon).gcConn.State == ConnectionState.Open)
+                        loLdcommon.gcErrormessage = "Creating file directory " + lcFilepath + " failed. Contact Admin to create this directory manually.";
+                        loLdcommon.WriteToErrorLog(System.Reflection.MethodBase.GetCurrentMethod().Name, loProcessException.StackTrace, loLdcommon.gcErrormessage, String.Empty, "sys", lcSql);
+                        if (loLdcommon.gcConn.State == ConnectionState.Open)
                         {
-                            ((Ldcommon.ldclasslibrary)loLdcommon).gcConn.Close();
+                            loLdcommon.gcConn.Close();
                         }
                         tcDealerfile = null;
                         return (null);
@@ -103,11 +99,11 @@ namespace zalvolin
                     // timestamp only goes down to the second, so two runs by the same user in the
                     // same second produce the same name, and StreamWriter overwrites the earlier
                     // file.
-                    lcFilenametxt = lcFilepath + @"netprideren_" + ((Ldcommon.ldclasslibrary)loLdcommon).gcUserid.Trim() + "_" + DateTime.Now.ToString("yyMMddHHmmss") + @".txt";
+                    lcFilenametxt = lcFilepath + @"netprideren_" + loLdcommon.gcUserid.Trim() + "_" + DateTime.Now.ToString("yyMMddHHmmss") + @".txt";
                 }
                 else
                 {
-                    lcFilenametxt = lcFilepath + @"netpriderendealertype_" + ((Ldcommon.ldclasslibrary)loLdcommon).gcUserid.Trim() + "_" + DateTime.Now.ToString("yyMMddHHmmss") + @".txt";
+                    lcFilenametxt = lcFilepath + @"netpriderendealertype_" + loLdcommon.gcUserid.Trim() + "_" + DateTime.Now.ToString("yyMMddHHmmss") + @".txt";
                 }
 
                 DataTable loDealertable = null;
@@ -146,11 +142,11 @@ namespace zalvolin
                     lcSql += " and cust.acct3189creditb not in ('CSA','ACA','DMRSP','SCS','DMRWSVC') ";
                 }
 
-                OracleDataAdapter loDataadapter = new OracleDataAdapter(lcSql, ((Ldcommon.ldclasslibrary)loLdcommon).gcConn);
+                OracleDataAdapter loDataadapter = new OracleDataAdapter(lcSql, loLdcommon.gcConn);
                 // The adapter is stored on loLdcommon so the finally block can dispose it.
-                loDataadapter.SelectCommand.Parameters.Add(new OracleParameter("firmnum", (object)((Ldcommon.ldclasslibrary)loLdcommon).gcFirmnumber ?? DBNull.Value));
-                ((Ldcommon.ldclasslibrary)loLdcommon).moDataadapter = loDataadapter;
-                Int32 lnRetrieve = ((Ldcommon.ldclasslibrary)loLdcommon).moDataadapter.Fill(loDealertable);
+                loDataadapter.SelectCommand.Parameters.Add(new OracleParameter("firmnum", (object)loLdcommon.gcFirmnumber ?? DBNull.Value));
+                loLdcommon.moDataadapter = loDataadapter;
+                Int32 lnRetrieve = loLdcommon.moDataadapter.Fill(loDealertable);
 
                 int lnTotalcount = loDealertable.Rows.Count;
                 int lnExportcount = 0;
@@ -192,20 +188,20 @@ namespace zalvolin
                 // written.
                 if (tlPriderenfile)
                 {
-                    ((Ldcommon.ldclasslibrary)loLdcommon).setUserImportFilesstat(DateTime.Now, "netprideren", lcFilenametxt.Trim() + "", String.Empty, String.Empty, 0, lnTotalcount, lnExportcount, new FileInfo(lcFilenametxt).Length
+                    loLdcommon.setUserImportFilesstat(DateTime.Now, "netprideren", lcFilenametxt.Trim() + "", String.Empty, String.Empty, 0, lnTotalcount, lnExportcount, new FileInfo(lcFilenametxt).Length
                         , System.IO.File.GetLastWriteTime(lcFilenametxt), 0, 0);
                 }
                 else
                 {
-                    string pcError = ((Ldcommon.ldclasslibrary)loLdcommon).setUserImportFilesstat(DateTime.Now, "netpriderendealertype", lcFilenametxt.Trim() + "", String.Empty, String.Empty, 0, lnTotalcount, lnExportcount, new FileInfo(lcFilenametxt).Length
+                    string pcError = loLdcommon.setUserImportFilesstat(DateTime.Now, "netpriderendealertype", lcFilenametxt.Trim() + "", String.Empty, String.Empty, 0, lnTotalcount, lnExportcount, new FileInfo(lcFilenametxt).Length
                         , System.IO.File.GetLastWriteTime(lcFilenametxt), 0, 0);
                 }
 
-                ((Ldcommon.ldclasslibrary)loLdcommon).gcErrormessage = "Dealer count: " + loDealertable.Rows.Count.ToString();
+                loLdcommon.gcErrormessage = "Dealer count: " + loDealertable.Rows.Count.ToString();
 
-                if (((Ldcommon.ldclasslibrary)loLdcommon).gcConn.State == ConnectionState.Open)
+                if (loLdcommon.gcConn.State == ConnectionState.Open)
                 {
-                    ((Ldcommon.ldclasslibrary)loLdcommon).gcConn.Close();
+                    loLdcommon.gcConn.Close();
                 }
 
                 if (loStreamwriter != null)
@@ -232,15 +228,15 @@ namespace zalvolin
                         lnerrorline = Convert.ToInt32(sErrVal);
                     }
                 }
-                ((Ldcommon.ldclasslibrary)loLdcommon).gcErrormessage = "Error:-" + loProcessException.Message + Environment.NewLine +
+                loLdcommon.gcErrormessage = "Error:-" + loProcessException.Message + Environment.NewLine +
                     "Method Name: " + System.Reflection.MethodBase.GetCurrentMethod().Name + ", Location: " + lnerrorline.ToString();
                 // Unlike the directory-creation error, this log entry carries the firm number and
                 // user id, together with the SQL built so far.
-                loLdcommon.WriteToErrorLog(System.Reflection.MethodBase.GetCurrentMethod().Name, loProcessException.StackTrace, ((Ldcommon.ldclasslibrary)loLdcommon).gcErrormessage,
-                ((Ldcommon.ldclasslibrary)loLdcommon).gcFirmnumber, ((Ldcommon.ldclasslibrary)loLdcommon).gcUserid, lcSql);
-                if (((Ldcommon.ldclasslibrary)loLdcommon).gcConn.State == ConnectionState.Open)
+                loLdcommon.WriteToErrorLog(System.Reflection.MethodBase.GetCurrentMethod().Name, loProcessException.StackTrace, loLdcommon.gcErrormessage,
+                loLdcommon.gcFirmnumber, loLdcommon.gcUserid, lcSql);
+                if (loLdcommon.gcConn.State == ConnectionState.Open)
                 {
-                    ((Ldcommon.ldclasslibrary)loLdcommon).gcConn.Close();
+                    loLdcommon.gcConn.Close();
                 }
                 if (loStreamwriter != null)
                 {
@@ -258,13 +254,13 @@ namespace zalvolin
             {
                 // The finally block runs after the returns in both try and catch, so it is the one
                 // place where the adapter and connection are released.
-                if (((Ldcommon.ldclasslibrary)loLdcommon).moDataadapter != null)
+                if (loLdcommon.moDataadapter != null)
                 {
-                    ((Ldcommon.ldclasslibrary)loLdcommon).moDataadapter.Dispose();
+                    loLdcommon.moDataadapter.Dispose();
                 }
-                ((Ldcommon.ldclasslibrary)loLdcommon).moDataadapter = null;
-                ((Ldcommon.ldclasslibrary)loLdcommon).gcConn.Dispose();
-                ((Ldcommon.ldclasslibrary)loLdcommon).gcConn = null;
+                loLdcommon.moDataadapter = null;
+                loLdcommon.gcConn.Dispose();
+                loLdcommon.gcConn = null;
             }
         }
     }

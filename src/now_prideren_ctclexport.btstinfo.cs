@@ -1,12 +1,6 @@
 using System;
-using System.Linq;
 using System.Data;
 using System.IO;
-using System.Security.Cryptography;
-using System.Net.Sockets;
-using System.Runtime.InteropServices;
-using System.Reflection;
-using System.Runtime;
 using Oracle.ManagedDataAccess.Client;
 using System.Text.RegularExpressions;
 namespace zalvolin

@@ -1,14 +1,9 @@
 using System;
 using System.Data;
-using System.Diagnostics;
 using System.IO;
 using System.Text.RegularExpressions;
 using System.Reflection;
-using System.Runtime.InteropServices;
-using System.Net.Mail;
 using BLL;
-using System.Data.SqlTypes;
-using System.Net.Sockets;
 using Ldcommon;
 using Oracle.ManagedDataAccess.Client;
 
