@@ -78,11 +78,11 @@ namespace zalvolin {
             }
 
 
-            StreamWriter lcTxtwriter = null;
+            StreamWriter loTxtwriter = null;
             string lcQuery = string.Empty;
             string lcFilepath;
-            string lcFiledefault;
-            string lcFilestream;
+            string lcTimefilter;
+            string lcFilename;
             DataTable loDatatable;
             long lnTotalrows, lnTotalrecords;
             string[] laFirmfilter = null;
@@ -103,7 +103,7 @@ namespace zalvolin {
                 {
                     try
                     {
-                        DirectoryInfo loDir = System.IO.Directory.CreateDirectory(lcFilepath);
+                        System.IO.Directory.CreateDirectory(lcFilepath);
                     }
                     catch (Exception loFileError)
                     {
@@ -129,28 +129,28 @@ namespace zalvolin {
                 }
 
 
-                lcFiledefault = string.Empty;
+                lcTimefilter = string.Empty;
                 // Only when tnTimeselection is 1 is lccdscheckdate limited to the inclusive range
                 // from tdStartdate to tdEnddate, both sent as mm/dd/yyyy dates.
                 if (tnTimeselection == 1)
                 {
-                    lcFiledefault = " and lccdscheckdate >= " + "to_date('" + tdStartdate.ToString("MM/dd/yyyy") + "','mm/dd/yyyy')";
-                    lcFiledefault = lcFiledefault + " and lccdscheckdate < " + "to_date('" + tdEnddate.ToString("MM/dd/yyyy") + "','mm/dd/yyyy') + 1 ";
+                    lcTimefilter = " and lccdscheckdate >= " + "to_date('" + tdStartdate.ToString("MM/dd/yyyy") + "','mm/dd/yyyy')";
+                    lcTimefilter = lcTimefilter + " and lccdscheckdate < " + "to_date('" + tdEnddate.ToString("MM/dd/yyyy") + "','mm/dd/yyyy') + 1 ";
                 }
 
 
-                lcFilestream = string.Empty;
+                lcFilename = string.Empty;
 
                 if (tlPriderenfile)
                 {
                     // The file name carries the user id and a second-resolution stamp, e.g. user
                     // AB at 14:05:09 on 3 Feb 2025 gives AB_250203140509.txt. The Prideren or
                     // Oecs_export subfolder is created just before the file is opened.
-                    lcFilestream = lcFilepath + @"\Prideren\" + loLdcommon.gcUserid.Trim() + "_" + System.DateTime.Now.ToString("yyMMddHHmmss") + ".txt";
+                    lcFilename = lcFilepath + @"\Prideren\" + loLdcommon.gcUserid.Trim() + "_" + System.DateTime.Now.ToString("yyMMddHHmmss") + ".txt";
                 }
                 else
                 {
-                    lcFilestream = lcFilepath + @"\Oecs_export\" + loLdcommon.gcUserid.Trim() + "_" + System.DateTime.Now.ToString("yyMMddHHmmss") + ".txt";
+                    lcFilename = lcFilepath + @"\Oecs_export\" + loLdcommon.gcUserid.Trim() + "_" + System.DateTime.Now.ToString("yyMMddHHmmss") + ".txt";
                 }
 
                 loDatatable = new DataTable();
@@ -233,7 +233,7 @@ namespace zalvolin {
                 // Like the test above, this holds only when tnOnlyactiveclient is 1.
                 lcQuery += tnOnlyactiveclient == 1 ? "AND lffirm.llactive = 'Y' " : "";
 
-                lcQuery += lcFiledefault;
+                lcQuery += lcTimefilter;
                 lcQuery += "and upper(lccdscountrycode) = 'US' ";
 
                 // The LIKE pattern is used only when tnEntireclient is 0, and the matching
@@ -272,8 +272,8 @@ namespace zalvolin {
 
                 // The file is written only after the query succeeds, so a failed query leaves no
                 // file behind.
-                System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(lcFilestream));
-                lcTxtwriter = new StreamWriter(lcFilestream);
+                System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(lcFilename));
+                loTxtwriter = new StreamWriter(lcFilename);
 
 
                 lnTotalrecords = loDatatable.Rows.Count;
@@ -286,12 +286,12 @@ namespace zalvolin {
                     {
                         // The Prideren layout is "tid,exporttradeid"; the other layout repeats tid,
                         // as "tid,tid,exporttradeid".
-                        lcTxtwriter.WriteLine(Convert.ToString(loDatatable.Rows[lnLoop]["tid"]).Trim() + @"," +
+                        loTxtwriter.WriteLine(Convert.ToString(loDatatable.Rows[lnLoop]["tid"]).Trim() + @"," +
                                                Convert.ToString(loDatatable.Rows[lnLoop]["exporttradeid"])); ;
                     }
                     else
                     {
-                        lcTxtwriter.WriteLine(Convert.ToString(loDatatable.Rows[lnLoop]["tid"]).Trim() + @"," +
+                        loTxtwriter.WriteLine(Convert.ToString(loDatatable.Rows[lnLoop]["tid"]).Trim() + @"," +
                                                Convert.ToString(loDatatable.Rows[lnLoop]["tid"]).Trim() + @"," +
                                                Convert.ToString(loDatatable.Rows[lnLoop]["exporttradeid"])); ;
 
@@ -304,26 +304,26 @@ namespace zalvolin {
 
                 // The writer is closed before the file size and write time are read, so buffered
                 // data is counted.
-                if (lcTxtwriter != null) { lcTxtwriter.Close(); }
+                if (loTxtwriter != null) { loTxtwriter.Close(); }
 
                 if (tlPriderenfile)
                 {
                     // The statistics record is keyed by the file path joined with the version
                     // number. Only the label differs between the two layouts.
-                    string lcFilesetup = loLdcommon.setUserImportFilesstat(DateTime.Now, "finalPrideren",
-                                       lcFilestream.Trim() + "_" + tcVersionnumber.Trim(),
+                    loLdcommon.setUserImportFilesstat(DateTime.Now, "finalPrideren",
+                                       lcFilename.Trim() + "_" + tcVersionnumber.Trim(),
                                        "_", "_", 0, lnTotalrecords, lnTotalrows,
-                                       new System.IO.FileInfo(lcFilestream).Length, System.IO.File.GetLastWriteTime(lcFilestream), 0, 0);
+                                       new System.IO.FileInfo(lcFilename).Length, System.IO.File.GetLastWriteTime(lcFilename), 0, 0);
                 }
                 else
                 {
-                    string lcFilesetup = loLdcommon.setUserImportFilesstat(DateTime.Now, "changeOnlyPrideren",
-                                       lcFilestream.Trim() + "_" + tcVersionnumber.Trim(),
+                    loLdcommon.setUserImportFilesstat(DateTime.Now, "changeOnlyPrideren",
+                                       lcFilename.Trim() + "_" + tcVersionnumber.Trim(),
                                        "_", "_", 0, lnTotalrecords, lnTotalrows,
-                                       new System.IO.FileInfo(lcFilestream).Length, System.IO.File.GetLastWriteTime(lcFilestream), 0, 0);
+                                       new System.IO.FileInfo(lcFilename).Length, System.IO.File.GetLastWriteTime(lcFilename), 0, 0);
                 }
 
-                tcProductfile = lcFilestream;
+                tcProductfile = lcFilename;
                 // The caller gets the row count in gcErrormessage even when the call succeeds.
                 loLdcommon.gcErrormessage = " Number of rows =" + loDatatable.Rows.Count.ToString();
 
@@ -333,12 +333,12 @@ namespace zalvolin {
                 lcQuery = null;
 
 
-                if (lcTxtwriter != null)
+                if (loTxtwriter != null)
                 {
-                    lcTxtwriter.Dispose();
+                    loTxtwriter.Dispose();
                 }
 
-                lcTxtwriter = null;
+                loTxtwriter = null;
                 return loDatatable;
             }
             catch (Exception loError)
@@ -364,14 +364,14 @@ namespace zalvolin {
                 if (loLdcommon.gcConn.State == ConnectionState.Open)
                 { loLdcommon.gcConn.Close(); }
 
-                if (lcTxtwriter != null) { lcTxtwriter.Close(); }
+                if (loTxtwriter != null) { loTxtwriter.Close(); }
 
-                if (lcTxtwriter != null)
+                if (loTxtwriter != null)
                 {
-                    lcTxtwriter.Dispose();
+                    loTxtwriter.Dispose();
                 }
 
-                lcTxtwriter = null;
+                loTxtwriter = null;
                 tcProductfile = null;
                 return null;
             }
