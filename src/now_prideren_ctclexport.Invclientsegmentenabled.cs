@@ -74,7 +74,7 @@ namespace zalvolin
 				{
 					try
 					{
-						System.IO.DirectoryInfo loDir = System.IO.Directory.CreateDirectory(lcLocalfilepath);
+						System.IO.Directory.CreateDirectory(lcLocalfilepath);
 					}
 					catch (Exception loErr)
 					{
@@ -323,7 +323,7 @@ namespace zalvolin
 				// The adapter is kept on loLdcommon so the finally block can dispose it. Each
 				// later query replaces it, so only the last adapter assigned is disposed there.
 				loLdcommon.moDataadapter = loCodeadapter;
-				int lnRow = loLdcommon.moDataadapter.Fill(loDatatable);
+				loLdcommon.moDataadapter.Fill(loDatatable);
 
 				//code Added on 27/09/17 to find the latest Publication that may be changed between QR and CR Publishing
 
@@ -338,7 +338,7 @@ namespace zalvolin
 				lcCommand = lcCommand + " where nvl(sredet.sro_status,0) <> 999  and nvl(sredet.sro_ditemid,'*') <>'*BR*' group by afsfirmid order by max(sro_version) desc nulls last";
 
 				loLdcommon.moDataadapter = new Oracle.ManagedDataAccess.Client.OracleDataAdapter(lcCommand, loLdcommon.gcConn);
-				int lnRowPublnStaring = loLdcommon.moDataadapter.Fill(loDatatablePublication);
+				loLdcommon.moDataadapter.Fill(loDatatablePublication);
 				if (loDatatablePublication.Rows.Count > 0)
 				{
 					// Only the first row's SRO_VERSION, the latest of all firms, is used. It becomes
@@ -365,7 +365,7 @@ namespace zalvolin
 					lcCommand = lcCommand + " and cgr_internalstatus >= 410 and cgr_internalstatus <460 " + " AND xffirm_number = '" + loLdcommon.gcFirmnumber + "' ";
 					lcCommand = lcCommand + " and upper(xfsrc_fmscode) like '%IPO%' and secsubtyp.secsubtyp_admissiontype in ('IPO','PART-PAID') and xffsr_lastquotedate >= trunc(sysdate-365)";
 					loLdcommon.moDataadapter = new Oracle.ManagedDataAccess.Client.OracleDataAdapter(lcCommand, loLdcommon.gcConn);
-					lnRowPublnStaring = loLdcommon.moDataadapter.Fill(loDatatableIPO);
+					loLdcommon.moDataadapter.Fill(loDatatableIPO);
 
 				}
 				// StreamWriter writes UTF-8 without a byte order mark. It creates the file or
@@ -423,11 +423,11 @@ namespace zalvolin
 					// The version number is attached directly to the path, with no separator, in
 					// the recorded file name. The recorded values are the row count, the written
 					// count, the size in bytes and the write time.
-					string lcSQLfetch = loLdcommon.setUserImportFilesstat(System.DateTime.Now, "Prideren_CODE_CTCL", lcProductfilepath.Trim() + "" + tcVersionnumber.Trim(), "", "", 0, lnRowCount, lnCounter, new System.IO.FileInfo(lcProductfilepath).Length, System.IO.File.GetLastWriteTime(lcProductfilepath), 0, 0.0);
+					loLdcommon.setUserImportFilesstat(System.DateTime.Now, "Prideren_CODE_CTCL", lcProductfilepath.Trim() + "" + tcVersionnumber.Trim(), "", "", 0, lnRowCount, lnCounter, new System.IO.FileInfo(lcProductfilepath).Length, System.IO.File.GetLastWriteTime(lcProductfilepath), 0, 0.0);
 				}
 				else
 				{
-					string lcSQLfetch = loLdcommon.setUserImportFilesstat(System.DateTime.Now, "CUSTOMGP_CODE", lcProductfilepath.Trim() + "" + tcVersionnumber.Trim(), "", "", 0, lnRowCount, lnCounter, new System.IO.FileInfo(lcProductfilepath).Length, System.IO.File.GetLastWriteTime(lcProductfilepath), 0, 0.0);
+					loLdcommon.setUserImportFilesstat(System.DateTime.Now, "CUSTOMGP_CODE", lcProductfilepath.Trim() + "" + tcVersionnumber.Trim(), "", "", 0, lnRowCount, lnCounter, new System.IO.FileInfo(lcProductfilepath).Length, System.IO.File.GetLastWriteTime(lcProductfilepath), 0, 0.0);
 				}
 
 
