@@ -44,8 +44,8 @@ namespace zalvolin{
             DataTable loCIMClientCode;
             String lcSavefilename;
 
-            long ni_connectaccount_totalcount = 0;
-            long ni_connectaccount_totaluploadcount = 0;
+            long lnTotalrecords = 0;
+            long lnWrittenrecords = 0;
 
             try
             {
@@ -67,7 +67,7 @@ namespace zalvolin{
                 {
                     try
                     {
-                        System.IO.DirectoryInfo di = System.IO.Directory.CreateDirectory(lcFolder);
+                        System.IO.Directory.CreateDirectory(lcFolder);
                     }
                     catch (Exception ex)
                     {
@@ -97,28 +97,28 @@ namespace zalvolin{
                     }
                 }
 
-                String dt_date = string.Empty;
+                String lcTimefilter = string.Empty;
                 // The date range applies only when tnTimeselection is 1; any other value exports
                 // regardless of creation time.
                 if (tnTimeselection == 1)
                 {
                     // The period is half-open: the start is included and the end excluded, so a
                     // full day is start 00:00:00 to the next day 00:00:00.
-                    dt_date = " and create_date_time >= to_timestamp('" + tdStartdate.ToString("dd/MM/yyyy HH:mm:ss") + "','dd/mm/yyyy hh24:mi:ss.ff')";
-                    dt_date += " and create_date_time < to_timestamp('" + tdEnddate.ToString("dd/MM/yyyy HH:mm:ss") + "','dd/mm/yyyy hh24:mi:ss.ff')";
+                    lcTimefilter = " and create_date_time >= to_timestamp('" + tdStartdate.ToString("dd/MM/yyyy HH:mm:ss") + "','dd/mm/yyyy hh24:mi:ss.ff')";
+                    lcTimefilter += " and create_date_time < to_timestamp('" + tdEnddate.ToString("dd/MM/yyyy HH:mm:ss") + "','dd/mm/yyyy hh24:mi:ss.ff')";
                 }
 
-                String lcCode = String.Empty;
+                String lcFilename = String.Empty;
                 if (tlPriderenfile == true)
                 {
                     // The file name carries the user id and the time to ten-thousandths of a
                     // second, for example CTCL_PARTCD_U1_1430251234.txt, which keeps repeated runs
                     // from overwriting each other on the same day.
-                    lcCode = lcFolder + @"\CTCL_PARTCD_" + loLdcommon.gcUserid.Trim() + @"_" + DateTime.Now.ToString("HHmmssffff") + @".txt";
+                    lcFilename = lcFolder + @"\CTCL_PARTCD_" + loLdcommon.gcUserid.Trim() + @"_" + DateTime.Now.ToString("HHmmssffff") + @".txt";
                 }
                 else
                 {
-                    lcCode = lcFolder + @"\partcd_ctcl_" + loLdcommon.gcUserid.Trim() + @"_" + DateTime.Now.ToString("HHmmssffff") + @".txt";
+                    lcFilename = lcFolder + @"\partcd_ctcl_" + loLdcommon.gcUserid.Trim() + @"_" + DateTime.Now.ToString("HHmmssffff") + @".txt";
                 }
 
                 loCIMClientCode = new DataTable();
@@ -187,7 +187,7 @@ namespace zalvolin{
                     loSql += " and innerselect.provider_id is null ";
                 }
 
-                loSql += dt_date;
+                loSql += lcTimefilter;
 
                 if (tnEntireclient == 0)
                 {
@@ -240,18 +240,18 @@ namespace zalvolin{
                         loLdcommon.moDataadapter.SelectCommand.Parameters.Add(new Oracle.ManagedDataAccess.Client.OracleParameter("pfirmfilter" + i.ToString(), laFirmfilter[i].Trim().Trim('\'')));
                     }
                 }
-                int lnOutconnectClient = loLdcommon.moDataadapter.Fill(loCIMClientCode);
+                loLdcommon.moDataadapter.Fill(loCIMClientCode);
 
                 //  Open the stream writer to create the file
-                sw = new StreamWriter(lcCode);
+                sw = new StreamWriter(lcFilename);
                 // The header line is written first, so the file holds one more line than the row
                 // count.
                 sw.WriteLine(zalvolin.Properties.Resources.Resource1.zalvolin_InvclientParticipantcode_000002);
 
                 // Both counts end up equal to the row count because every row is written; a
                 // failure mid-loop skips the statistics call.
-                ni_connectaccount_totalcount = loCIMClientCode.Rows.Count;
-                ni_connectaccount_totaluploadcount = 0;
+                lnTotalrecords = loCIMClientCode.Rows.Count;
+                lnWrittenrecords = 0;
 
                 for (int o = 0; o <= loCIMClientCode.Rows.Count - 1; o++)
                 {
@@ -267,13 +267,13 @@ namespace zalvolin{
                         sw.WriteLine((Convert.ToString(loCIMClientCode.Rows[o]["client_id"])).Trim() + @"|" + (Convert.ToString(loCIMClientCode.Rows[o]["participant_code"])).Trim() + @"|" + (Convert.ToString(loCIMClientCode.Rows[o]["client_type"])).Trim() + @"|" + (Convert.ToString(loCIMClientCode.Rows[o]["primary_blm_code"])).Trim() + @"||" + (Convert.ToString(loCIMClientCode.Rows[o]["client_group_code"])).Trim() + @"|");
                     }
 
-                    ni_connectaccount_totaluploadcount++;
+                    lnWrittenrecords++;
                 }
 
                 // The writer is closed before the statistics are recorded so that the file size
                 // and last write time reflect the finished file.
                 if (sw != null) { sw.Close(); }
-                lcSavefilename = lcCode;
+                lcSavefilename = lcFilename;
 
                 tcProductfile = lcSavefilename;
 
@@ -281,13 +281,13 @@ namespace zalvolin{
                 // with the version number appended to the file name.
                 if (tlPriderenfile == true)
                 {
-                    String lcProdresult = loLdcommon.setUserImportFilesstat(DateTime.Now, "ctclpartcd", lcSavefilename.Trim() + @"-" + tcVersionnumber.Trim(), @"-", @"-", 0,
-                            ni_connectaccount_totalcount, ni_connectaccount_totaluploadcount, new System.IO.FileInfo(lcSavefilename).Length, System.IO.File.GetLastWriteTime(lcSavefilename), 0, 0);
+                    loLdcommon.setUserImportFilesstat(DateTime.Now, "ctclpartcd", lcSavefilename.Trim() + @"-" + tcVersionnumber.Trim(), @"-", @"-", 0,
+                            lnTotalrecords, lnWrittenrecords, new System.IO.FileInfo(lcSavefilename).Length, System.IO.File.GetLastWriteTime(lcSavefilename), 0, 0);
                 }
                 else
                 {
-                    String lcProdresult = loLdcommon.setUserImportFilesstat(DateTime.Now, "pctcl", lcSavefilename.Trim() + @"-" + tcVersionnumber.Trim(), @"-", @"-", 0,
-                            ni_connectaccount_totalcount, ni_connectaccount_totaluploadcount, new System.IO.FileInfo(lcSavefilename).Length, System.IO.File.GetLastWriteTime(lcSavefilename), 0, 0);
+                    loLdcommon.setUserImportFilesstat(DateTime.Now, "pctcl", lcSavefilename.Trim() + @"-" + tcVersionnumber.Trim(), @"-", @"-", 0,
+                            lnTotalrecords, lnWrittenrecords, new System.IO.FileInfo(lcSavefilename).Length, System.IO.File.GetLastWriteTime(lcSavefilename), 0, 0);
                 }
 
                 loLdcommon.gcErrormessage = zalvolin.Properties.Resources.Resource1.zalvolin_InvclientParticipantcode_000003 + loCIMClientCode.Rows.Count.ToString();
