@@ -75,19 +75,18 @@ namespace zalvolin
                     {
                         Directory.CreateDirectory(cpath);
                     }
-                    catch (Exception tcException)
+                    catch (Exception ex)
                     {
-                        string scriptproc = string.Empty;
-                        if (Regex.IsMatch(tcException.StackTrace, GeneralRegex.operationsprocline))
+                        if (Regex.IsMatch(ex.StackTrace, GeneralRegex.operationsprocline))
                         {
-                            if (Regex.Match(tcException.StackTrace, GeneralRegex.operationsprocline).Index > 0)
+                            if (Regex.Match(ex.StackTrace, GeneralRegex.operationsprocline).Index > 0)
                             {
-                                string lineofficerr = Convert.ToString(tcException.StackTrace.Substring(
-                                       tcException.StackTrace.IndexOf(".cs:ln", 0) + 6));
+                                string lineofficerr = Convert.ToString(ex.StackTrace.Substring(
+                                       ex.StackTrace.IndexOf(".cs:ln", 0) + 6));
                             }
                         }
                         loLdcommon.gcErrormessage = " Error message : Directory " + cpath + " could not be created";
-                        loLdcommon.WriteToErrorLog("Invexchangeenabled", tcException.StackTrace,
+                        loLdcommon.WriteToErrorLog("Invexchangeenabled", ex.StackTrace,
                              loLdcommon.gcErrormessage, "", "|", insertsql);
 
                         if (loLdcommon.gcConn.State == ConnectionState.Open)
@@ -441,7 +440,7 @@ namespace zalvolin
                 {
                     // Logs the file name and version joined by "|" together with the row counts,
                     // file size and last write time.
-                    var logprocess = loLdcommon.setUserImportFilesstat(DateTime.Now, 
+                    loLdcommon.setUserImportFilesstat(DateTime.Now, 
                          "Client File Export",
                          cFileName.Trim() + "|" + tcVersionnumber.Trim(), "|", "|",
                          0, lnTotalrecs, lnPrintedrecs,
@@ -449,7 +448,7 @@ namespace zalvolin
                 }
                 else
                 {
-                    var logprocess = loLdcommon.setUserImportFilesstat(DateTime.Now,
+                    loLdcommon.setUserImportFilesstat(DateTime.Now,
                          "Firm File Export",
                          cFileName.Trim() + "|" + tcVersionnumber.Trim(), "|", "|",
                          0, lnTotalrecs, lnPrintedrecs,
