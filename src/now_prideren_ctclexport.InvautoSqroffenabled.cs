@@ -66,16 +66,15 @@ namespace zalvolin
                 {
                     try
                     {
-                        DirectoryInfo loDirectoryinfo = System.IO.Directory.CreateDirectory(lcFilepath);
+                        System.IO.Directory.CreateDirectory(lcFilepath);
                     }
                     catch (Exception ex)
                     {
-                        string lcErrline = string.Empty;
                         if (Regex.IsMatch(ex.StackTrace, @":line \d+"))
                         {
                             if (Regex.Match(ex.StackTrace, @":line \d+").Index > 0)
                             {
-                                string lcErrStack = Convert.ToString(ex.StackTrace.Substring(ex.StackTrace.IndexOf(@" at", 0) + 6));
+                                string lcErrStack = ex.StackTrace.Substring(ex.StackTrace.IndexOf(@" at", 0) + 6);
                             }
                         }
                         loLdcommon.gcErrormessage = "Unable to create, as a " + lcFilepath + " path does not exists on the server, please contact admin.";
@@ -338,11 +337,11 @@ namespace zalvolin
                 // chosen above.
                 if (tlPriderenfile)
                 {
-                    string sqlStat = loLdcommon.setUserImportFilesstat(DateTime.Now, "PRISM_PRIDEREN", lcProductfile.Trim() + " - " + tcVersionnumber.Trim(), " - ", " - ", 0, lnCount, lnActive, new FileInfo(lcProductfile).Length, File.GetLastWriteTime(lcProductfile), 0, 0);
+                    loLdcommon.setUserImportFilesstat(DateTime.Now, "PRISM_PRIDEREN", lcProductfile.Trim() + " - " + tcVersionnumber.Trim(), " - ", " - ", 0, lnCount, lnActive, new FileInfo(lcProductfile).Length, File.GetLastWriteTime(lcProductfile), 0, 0);
                 }
                 else
                 {
-                    string sqlStat = loLdcommon.setUserImportFilesstat(DateTime.Now, "PRISM_CTCL", lcProductfile.Trim() + " - " + tcVersionnumber.Trim(), " - ", " - ", 0, lnCount, lnActive, new FileInfo(lcProductfile).Length, File.GetLastWriteTime(lcProductfile), 0, 0);
+                    loLdcommon.setUserImportFilesstat(DateTime.Now, "PRISM_CTCL", lcProductfile.Trim() + " - " + tcVersionnumber.Trim(), " - ", " - ", 0, lnCount, lnActive, new FileInfo(lcProductfile).Length, File.GetLastWriteTime(lcProductfile), 0, 0);
                 }
                 // Callers read the row count from gcErrormessage on success. It counts every
                 // fetched row, including any that were skipped by the active-client filter.
