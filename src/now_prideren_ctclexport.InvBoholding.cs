@@ -55,8 +55,8 @@ namespace zalvolin
 			string DB_Query = string.Empty;
 			string lcFolder;
 			string lcFilePath;
-			DataTable lnDataTable;
-			int i;
+			DataTable loDatatable;
+			int lnRows;
 			long totalnumber;
 			List<OracleParameter> laParameters = new List<OracleParameter>();
 
@@ -81,20 +81,20 @@ namespace zalvolin
 				{
 					try
 					{
-						DirectoryInfo di = Directory.CreateDirectory(lcFolder);
+						Directory.CreateDirectory(lcFolder);
 					}
-					catch (Exception f)
+					catch (Exception err)
 					{
-						string lnErrLine = string.Empty;
-						if (Regex.IsMatch(f.StackTrace, @"line\s[\d]+"))
+						string lcErrline = string.Empty;
+						if (Regex.IsMatch(err.StackTrace, @"line\s[\d]+"))
 						{
-							if (Regex.Match(f.StackTrace, @"line\s[\d]+").Index > 0)
+							if (Regex.Match(err.StackTrace, @"line\s[\d]+").Index > 0)
 							{
-								lnErrLine = Convert.ToString(f.StackTrace.Substring(f.StackTrace.IndexOf(@"line", 0) + 6));
+								lcErrline = err.StackTrace.Substring(err.StackTrace.IndexOf(@"line", 0) + 6);
 							}
 						}
 						loLdcommon.gcErrormessage = @"Error: Check your firewall settings or check the unc name or Drive Letter: - " + lcFolder + @" -, and/or the access rights! Please Start a new session and retry. ";
-						loLdcommon.WriteToErrorLog("Error #:", f.StackTrace, loLdcommon.gcErrormessage, "", @"¬", DB_Query);
+						loLdcommon.WriteToErrorLog("Error #:", err.StackTrace, loLdcommon.gcErrormessage, "", @"¬", DB_Query);
 						if (loLdcommon.gcConn.State == ConnectionState.Open)
 						{
 							loLdcommon.gcConn.Close();
@@ -120,7 +120,7 @@ namespace zalvolin
 						loLdcommon.gcUserid.Trim() + @"_"
 						+ DateTime.Now.ToString("yyMMdd") + ".txt";
 				}
-				lnDataTable = new DataTable();
+				loDatatable = new DataTable();
 				DB_Query = DB_Query + "WITH subtable1 AS " + Environment.NewLine;
 				// subtable1 collapses position lots into one row per grouping key and sums
 				// QUANTITY_LEFT. The GROUP BY further down must list every non-aggregated column
@@ -288,32 +288,32 @@ order by X.account,X.agent,X.cusip
 					loAdapter.SelectCommand.Parameters.Add(loParameter);
 				}
 				loLdcommon.moDataadapter = loAdapter;
-					loLdcommon.moDataadapter.Fill(lnDataTable);
+					loLdcommon.moDataadapter.Fill(loDatatable);
 
 				sw = new StreamWriter(lcFilePath);
 
-				i = lnDataTable.Rows.Count;
+				lnRows = loDatatable.Rows.Count;
 				totalnumber = 0;
 				int idx = 0;
 				// Rows are written in the query's ORDER BY order (account, agent, cusip). Fields
 				// are separated by "¬", and an empty result still produces an empty file.
-				while (idx <= lnDataTable.Rows.Count - 1)
+				while (idx <= loDatatable.Rows.Count - 1)
 				{
 				short freeze=0;
 				string operationstype = string.Empty;
 				// Only "D" marks a row as frozen (1) and keeps its type. Every other value,
 				// including null, is written as type "A" with freeze 0.
-				if (Convert.ToString(lnDataTable.Rows[idx]["operationstype"])=="D")
+				if (Convert.ToString(loDatatable.Rows[idx]["operationstype"])=="D")
 					{
 					 freeze=1;
-					 operationstype=Convert.ToString(lnDataTable.Rows[idx]["operationstype"]);
+					 operationstype=Convert.ToString(loDatatable.Rows[idx]["operationstype"]);
 					}
 				else
 					{
 					 freeze=0;
 					 operationstype="A";
 					}
-					sw.WriteLine(Convert.ToString(lnDataTable.Rows[idx]["account"]).Trim() + "¬" + Convert.ToString(lnDataTable.Rows[idx]["AGENT"]) + "¬" + Convert.ToString(lnDataTable.Rows[idx]["operationstype"]) + "¬" + Convert.ToString(freeze) + "¬" + Convert.ToString(tnLastprice) + "¬" + Convert.ToString(operationstype) + "¬" + Convert.ToString(lnDataTable.Rows[idx]["tdtag"]));
+					sw.WriteLine(Convert.ToString(loDatatable.Rows[idx]["account"]).Trim() + "¬" + Convert.ToString(loDatatable.Rows[idx]["AGENT"]) + "¬" + Convert.ToString(loDatatable.Rows[idx]["operationstype"]) + "¬" + Convert.ToString(freeze) + "¬" + Convert.ToString(tnLastprice) + "¬" + operationstype + "¬" + Convert.ToString(loDatatable.Rows[idx]["tdtag"]));
 						totalnumber += 1;
 					idx += 1;
 				}
@@ -327,16 +327,16 @@ order by X.account,X.agent,X.cusip
 				{
 					// The statistics record type is what tells the two file kinds apart. The path
 					// and version are joined with the same "¬" delimiter used in the file.
-					string lcRetVal1 = loLdcommon.setUserImportFilesstat(DateTime.Now, "DAILYCRCINV", lcFilePath.Trim() + @"¬" + tcVersionnumber.Trim(), @"¬", @"¬",0,i, totalnumber, new FileInfo(lcFilePath).Length, File.GetLastWriteTime(lcFilePath),0,0);
+					loLdcommon.setUserImportFilesstat(DateTime.Now, "DAILYCRCINV", lcFilePath.Trim() + @"¬" + tcVersionnumber.Trim(), @"¬", @"¬",0,lnRows, totalnumber, new FileInfo(lcFilePath).Length, File.GetLastWriteTime(lcFilePath),0,0);
 				}
 				else
 				{
-					string lcRetVal = loLdcommon.setUserImportFilesstat(DateTime.Now, "DAILYHOLDINGS", lcFilePath.Trim() + @"¬" + tcVersionnumber.Trim(), @"¬", @"¬",0, i, totalnumber, new FileInfo(lcFilePath).Length, File.GetLastWriteTime(lcFilePath),0,0);
+					loLdcommon.setUserImportFilesstat(DateTime.Now, "DAILYHOLDINGS", lcFilePath.Trim() + @"¬" + tcVersionnumber.Trim(), @"¬", @"¬",0, lnRows, totalnumber, new FileInfo(lcFilePath).Length, File.GetLastWriteTime(lcFilePath),0,0);
 				}
 
 				// On success this field carries the row count rather than an error, so callers
 				// read it either way.
-				loLdcommon.gcErrormessage = "Number of rows uploaded - " + lnDataTable.Rows.Count.ToString();
+				loLdcommon.gcErrormessage = "Number of rows uploaded - " + loDatatable.Rows.Count.ToString();
 
 				if (loLdcommon.gcConn.State == ConnectionState.Open)
 				{
@@ -348,7 +348,7 @@ order by X.account,X.agent,X.cusip
 				sw = null;
 
 
-				return lnDataTable;
+				return loDatatable;
 
 			}
 			catch (Exception err)
