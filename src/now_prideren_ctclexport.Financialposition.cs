@@ -56,7 +56,7 @@ namespace zalvolin
                 if (!System.IO.Directory.Exists(lcFilepath))
                 {
 
-                    try { System.IO.DirectoryInfo di = System.IO.Directory.CreateDirectory(lcFilepath); }
+                    try { System.IO.Directory.CreateDirectory(lcFilepath); }
                     catch (Exception ex1)
                     {
                         String lcLinenumber = string.Empty;
@@ -64,7 +64,7 @@ namespace zalvolin
                         {
                             if (System.Text.RegularExpressions.Regex.Match(ex1.StackTrace, EncodedStrings.Get(326)).Index > 0)
                             {
-                                lcLinenumber = Convert.ToString(ex1.StackTrace.Substring((ex1.StackTrace.IndexOf(EncodedStrings.Get(337), 0) + 6)));
+                                lcLinenumber = ex1.StackTrace.Substring((ex1.StackTrace.IndexOf(EncodedStrings.Get(337), 0) + 6));
                             }
                         }
 
@@ -445,10 +445,10 @@ namespace zalvolin
                 loLdcommon.moDataadapter = new OracleDataAdapter(lcSqlcmd, loLdcommon.gcConn);
 
 
-                int lnProcessedrecites = loLdcommon.moDataadapter.Fill(loTempdatatable2);
+                loLdcommon.moDataadapter.Fill(loTempdatatable2);
 
-                int lnActualsize = loTempdatatable2.Rows.Count;
-                int lnActualFilesize = 0;
+                int lnNumberofrecords = loTempdatatable2.Rows.Count;
+                int lnProcessedrecords = 0;
 
                 if (tlGeneratefile)
                 {
@@ -461,12 +461,12 @@ namespace zalvolin
                         {
                             loStreamwriter.WriteLine(Convert.ToString(loTempdatatable2.Rows[loop][EncodedStrings.Get(5286)]).Trim() + EncodedStrings.Get(5305) + string.Format(EncodedStrings.Get(118320), Convert.ToDouble(loTempdatatable2.Rows[loop][EncodedStrings.Get(118337)])).Trim());
 
-                            lnActualFilesize = lnActualFilesize + 1;
+                            lnProcessedrecords = lnProcessedrecords + 1;
                         }
                         else
                         {
                             loStreamwriter.WriteLine(Convert.ToString(loTempdatatable2.Rows[loop][EncodedStrings.Get(5286)]).Trim() + EncodedStrings.Get(118358) + Convert.ToString(Convert.ToDouble(loTempdatatable2.Rows[loop][EncodedStrings.Get(118337)])) + EncodedStrings.Get(118375) + Convert.ToString(Math.Abs(Math.Round(Convert.ToDouble(loTempdatatable2.Rows[loop][EncodedStrings.Get(118337)]) / 2, 2))) + EncodedStrings.Get(118394));
-                            lnActualFilesize = lnActualFilesize + 1;
+                            lnProcessedrecords = lnProcessedrecords + 1;
                         }
 
                         loop = loop + 1;
@@ -482,16 +482,16 @@ namespace zalvolin
                     if (tlPriderenfile)
                     {
 
-                        var result = loLdcommon.setUserImportFilesstat(DateTime.Now, EncodedStrings.Get(118451), lcFiledatefile.Trim() + EncodedStrings.Get(475) + tcVersionnumber.Trim(),
+                        loLdcommon.setUserImportFilesstat(DateTime.Now, EncodedStrings.Get(118451), lcFiledatefile.Trim() + EncodedStrings.Get(475) + tcVersionnumber.Trim(),
                             EncodedStrings.Get(475), EncodedStrings.Get(475),
-                            0, lnActualsize, lnActualFilesize, new System.IO.FileInfo(lcFiledatefile).Length,
+                            0, lnNumberofrecords, lnProcessedrecords, new System.IO.FileInfo(lcFiledatefile).Length,
                             File.GetLastWriteTime(lcFiledatefile), 0, 0);
                     }
                     else
                     {
 
-                        var result = loLdcommon.setUserImportFilesstat(DateTime.Now, EncodedStrings.Get(118508), lcFiledatefile.Trim() + EncodedStrings.Get(475) + tcVersionnumber.Trim(),
-                            EncodedStrings.Get(475), EncodedStrings.Get(475), 0, lnActualsize, lnActualFilesize, new System.IO.FileInfo(lcFiledatefile).Length,
+                        loLdcommon.setUserImportFilesstat(DateTime.Now, EncodedStrings.Get(118508), lcFiledatefile.Trim() + EncodedStrings.Get(475) + tcVersionnumber.Trim(),
+                            EncodedStrings.Get(475), EncodedStrings.Get(475), 0, lnNumberofrecords, lnProcessedrecords, new System.IO.FileInfo(lcFiledatefile).Length,
                             File.GetLastWriteTime(lcFiledatefile), 0, 0);
                     }
 
@@ -508,23 +508,23 @@ namespace zalvolin
 
                 return loTempdatatable2;
             }
-            catch (Exception rr)
+            catch (Exception ex)
             {
                 int lnLinenumber = 0;
 
-                if (System.Text.RegularExpressions.Regex.IsMatch(rr.StackTrace, EncodedStrings.Get(326)))
+                if (System.Text.RegularExpressions.Regex.IsMatch(ex.StackTrace, EncodedStrings.Get(326)))
                 {
-                    if (System.Text.RegularExpressions.Regex.Match(rr.StackTrace, EncodedStrings.Get(326)).Index > 0)
+                    if (System.Text.RegularExpressions.Regex.Match(ex.StackTrace, EncodedStrings.Get(326)).Index > 0)
                     {
-                        lnLinenumber = Convert.ToInt32(rr.StackTrace.Substring((rr.StackTrace.IndexOf(EncodedStrings.Get(337), 0) + 6)));
+                        lnLinenumber = Convert.ToInt32(ex.StackTrace.Substring((ex.StackTrace.IndexOf(EncodedStrings.Get(337), 0) + 6)));
                     }
                 }
 
-                loLdcommon.gcErrormessage = EncodedStrings.Get(5432) + rr.Message + Environment.NewLine +
+                loLdcommon.gcErrormessage = EncodedStrings.Get(5432) + ex.Message + Environment.NewLine +
                             EncodedStrings.Get(5479) + MethodBase.GetCurrentMethod().Name +
                             EncodedStrings.Get(5498) + lnLinenumber.ToString();
 
-                loLdcommon.WriteToErrorLog(EncodedStrings.Get(106026), rr.StackTrace, loLdcommon.gcErrormessage, loLdcommon.gcFirmnumber, loLdcommon.gcUserid, lcSqlcmd);
+                loLdcommon.WriteToErrorLog(EncodedStrings.Get(106026), ex.StackTrace, loLdcommon.gcErrormessage, loLdcommon.gcFirmnumber, loLdcommon.gcUserid, lcSqlcmd);
                 if (loLdcommon.gcConn.State == System.Data.ConnectionState.Open)
                     loLdcommon.gcConn.Close();
 
