@@ -63,17 +63,17 @@ namespace zalvolin
             {
                 #region
 
-                string lcAppPath;
+                string lcFilepath;
 
                 // A blank path falls back to the user's temp directory.
-                if (tcFilepath.Trim() == "") lcAppPath = Path.GetTempPath();
-                else lcAppPath = tcFilepath.Trim();
+                if (tcFilepath.Trim() == "") lcFilepath = Path.GetTempPath();
+                else lcFilepath = tcFilepath.Trim();
 
-                if (!Directory.Exists(lcAppPath))
+                if (!Directory.Exists(lcFilepath))
                 {
                     try
                     {
-                        Directory.CreateDirectory(lcAppPath);
+                        Directory.CreateDirectory(lcFilepath);
                     }
                     catch (Exception e)
                     {
@@ -83,11 +83,11 @@ namespace zalvolin
                         {
                             if (Regex.Match(e.StackTrace, @"(PG=)").Index > 0)
                             {
-                                var indexOfThe = e.StackTrace.IndexOf("PG=", 0) + 6;
-                                lcProgram = Convert.ToString(e.StackTrace.Substring(indexOfThe));
+                                var indexOfPg = e.StackTrace.IndexOf("PG=", 0) + 6;
+                                lcProgram = e.StackTrace.Substring(indexOfPg);
                             }
                         }
-                        loLdcommon.gcErrormessage = string.Concat(QT.Were.Capitalize(false), " ", QT.ErrorEncountered2, " ", QT.When, " ", QT.Accessing, " ", "directory", " " + lcAppPath,
+                        loLdcommon.gcErrormessage = string.Concat(QT.Were.Capitalize(false), " ", QT.ErrorEncountered2, " ", QT.When, " ", QT.Accessing, " ", "directory", " " + lcFilepath,
                   " - ");
                         loLdcommon.WriteToErrorLog(MethodBase.GetCurrentMethod().Name, e.StackTrace, loLdcommon.gcErrormessage, "", ",", lcQuery);
                         if (loLdcommon.gcConn.State == ConnectionState.Open) loLdcommon.gcConn.Close();
@@ -101,8 +101,8 @@ namespace zalvolin
                 // The name combines the trimmed user id and a yyMMdd stamp. A second run by the
                 // same user on the same day therefore reuses the name, and the StreamWriter
                 // overwrites the earlier file.
-                if (tlPriderenfile) lcFile = lcAppPath + "\\" + "dealer.cl.import." + loLdcommon.gcUserid.Trim() + "." + (DateTime.Now.ToString("yyMMdd") + ".txt");
-                else lcFile = lcAppPath + "\\" + "user_dealer." + loLdcommon.gcUserid.Trim() + "." + (DateTime.Now.ToString("yyMMdd") + ".txt");
+                if (tlPriderenfile) lcFile = lcFilepath + "\\" + "dealer.cl.import." + loLdcommon.gcUserid.Trim() + "." + (DateTime.Now.ToString("yyMMdd") + ".txt");
+                else lcFile = lcFilepath + "\\" + "user_dealer." + loLdcommon.gcUserid.Trim() + "." + (DateTime.Now.ToString("yyMMdd") + ".txt");
 
                 #endregion
 
@@ -231,18 +231,18 @@ namespace zalvolin
             }
             catch (Exception e)
             {
-                var lcLineno = 0;
+                var lnLineno = 0;
 
                 if (Regex.IsMatch(e.StackTrace, @"(PG=)"))
                 {
                     if (Regex.Match(e.StackTrace, @"(PG=)").Index > 0)
                     {
                         var indexOfPg = e.StackTrace.IndexOf("PG=", 0) + 6;
-                        lcLineno = Convert.ToInt32(e.StackTrace.Substring(indexOfPg));
+                        lnLineno = Convert.ToInt32(e.StackTrace.Substring(indexOfPg));
                     }
                 }
                 loLdcommon.gcErrormessage = "Failed during " + QT.Operation + ". " + QT.Error + ": " + Environment.NewLine + e.Message + Environment.NewLine +
-                  "Function: " + MethodBase.GetCurrentMethod().Name + " in Class: now_prideren_ctclexport.cs" + ", Line No: " + lcLineno;
+                  "Function: " + MethodBase.GetCurrentMethod().Name + " in Class: now_prideren_ctclexport.cs" + ", Line No: " + lnLineno;
 
                 loLdcommon.WriteToErrorLog(MethodBase.GetCurrentMethod().Name, e.StackTrace, loLdcommon.gcErrormessage, loLdcommon.gcFirmnumber, loLdcommon.gcUserid, lcQuery);
                 if (loLdcommon.gcConn.State == ConnectionState.Open) loLdcommon.gcConn.Close();
