@@ -316,13 +316,13 @@ namespace zalvolin
                 int lnActive = 0;
                 loStreamwriter = new StreamWriter(lcProductfile);
 
-                for (int lnWriter = 0; lnWriter <= loProduct.Rows.Count - 1; lnWriter++)
+                for (int lnRow = 0; lnRow <= loProduct.Rows.Count - 1; lnRow++)
                 {
                     // When tnOnlyactiveclient is 0, every row is written. Otherwise only rows
                     // whose ids value is "Y" are written.
-                    if (Convert.ToString(loProduct.Rows[lnWriter]["ids"]) == "Y" || tnOnlyactiveclient == 0)
+                    if (Convert.ToString(loProduct.Rows[lnRow]["ids"]) == "Y" || tnOnlyactiveclient == 0)
                     {
-                        loStreamwriter.WriteLine(Convert.ToString(loProduct.Rows[lnWriter]["CsvFormat"]));
+                        loStreamwriter.WriteLine(Convert.ToString(loProduct.Rows[lnRow]["CsvFormat"]));
                         lnActive++;
                     }
                 }
