@@ -32,8 +32,8 @@ namespace  zalvolin
                                             bool tlPriderenfile)
         {
             // declare local variables
-            StreamWriter fpoutfile = null;
-            string lcerrorMessage = String.Empty;
+            StreamWriter loStreamwriter = null;
+            string lcSql = String.Empty;
 
             /* declaring local variable*/
             string lcfilename;
@@ -90,7 +90,7 @@ namespace  zalvolin
                     try
                     {
                         // create the directory, ignore directory if exists
-                        DirectoryInfo pondsexportFileDir = Directory.CreateDirectory(lcfilepath);
+                        Directory.CreateDirectory(lcfilepath);
                     }
                     catch (Exception ex)
                     {
@@ -108,7 +108,7 @@ namespace  zalvolin
                         loLdcommon.gcErrormessage = lcMessage(350) + lcfilepath + lcMessage(377);
 
                         // write exception log.
-                        loLdcommon.WriteToErrorLog(System.Reflection.MethodBase.GetCurrentMethod().Name, ex.StackTrace, loLdcommon.gcErrormessage, "", lcMessage(475), lcerrorMessage);
+                        loLdcommon.WriteToErrorLog(System.Reflection.MethodBase.GetCurrentMethod().Name, ex.StackTrace, loLdcommon.gcErrormessage, "", lcMessage(475), lcSql);
 
                         if (loLdcommon.gcConn.State == ConnectionState.Open)
                         {
@@ -130,43 +130,43 @@ namespace  zalvolin
 
                 // Select  query to get dealer password information.
                 dataTablePonds = new DataTable();
-                // The query text is built up in lcerrorMessage. The catch block logs it, so a
+                // The query text is built up in lcSql. The catch block logs it, so a
                 // failure records the SQL that was run.
-                lcerrorMessage = lcMessage(272034);
-                lcerrorMessage += lcMessage(272113);
-                lcerrorMessage += lcMessage(272214);
-                lcerrorMessage += lcMessage(272325);
-                lcerrorMessage += lcMessage(272368);
-                lcerrorMessage += lcMessage(272415);
-                lcerrorMessage += lcMessage(272508);
-                lcerrorMessage += lcMessage(272607);
-                lcerrorMessage += lcMessage(272690);
-                lcerrorMessage += lcMessage(272789);
-                lcerrorMessage += lcMessage(272898);
-                lcerrorMessage += lcMessage(273009);
-                lcerrorMessage += lcMessage(84648);
-                lcerrorMessage += lcMessage(273122);
-                lcerrorMessage += lcMessage(273225);
-                lcerrorMessage += lcMessage(84527);
-                lcerrorMessage += lcMessage(273340);
-                lcerrorMessage += lcMessage(273431);
-                lcerrorMessage += lcMessage(273534);
+                lcSql = lcMessage(272034);
+                lcSql += lcMessage(272113);
+                lcSql += lcMessage(272214);
+                lcSql += lcMessage(272325);
+                lcSql += lcMessage(272368);
+                lcSql += lcMessage(272415);
+                lcSql += lcMessage(272508);
+                lcSql += lcMessage(272607);
+                lcSql += lcMessage(272690);
+                lcSql += lcMessage(272789);
+                lcSql += lcMessage(272898);
+                lcSql += lcMessage(273009);
+                lcSql += lcMessage(84648);
+                lcSql += lcMessage(273122);
+                lcSql += lcMessage(273225);
+                lcSql += lcMessage(84527);
+                lcSql += lcMessage(273340);
+                lcSql += lcMessage(273431);
+                lcSql += lcMessage(273534);
                 // Firm number and both dates go straight into the SQL text. The dates use the same
                 // format (581) that is later written for log_dt.
-                lcerrorMessage += lcMessage(273647) + loLdcommon.gcFirmnumber + lcMessage(3837);
-                lcerrorMessage += lcMessage(273702) + tdStartdate.ToString(lcMessage(581)) + lcMessage(602);
-                lcerrorMessage += lcMessage(273811) + tdEnddate.ToString(lcMessage(581)) + lcMessage(602);
+                lcSql += lcMessage(273647) + loLdcommon.gcFirmnumber + lcMessage(3837);
+                lcSql += lcMessage(273702) + tdStartdate.ToString(lcMessage(581)) + lcMessage(602);
+                lcSql += lcMessage(273811) + tdEnddate.ToString(lcMessage(581)) + lcMessage(602);
 
                 // add text to append omnecys 
                 if (tlPriderenfile == true)
                 {
                     // The file-type flag picks one of two query clauses. It also picks which
                     // statistics entry is written after export.
-                    lcerrorMessage += lcMessage(135814);
+                    lcSql += lcMessage(135814);
                 }
                 else
                 {
-                    lcerrorMessage += lcMessage(142896);
+                    lcSql += lcMessage(142896);
                 }
 
                 // Only export active client or selection 1 means only active client.
@@ -174,14 +174,14 @@ namespace  zalvolin
                 {
                     // Only the value 1 restricts to active dealers. Any other value exports all
                     // dealers in the date range.
-                    lcerrorMessage += lcMessage(273920);
+                    lcSql += lcMessage(273920);
                 }
 
                 // sort order of client code.
-                lcerrorMessage += lcMessage(273977);
+                lcSql += lcMessage(273977);
 
                 // The adapter is kept on loLdcommon so the finally block can dispose it.
-                loLdcommon.moDataadapter = new OracleDataAdapter(lcerrorMessage, loLdcommon.gcConn);
+                loLdcommon.moDataadapter = new OracleDataAdapter(lcSql, loLdcommon.gcConn);
                 loLdcommon.moDataadapter.Fill(dataTablePonds);
 
                 // The header count stays 0 although a header line is written. The statistics
@@ -191,17 +191,17 @@ namespace  zalvolin
 
 
                 // create file pointer (file in disk).
-                fpoutfile = new StreamWriter(lcfilename);
+                loStreamwriter = new StreamWriter(lcfilename);
                 // The header line is written before any rows, so an empty result still gives a
                 // file with just the header.
-                fpoutfile.WriteLine(lcMessage(274030));
+                loStreamwriter.WriteLine(lcMessage(274030));
 
                 for (int i = 0; i <= dataTablePonds.Rows.Count - 1; i++)
                 {
                     // One line per row: dealer code, log date and password, joined by the 5305
                     // separator. A null or empty log date is written as the lcMessage(475) text
                     // instead of a formatted date.
-                    fpoutfile.WriteLine(
+                    loStreamwriter.WriteLine(
                         Convert.ToString(dataTablePonds.Rows[i][lcMessage(91454)]).Trim() + lcMessage(5305) +            // dealer_code
                         (String.IsNullOrEmpty(Convert.ToString(dataTablePonds.Rows[i][lcMessage(92634)])) ? lcMessage(475) : (Convert.ToDateTime(dataTablePonds.Rows[i][lcMessage(92634)])).ToString(lcMessage(581))) + lcMessage(5305) + // log_dt
                         Convert.ToString(dataTablePonds.Rows[i][lcMessage(274069)]).Trim());  // password                
@@ -214,7 +214,7 @@ namespace  zalvolin
 
 
                 // flush file to save in disk
-                if (fpoutfile != null) fpoutfile.Close();
+                if (loStreamwriter != null) loStreamwriter.Close();
 
                 // The out file name is set only after the file is closed. Every failure path
                 // leaves it null.
@@ -247,11 +247,11 @@ namespace  zalvolin
                     loLdcommon.gcConn.Close();
                 }
 
-                lcerrorMessage = null;
+                lcSql = null;
 
                 // Close databuffer/filestream
-                if (fpoutfile != null) fpoutfile.Close();
-                fpoutfile = null;
+                if (loStreamwriter != null) loStreamwriter.Close();
+                loStreamwriter = null;
 
                 return dataTablePonds;
             }
@@ -279,7 +279,7 @@ namespace  zalvolin
                 // write exception log.
                 loLdcommon.WriteToErrorLog(System.Reflection.MethodBase.GetCurrentMethod().Name,
                                             ex.StackTrace, loLdcommon.gcErrormessage, loLdcommon.gcFirmnumber,
-                                             loLdcommon.gcUserid, lcerrorMessage);
+                                             loLdcommon.gcUserid, lcSql);
 
                 // The connection is closed and the writer closed and disposed here. A partly
                 // written file stays on disk, but no file name is returned.
@@ -288,10 +288,10 @@ namespace  zalvolin
                     loLdcommon.gcConn.Close();
                 }
                 // Close Streamwrite if catch exception.
-                if (fpoutfile != null) fpoutfile.Close();
+                if (loStreamwriter != null) loStreamwriter.Close();
                 // dispose the streamwrite
-                if (fpoutfile != null) fpoutfile.Dispose();
-                fpoutfile = null;
+                if (loStreamwriter != null) loStreamwriter.Dispose();
+                loStreamwriter = null;
 
                 tcdealerfile = null;
                 return null;
