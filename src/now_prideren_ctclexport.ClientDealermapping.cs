@@ -58,7 +58,7 @@ namespace zalvolin
 				{
 					try
 					{
-						DirectoryInfo dir = Directory.CreateDirectory(lcPath);
+						Directory.CreateDirectory(lcPath);
 					}
 					catch (Exception e)
 					{
@@ -322,7 +322,7 @@ namespace zalvolin
 				loLdcommon.moDataadapter.Fill(myDataTable);
 
 				// Equal to the exported count, because every fetched row writes one line.
-				int lnFlieRows = myDataTable.Rows.Count;
+				int lnTotalrows = myDataTable.Rows.Count;
 				int lnRowsExported = 0;
 
 				loStream = new StreamWriter(lcFilename);
@@ -356,11 +356,11 @@ namespace zalvolin
 				{
 					// The file name and version are joined with "$" into one field of the
 					// statistics record.
-					string lcnStringCon = loLdcommon.setUserImportFilesstat(DateTime.Now, @"Dealer/CLIENT PRIDEREN - NO HEADER", lcFilename.Trim() + "$" + tcVersionnumber.Trim(), "$", "$", 0, lnFlieRows, lnRowsExported, new FileInfo(lcFilename).Length, System.IO.File.GetLastWriteTime(lcFilename), 0, 0d);
+					loLdcommon.setUserImportFilesstat(DateTime.Now, @"Dealer/CLIENT PRIDEREN - NO HEADER", lcFilename.Trim() + "$" + tcVersionnumber.Trim(), "$", "$", 0, lnTotalrows, lnRowsExported, new FileInfo(lcFilename).Length, System.IO.File.GetLastWriteTime(lcFilename), 0, 0d);
 				}
 				else
 				{
-					string lcnStringCon = loLdcommon.setUserImportFilesstat(DateTime.Now, @"Dealer/CLIENTDEALER STANDARD TABLE CHANGE -NO HEADER", lcFilename.Trim() + "$" + tcVersionnumber.Trim(), "$", "$", 0, lnFlieRows, lnRowsExported, new FileInfo(lcFilename).Length, System.IO.File.GetLastWriteTime(lcFilename), 0, 0d);
+					loLdcommon.setUserImportFilesstat(DateTime.Now, @"Dealer/CLIENTDEALER STANDARD TABLE CHANGE -NO HEADER", lcFilename.Trim() + "$" + tcVersionnumber.Trim(), "$", "$", 0, lnTotalrows, lnRowsExported, new FileInfo(lcFilename).Length, System.IO.File.GetLastWriteTime(lcFilename), 0, 0d);
 				}
 				// On success the error message field carries the row count, for example "Total
 				// rows 12".
@@ -377,17 +377,17 @@ namespace zalvolin
 			}
 			catch (Exception pException)
 			{
-				int lnLength = 0;
+				int lnLinenumber = 0;
 				// When the stack trace ends in ":line N", takes the number after its first ":line ".
 				// It stays 0 when no line information is present.
 				if (Regex.IsMatch(pException.StackTrace, @":line [0-9]+$"))
 				{
 					if (Regex.Match(pException.StackTrace, @":line [0-9]+$").Index > 0)
 					{
-						lnLength = Convert.ToInt32(Regex.Match(pException.StackTrace, @":line (\d+)").Groups[1].Value);
+						lnLinenumber = Convert.ToInt32(Regex.Match(pException.StackTrace, @":line (\d+)").Groups[1].Value);
 					}
 				}
-				loLdcommon.gcErrormessage = "Occured on " + pException.Message + Environment.NewLine + "Function Name : " + MethodBase.GetCurrentMethod().Name + " On line no : " + lnLength.ToString();
+				loLdcommon.gcErrormessage = "Occured on " + pException.Message + Environment.NewLine + "Function Name : " + MethodBase.GetCurrentMethod().Name + " On line no : " + lnLinenumber.ToString();
 				loLdcommon.WriteToErrorLog(MethodBase.GetCurrentMethod().Name, pException.StackTrace, loLdcommon.gcErrormessage, loLdcommon.gcFirmnumber, loLdcommon.gcUserid, lcSql);
 				if (loLdcommon.gcConn.State == ConnectionState.Open)
 				{
