@@ -56,16 +56,15 @@ namespace zalvolin
                 {
                     try
                     {
-                        DirectoryInfo loDir = Directory.CreateDirectory(lcFilepath);
+                        Directory.CreateDirectory(lcFilepath);
                     }
                     catch (Exception ex)
                     {
-                        string lcErrormessage = string.Empty;
                         if (Regex.IsMatch(ex.StackTrace, Constants.C326))
                         {
                             if (Regex.Match(ex.StackTrace, Constants.C326).Index > 0)
                             {
-                                string lcLinenumber = Convert.ToString(ex.StackTrace.Substring((ex.StackTrace.IndexOf(Constants.C337, 0) + 6)));
+                                string lcLinenumber = ex.StackTrace.Substring((ex.StackTrace.IndexOf(Constants.C337, 0) + 6));
                             }
                         }
                         loLdcommon.gcErrormessage = Constants.C350 + lcFilepath + Constants.C377;
