@@ -196,7 +196,7 @@ namespace zalvolin
                 lcSQL = lcSQL + Resources.CommodityExport37;
 
                 loLdcommon.moDataadapter = new OracleDataAdapter(lcSQL, loLdcommon.gcConn);
-                int lnRowsaffected = loLdcommon.moDataadapter.Fill(loDataTable);
+                loLdcommon.moDataadapter.Fill(loDataTable);
 
                 // The file is created only after the query succeeds, so a query failure leaves no
                 // file behind.
@@ -476,7 +476,7 @@ namespace zalvolin
                     lcSQL = lcSQL + Resources.dealerexport08 + (tcEnddealercode ?? string.Empty).Replace("'", "''") + Resources.CommodityExport28;
                 }
                 loLdcommon.moDataadapter = new OracleDataAdapter(lcSQL, loLdcommon.gcConn);
-                int lnRowsaffected = loLdcommon.moDataadapter.Fill(loDataTable);
+                loLdcommon.moDataadapter.Fill(loDataTable);
 
                 //INITIALIZE PROGRESS VALUES
                 long lnTotalbytes = loDataTable.Rows.Count;
