@@ -25,7 +25,7 @@ namespace zalvolin
             string lcSqlstmt, lcDirectory, lcActivefile;
             DataTable loNowinactive;
 
-            string foxDateTime;
+            string lcInactivefile;
 
             int lnInactiveclientcount;
 
@@ -81,25 +81,25 @@ namespace zalvolin
                 {
                     try
                     {
-                        System.IO.DirectoryInfo di = System.IO.Directory.CreateDirectory(lcDirectory);
+                        System.IO.Directory.CreateDirectory(lcDirectory);
                     }
-                    catch (Exception oEr)
+                    catch (Exception loError)
                     {
                         string lcLinerror = string.Empty;
                         
                         // lcLinerror is computed but never used in the message that gets logged.
-                        if (System.Text.RegularExpressions.Regex.IsMatch(oEr.StackTrace, "line [0-9][0-9]*"))
+                        if (System.Text.RegularExpressions.Regex.IsMatch(loError.StackTrace, "line [0-9][0-9]*"))
                         {
-                            if (System.Text.RegularExpressions.Regex.Match(oEr.StackTrace, "line [0-9][0-9]*").Index > 0)
+                            if (System.Text.RegularExpressions.Regex.Match(loError.StackTrace, "line [0-9][0-9]*").Index > 0)
                             {
-                                lcLinerror = System.Convert.ToString(oEr.StackTrace
-                                        .Substring(oEr.StackTrace.IndexOf(":" +
+                                lcLinerror = (loError.StackTrace
+                                        .Substring(loError.StackTrace.IndexOf(":" +
                                         " line", 0) + 6));
                             }
                         }
 
                         loLdcommon.gcErrormessage = "Error occurred while create the directory " + lcDirectory + ", file(s) cannot be created.";
-                        loLdcommon.WriteToErrorLog(MethodBase.GetCurrentMethod().Name, oEr.StackTrace, loLdcommon.gcErrormessage,
+                        loLdcommon.WriteToErrorLog(MethodBase.GetCurrentMethod().Name, loError.StackTrace, loLdcommon.gcErrormessage,
                             "", "", lcSqlstmt);
                         if (loLdcommon.gcConn.State.Equals(ConnectionState.Open))
                         {
@@ -112,7 +112,7 @@ namespace zalvolin
                 }
 
                 lcActivefile = string.Empty;
-                foxDateTime = string.Empty;
+                lcInactivefile = string.Empty;
                 if (tlPriderenfile)
                 {
                     // Both file names come from separate DateTime.Now calls, so their stamps can
@@ -120,14 +120,14 @@ namespace zalvolin
                     // to keep repeated exports from producing the same name.
                     lcActivefile = lcDirectory + "\\ACTIVE_" + loLdcommon.gcUserid.Trim() + "_" +
                               System.DateTime.Now.ToString("yyyyMMddHHmmssffff") + ".txt";
-                    foxDateTime = lcDirectory + "\\vbci" + loLdcommon.gcUserid.Trim() + "_" +
+                    lcInactivefile = lcDirectory + "\\vbci" + loLdcommon.gcUserid.Trim() + "_" +
                               System.DateTime.Now.ToString("yyyyMMddHHmmssffff") + ".txt";
                 }
                 else
                 {
                     lcActivefile = lcDirectory + "\\nowactive_" + loLdcommon.gcUserid.Trim() + "_" +
                               System.DateTime.Now.ToString("yyyyMMddHHmmssffff") + ".txt";
-                    foxDateTime = lcDirectory + "\\nowact" + loLdcommon.gcUserid.Trim() + "_" +
+                    lcInactivefile = lcDirectory + "\\nowact" + loLdcommon.gcUserid.Trim() + "_" +
                               System.DateTime.Now.ToString("yyyyMMddHHmmssffff") + ".txt";
                 }
                                           
@@ -167,7 +167,7 @@ namespace zalvolin
                 lnrecords = loLdcommon.moDataadapter.Fill(loNowinactive);
 
                 Activefile = new StreamWriter(lcActivefile);
-                InactiveFile = new StreamWriter(foxDateTime);
+                InactiveFile = new StreamWriter(lcInactivefile);
                 // The row count replaces the Fill result, and the same total is recorded for both
                 // files. The per-file counts are kept separately in the two client counters.
                 lnrecords = loNowinactive.Rows.Count;
@@ -208,34 +208,34 @@ namespace zalvolin
 
                 if (tlPriderenfile)
                 {
-                    string tcRetval = loLdcommon.setUserImportFilesstat(System.DateTime.Now, "ACTIVE", 
+                    loLdcommon.setUserImportFilesstat(System.DateTime.Now, "ACTIVE", 
                         lcActivefile.Trim(), "", "", 
                         0, lnrecords, lnActiveclientcount, new FileInfo(lcActivefile).Length, System.IO.File.GetLastWriteTime(lcActivefile),
                         0, 0);
                 }
                 else
                 {
-                    string tcRetval = loLdcommon.setUserImportFilesstat(System.DateTime.Now, "EXCEL", 
+                    loLdcommon.setUserImportFilesstat(System.DateTime.Now, "EXCEL", 
                         lcActivefile.Trim(), "", "", 
                         0, lnrecords, lnActiveclientcount, new FileInfo(lcActivefile).Length, System.IO.File.GetLastWriteTime(lcActivefile),
                         0, 0);
                 }
 
-                tcInactiveclient = foxDateTime;
+                tcInactiveclient = lcInactivefile;
                 if (tlPriderenfile)
                 {
-                    string tcRetval = loLdcommon.setUserImportFilesstat(System.DateTime.Now, "OMNENOWACT",
-                        foxDateTime.Trim(), "", "", 
-                        0, lnrecords, lnInactiveclientcount, new FileInfo(foxDateTime).Length, 
-                        System.IO.File.GetLastWriteTime(foxDateTime),
+                    loLdcommon.setUserImportFilesstat(System.DateTime.Now, "OMNENOWACT",
+                        lcInactivefile.Trim(), "", "", 
+                        0, lnrecords, lnInactiveclientcount, new FileInfo(lcInactivefile).Length, 
+                        System.IO.File.GetLastWriteTime(lcInactivefile),
                         0, 0);
                 }
                 else
                 {
                     loLdcommon.setUserImportFilesstat(System.DateTime.Now, "OMNENOWACT",
-                        foxDateTime.Trim(), "", "", 
-                        0, lnrecords, lnInactiveclientcount, new FileInfo(foxDateTime).Length, 
-                        System.IO.File.GetLastWriteTime(foxDateTime),
+                        lcInactivefile.Trim(), "", "", 
+                        0, lnrecords, lnInactiveclientcount, new FileInfo(lcInactivefile).Length, 
+                        System.IO.File.GetLastWriteTime(lcInactivefile),
                         0, 0);
                 }
                 
@@ -258,7 +258,7 @@ namespace zalvolin
                 Activefile = null;
                 return loNowinactive;
             }
-            catch (Exception oEr)
+            catch (Exception loError)
             {
                 int lnLinenum = 0;
 
@@ -266,19 +266,19 @@ namespace zalvolin
                 // no "line" text, or the match sits at index 0, the number stays 0.
                 // Only the digits of the first match are converted, so further frames after it
                 // do no harm.
-                if (System.Text.RegularExpressions.Regex.IsMatch(oEr.StackTrace, "line [0-9][0-9]*"))
+                if (System.Text.RegularExpressions.Regex.IsMatch(loError.StackTrace, "line [0-9][0-9]*"))
                 {
-                    if (System.Text.RegularExpressions.Regex.Match(oEr.StackTrace, "line [0-9][0-9]*").Index > 0)
+                    if (System.Text.RegularExpressions.Regex.Match(loError.StackTrace, "line [0-9][0-9]*").Index > 0)
                     {
                         lnLinenum = System.Convert.ToInt32(System.Text.RegularExpressions.Regex
-                                .Match(oEr.StackTrace, "line [0-9][0-9]*").Value
+                                .Match(loError.StackTrace, "line [0-9][0-9]*").Value
                                 .Substring(5));
                     }
                 }
 
-                loLdcommon.gcErrormessage = "Error occurred while export information, " + oEr.Message + Environment.NewLine +
+                loLdcommon.gcErrormessage = "Error occurred while export information, " + loError.Message + Environment.NewLine +
                     "Method Name: " + System.Reflection.MethodBase.GetCurrentMethod().Name + ", Line Number: " + lnLinenum.ToString();
-                loLdcommon.WriteToErrorLog(MethodBase.GetCurrentMethod().Name, oEr.StackTrace, loLdcommon.gcErrormessage,
+                loLdcommon.WriteToErrorLog(MethodBase.GetCurrentMethod().Name, loError.StackTrace, loLdcommon.gcErrormessage,
                     loLdcommon.gcFirmnumber, loLdcommon.gcUserid, lcSqlstmt);
 
                 if (loLdcommon.gcConn.State.Equals(ConnectionState.Open))
@@ -395,24 +395,24 @@ namespace zalvolin
                 {
                     try
                     {
-                        System.IO.DirectoryInfo di = System.IO.Directory.CreateDirectory(lcDirectory);
+                        System.IO.Directory.CreateDirectory(lcDirectory);
                     }
-                    catch (Exception oEr)
+                    catch (Exception loError)
                     {
                         string lcLinerror = string.Empty;
                        
-                        if (System.Text.RegularExpressions.Regex.IsMatch(oEr.StackTrace, "line [0-9][0-9]*"))
+                        if (System.Text.RegularExpressions.Regex.IsMatch(loError.StackTrace, "line [0-9][0-9]*"))
                         {
-                            if (System.Text.RegularExpressions.Regex.Match(oEr.StackTrace, "line [0-9][0-9]*").Index > 0)
+                            if (System.Text.RegularExpressions.Regex.Match(loError.StackTrace, "line [0-9][0-9]*").Index > 0)
                             {
-                                lcLinerror = System.Convert.ToString(oEr.StackTrace
-                                        .Substring(oEr.StackTrace.IndexOf(":" +
+                                lcLinerror = (loError.StackTrace
+                                        .Substring(loError.StackTrace.IndexOf(":" +
                                         " line", 0) + 6));
                             }
                         }
 
                         loLdcommon.gcErrormessage = "Error occurred while create the directory " + lcDirectory + ", file(s) cannot be created.";
-                        loLdcommon.WriteToErrorLog(MethodBase.GetCurrentMethod().Name, oEr.StackTrace, loLdcommon.gcErrormessage,
+                        loLdcommon.WriteToErrorLog(MethodBase.GetCurrentMethod().Name, loError.StackTrace, loLdcommon.gcErrormessage,
                             "", "", lcSqlstmt);
                         if (loLdcommon.gcConn.State.Equals(ConnectionState.Open))
                         {
@@ -549,14 +549,14 @@ namespace zalvolin
                 if (tlPriderenfile)
                 {
 
-                    string tcRetval = loLdcommon.setUserImportFilesstat(System.DateTime.Now, "CLEXCH", 
+                    loLdcommon.setUserImportFilesstat(System.DateTime.Now, "CLEXCH", 
                         lcFilename.Trim(), "", "", 
                         0, lnClientcount , lnrecords , new FileInfo(lcFilename).Length, System.IO.File.GetLastWriteTime(lcFilename),
                         0, 0);
                 }
                 else
                 {
-                    string tcRetval = loLdcommon.setUserImportFilesstat(System.DateTime.Now, "EXCEL", 
+                    loLdcommon.setUserImportFilesstat(System.DateTime.Now, "EXCEL", 
                         lcFilename.Trim(), "", "", 
                         0, lnClientcount , lnrecords , new FileInfo(lcFilename).Length, System.IO.File.GetLastWriteTime(lcFilename),
                         0, 0);
@@ -575,24 +575,24 @@ namespace zalvolin
                 lcSqlstmt = null;
                 return loNowclexchmapping;
             }
-            catch (Exception oEr)
+            catch (Exception loError)
             {
                 int lnLinenum = 0;
                 
-                if (System.Text.RegularExpressions.Regex.IsMatch(oEr.StackTrace, "line [0-9][0-9]*"))
+                if (System.Text.RegularExpressions.Regex.IsMatch(loError.StackTrace, "line [0-9][0-9]*"))
                 {
-                    if (System.Text.RegularExpressions.Regex.Match(oEr.StackTrace, "line [0-9][0-9]*").Index > 0)
+                    if (System.Text.RegularExpressions.Regex.Match(loError.StackTrace, "line [0-9][0-9]*").Index > 0)
                     {
                         // This uses the same stack-trace parsing as in Nowinactiveclient.
                         lnLinenum = System.Convert.ToInt32(System.Text.RegularExpressions.Regex
-                                .Match(oEr.StackTrace, "line [0-9][0-9]*").Value
+                                .Match(loError.StackTrace, "line [0-9][0-9]*").Value
                                 .Substring(5));
                     }
                 }
 
-                loLdcommon.gcErrormessage = "Error occurred while export information, " + oEr.Message + Environment.NewLine +
+                loLdcommon.gcErrormessage = "Error occurred while export information, " + loError.Message + Environment.NewLine +
                     "Method Name: " + System.Reflection.MethodBase.GetCurrentMethod().Name + ", Line Number: " + lnLinenum.ToString();
-                loLdcommon.WriteToErrorLog(MethodBase.GetCurrentMethod().Name, oEr.StackTrace, loLdcommon.gcErrormessage,
+                loLdcommon.WriteToErrorLog(MethodBase.GetCurrentMethod().Name, loError.StackTrace, loLdcommon.gcErrormessage,
                     loLdcommon.gcFirmnumber, loLdcommon.gcUserid, lcSqlstmt);
 
                 if (loLdcommon.gcConn.State.Equals(ConnectionState.Open))
