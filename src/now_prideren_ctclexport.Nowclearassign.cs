@@ -58,19 +58,19 @@ namespace zalvolin
                 {
                     try
                     {
-                        DirectoryInfo di = Directory.CreateDirectory(lcFolder);
+                        Directory.CreateDirectory(lcFolder);
                     }
-                    catch (Exception lloErr1)
+                    catch (Exception loError)
                     {
-                        if (System.Text.RegularExpressions.Regex.IsMatch(lloErr1.StackTrace, @".*:[\w]{0,6}$"))
+                        if (System.Text.RegularExpressions.Regex.IsMatch(loError.StackTrace, @".*:[\w]{0,6}$"))
                         {
-                            if (System.Text.RegularExpressions.Regex.Match(lloErr1.StackTrace, @".*:[\w]{0,6}$").Index > 0)
+                            if (System.Text.RegularExpressions.Regex.Match(loError.StackTrace, @".*:[\w]{0,6}$").Index > 0)
                             {
-                                string lcStackTrace = Convert.ToString((lloErr1.StackTrace).Substring((lloErr1.StackTrace).IndexOf(":", 0) + 6));
+                                string lcStackTrace = (loError.StackTrace).Substring((loError.StackTrace).IndexOf(":", 0) + 6);
                             }
                         }
                         loLdcommon.gcErrormessage = "Der gewählte Pfad: " + lcFolder + " ist nicht auffindbar";
-                        loLdcommon.WriteToErrorLog(System.Reflection.MethodBase.GetCurrentMethod().Name, lloErr1.StackTrace, loLdcommon.gcErrormessage, "", (System.Reflection.MethodInfo.GetCurrentMethod()).Name, lcSqlcmd);
+                        loLdcommon.WriteToErrorLog(System.Reflection.MethodBase.GetCurrentMethod().Name, loError.StackTrace, loLdcommon.gcErrormessage, "", (System.Reflection.MethodInfo.GetCurrentMethod()).Name, lcSqlcmd);
                         if (loLdcommon.gcConn.State == ConnectionState.Open)
                         {
                             loLdcommon.gcConn.Close();
@@ -299,22 +299,22 @@ namespace zalvolin
                 writer = null;
                 return dt;
             }
-            catch (Exception lloErr9)
+            catch (Exception loError)
             {
                 // This stays 0 unless a number can be taken from the stack trace text. The result
                 // appears only in the message.
                 int ln_line = 0;
 
 
-                if (System.Text.RegularExpressions.Regex.IsMatch(lloErr9.StackTrace, @".*:[\w]{0,6}$"))
+                if (System.Text.RegularExpressions.Regex.IsMatch(loError.StackTrace, @".*:[\w]{0,6}$"))
                 {
-                    if (System.Text.RegularExpressions.Regex.Match(lloErr9.StackTrace, @".*:[\w]{0,6}$").Index > 0)
+                    if (System.Text.RegularExpressions.Regex.Match(loError.StackTrace, @".*:[\w]{0,6}$").Index > 0)
                     {
-                        ln_line = Convert.ToInt32((lloErr9.StackTrace).Substring((lloErr9.StackTrace).IndexOf(":", 0) + 6));
+                        ln_line = Convert.ToInt32((loError.StackTrace).Substring((loError.StackTrace).IndexOf(":", 0) + 6));
                     }
                 }
-                loLdcommon.gcErrormessage = "FEHLER:" + lloErr9.Message + Environment.NewLine + "Methode: " + System.Reflection.MethodBase.GetCurrentMethod().Name + ", Zeilennummer:" + ln_line.ToString();
-                loLdcommon.WriteToErrorLog(System.Reflection.MethodBase.GetCurrentMethod().Name, lloErr9.StackTrace, loLdcommon.gcErrormessage, loLdcommon.gcFirmnumber, loLdcommon.gcUserid, lcSqlcmd);
+                loLdcommon.gcErrormessage = "FEHLER:" + loError.Message + Environment.NewLine + "Methode: " + System.Reflection.MethodBase.GetCurrentMethod().Name + ", Zeilennummer:" + ln_line.ToString();
+                loLdcommon.WriteToErrorLog(System.Reflection.MethodBase.GetCurrentMethod().Name, loError.StackTrace, loLdcommon.gcErrormessage, loLdcommon.gcFirmnumber, loLdcommon.gcUserid, lcSqlcmd);
                 if (loLdcommon.gcConn.State == ConnectionState.Open)
                 {
                     loLdcommon.gcConn.Close();
