@@ -40,7 +40,6 @@ namespace zalvolin
                 {
                     tcDefaultPath = tcFilepath.Trim();
                 }
-                string lcOtherErrMsg = string.Empty;
                 // The folder is created if missing; if that fails, the error is logged and the
                 // method returns before any query runs.
                 if (!Directory.Exists(tcDefaultPath))
@@ -51,13 +50,12 @@ namespace zalvolin
                     }
                     catch (Exception em)
                     {
-                        lcOtherErrMsg = string.Empty;
                         string _x64 = string.Empty;
                         var regex = new Regex("<PID>(.*)</PID>");
                         if (regex.IsMatch(em.StackTrace))
                         {
                             Match match = regex.Match(em.StackTrace);
-                            if (match.Index > 0) { _x64 = Convert.ToString(em.StackTrace.Substring(em.StackTrace.IndexOf("<PID>", 0) + 6)); };
+                            if (match.Index > 0) { _x64 = em.StackTrace.Substring(em.StackTrace.IndexOf("<PID>", 0) + 6); };
                         }
                         loLdcommon.gcErrormessage = "지정한 폴더를 생성할 수 없습니다. path=" + tcDefaultPath + "\r\nAccess is denied";
                         loLdcommon.WriteToErrorLog(System.Reflection.MethodBase.GetCurrentMethod().Name, em.StackTrace, loLdcommon.gcErrormessage, string.Empty, "", tcSQL);
