@@ -66,11 +66,10 @@ namespace zalvolin
                 {
                     try
                     {
-                        DirectoryInfo dir_base = Directory.CreateDirectory(lcFilepath);
+                        Directory.CreateDirectory(lcFilepath);
                     }
                     catch (Exception loProcessException)
                     {
-                        int lnerrorline = 0;
                         string sError = String.Empty;
                         sError = loProcessException.StackTrace;
                         if (Regex.IsMatch(loProcessException.StackTrace, @":line"))
@@ -146,7 +145,7 @@ namespace zalvolin
                 // The adapter is stored on loLdcommon so the finally block can dispose it.
                 loDataadapter.SelectCommand.Parameters.Add(new OracleParameter("firmnum", (object)loLdcommon.gcFirmnumber ?? DBNull.Value));
                 loLdcommon.moDataadapter = loDataadapter;
-                Int32 lnRetrieve = loLdcommon.moDataadapter.Fill(loDealertable);
+                loLdcommon.moDataadapter.Fill(loDealertable);
 
                 int lnTotalcount = loDealertable.Rows.Count;
                 int lnExportcount = 0;
@@ -193,7 +192,7 @@ namespace zalvolin
                 }
                 else
                 {
-                    string pcError = loLdcommon.setUserImportFilesstat(DateTime.Now, "netpriderendealertype", lcFilenametxt.Trim() + "", String.Empty, String.Empty, 0, lnTotalcount, lnExportcount, new FileInfo(lcFilenametxt).Length
+                    loLdcommon.setUserImportFilesstat(DateTime.Now, "netpriderendealertype", lcFilenametxt.Trim() + "", String.Empty, String.Empty, 0, lnTotalcount, lnExportcount, new FileInfo(lcFilenametxt).Length
                         , System.IO.File.GetLastWriteTime(lcFilenametxt), 0, 0);
                 }
 
