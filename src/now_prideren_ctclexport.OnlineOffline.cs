@@ -100,18 +100,18 @@ namespace zalvolin
 						lcTimeselection = lcTimeselection + " AND ((cttc.datein) - to_date('01-01-1970', 'dd-mm-yyyy')) * 24 * 60 * 60 < (86400 * (TRUNC((TO_DATE(" + tdEnddate.ToString("yyyyMMdd") + ",'YYYYmmdd'))) - TO_DATE('01-JAN-70') + 1))";
 					}
 				}
-				var lcTwistadd = string.Empty;
+				var lcFilename = string.Empty;
 				if (tlPriderenfile == true)
 				{
 					// The folder path ends with a separator (added above where it is missing). The
 					// stamp has one-second resolution, and StreamWriter overwrites an existing
 					// file. So two runs by the same user within the same second and mode write to
 					// the same name.
-					lcTwistadd = lcFilepath + "Priderentwist_" + loLdcommon.gcUserid.Trim() + "_" + DateTime.Now.ToString("yyyyMMddHHmmss") + ".txt";
+					lcFilename = lcFilepath + "Priderentwist_" + loLdcommon.gcUserid.Trim() + "_" + DateTime.Now.ToString("yyyyMMddHHmmss") + ".txt";
 				}
 				else
 				{
-					lcTwistadd = lcFilepath + "Prideren_" + loLdcommon.gcUserid.Trim() + "_" + DateTime.Now.ToString("yyyyMMddHHmmss") + ".txt";
+					lcFilename = lcFilepath + "Prideren_" + loLdcommon.gcUserid.Trim() + "_" + DateTime.Now.ToString("yyyyMMddHHmmss") + ".txt";
 				}
 					
 				loDatatable = new DataTable();
@@ -270,10 +270,10 @@ namespace zalvolin
 				loLdcommon.moDataadapter = new OracleDataAdapter(loCommand);
 				// Fill loads the whole result into memory before any line is written, so the file
 				// size scales with the row count.
-				var lnRowCount = loLdcommon.moDataadapter.Fill(loDatatable);
+				loLdcommon.moDataadapter.Fill(loDatatable);
 
 				// Create new file.
-				loStreamWriter = new StreamWriter(lcTwistadd);
+				loStreamWriter = new StreamWriter(lcFilename);
 				// First header row.
 				loStreamWriter.WriteLine("Profit,NetAssetValue,PriceFactor,CashBalance,Login,Name,PreviousCloseValue,Symbol,Symbol2,Symbol2Name,Symbol2PrevClose,Symbol3,Symbol3Name,Symbol3PrevClose,Status,Quantity,TradeValue,Symbol4,Symbol4Name,Symbol4PrevClose,CreationYear,CreationMonth,CreationDay,CreationDate,DateStr,DateStrYear,DateStrMonth,DateStrDay,BlockQuantity,PrintDateYear,PrintDateMonth,PrintDateDay,PrintDate,PrintValue,PrintContent,Discount,Suite,EMail,EntrancePercentage,StateWithholdingCalculated,STACalcAmount,STApercentage,WitholdingCalcMethod,ConsignedAccount,STAUndercorrection,TaxPercentage,Streetname,TrusteeResponsibility,Position,CashAccount,ShareCount,PositionAccount,InvestorProfile,DoNotCalcCharges,AccountStatus,RiskProfile,AccountCode,CustomerLevel,Promotion,AgentCode,Commission,RationalizationNotes,CutOrderValue,MandateExpiryDate,StampDuty,GSTTaxRegister,GSTTaxPercentage,IDType,IDNumber,SMSNotificationList,TradingIndicator,Broker,HasReferredFriend,UserDefinedField1,UserDefinedField3,UserDefinedField4,UserDefinedField5,UserDefinedField6,HasOnlineAccess,WebsiteAddress,BroadridgePlatform,OpeningYear,OpeningMonth,OpeningDay,OpeningYearDate,ClosingYear,ClosingMonth,ClosingDay,ClosingDate,Debtor,AccountGroupCode,UserDefinedField1Text,UserDefinedField2Text,UserDefinedField3Text,UserDefinedField4Text,UserDefinedField5Text,UserDefinedField6Text,UserDefinedField7Text,OffsetSettlement,LastRemindDate,Bank,PeerBroker,PeerAccount,CounterPartyType,Priority,AccountGroup,GroupControl,GroupLimit,MemoCode,OrderPad2,BlockList,SpecialCustomer,DefaultCurrency,CashClient,ConsolidatedBilling,VatNet,TotalVatIssued,CaseReference,CashBalance2,CashGL,Openuser,DateLastActivity,CeasedStatus,DateActivated,VatIndicator,VatPercentage,CeasedStatusStockHeld,DividendWarrant,CreditRules,CustomerKYCManaged,KYCStatus,KYCRiskScore,DateLastKYCUpdate,DateLastAMLUpdate,CallMode,AccountType,InvestorClient,BalanceHistoryTrace,DPSCalculation,EarningsOpenDate,IssueBonusShares,DividendPayoutRate,AnnualDividendEarnigs,VATPercentage"  );
 				lnTotalrowcount = loDatatable.Rows.Count;
@@ -305,16 +305,16 @@ namespace zalvolin
 				{
 					loStreamWriter.Close();
 				}
-				tcProductfile = lcTwistadd;
+				tcProductfile = lcFilename;
 				if (tlPriderenfile == true)
 				{
 					// The counts, file size and write time are read after the writer is closed, so
 					// the size reflects the flushed file.
-					var lcReturnstat = loLdcommon.setUserImportFilesstat(DateTime.Now, "CTCLIENTRECYCLEBIN", lcTwistadd.Trim() + "", "", "", 0, lnTotalrowcount, lnWrittenrowcount, new FileInfo(lcTwistadd).Length, File.GetLastWriteTime(lcTwistadd), 0, 0);
+					loLdcommon.setUserImportFilesstat(DateTime.Now, "CTCLIENTRECYCLEBIN", lcFilename.Trim() + "", "", "", 0, lnTotalrowcount, lnWrittenrowcount, new FileInfo(lcFilename).Length, File.GetLastWriteTime(lcFilename), 0, 0);
 				}
 				else
 				{
-					var lcReturnstat = loLdcommon.setUserImportFilesstat(DateTime.Now, "CTCLIENTRECYCLEBIN", lcTwistadd.Trim() + "", "", "", 0, lnTotalrowcount, lnWrittenrowcount, new FileInfo(lcTwistadd).Length, File.GetLastWriteTime(lcTwistadd), 0, 0);
+					loLdcommon.setUserImportFilesstat(DateTime.Now, "CTCLIENTRECYCLEBIN", lcFilename.Trim() + "", "", "", 0, lnTotalrowcount, lnWrittenrowcount, new FileInfo(lcFilename).Length, File.GetLastWriteTime(lcFilename), 0, 0);
 				}
 
 				// This reports the number of rows fetched, not the number of lines written.
