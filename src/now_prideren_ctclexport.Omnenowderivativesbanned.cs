@@ -74,7 +74,7 @@ namespace zalvolin
 					return null;
 				}
             #endregion
-            StreamWriter lfp_input = null;
+            StreamWriter loWriter = null;
             string lcSql = string.Empty;
             try
             {
@@ -170,7 +170,7 @@ namespace zalvolin
                         if (Regex.Match(e.StackTrace, "ldclasslibrary.cs").Index > 0)
                         {
                             lcInnerline =
-                                Convert.ToString(e.StackTrace.Substring(e.StackTrace.IndexOf("(", 0) + 6));
+                                e.StackTrace.Substring(e.StackTrace.IndexOf("(", 0) + 6);
                         }
                     }
                     loLdcommon.gcErrormessage = "Could not Create FileHandle,Path: " + lcFilepaths + "`";
@@ -194,13 +194,13 @@ namespace zalvolin
             lcSql = lcSql + "nvl(d__Rate_r,0) as d__Rate_r, nvl(c_Rate,0) as c_Rate, nvl(l_Rate,0) as l_Rate, nvl(vol_Rate,0) as vol_Rate, nvl(lcom,0) as lcom, nvl(qty_froz,' ') as qty_froz ";
             lcSql = lcSql + "from scripenom where 1 = 0 ";
 			loLdcommon.moDataadapter = new Oracle.ManagedDataAccess.Client.OracleDataAdapter(lcSql, loLdcommon.gcConn);
-            int lnFill = loLdcommon.moDataadapter.Fill(dtBan);
+            loLdcommon.moDataadapter.Fill(dtBan);
 
             #region importing the CSv file
             StreamReader reader = null;
             reader = File.OpenText(lcFilepath);
             // The first line of the contract file is a header and is discarded.
-            string sHeaderline = reader.ReadLine();
+            reader.ReadLine();
 
             string[] HeaderFields;
 
@@ -489,7 +489,7 @@ namespace zalvolin
             // Only the column layout matters here; the rows come from the ban file alone.
             lcSql = "select nvl(ctradingSymbol,' ') as ctradingSymbol from scripenom where 1 = 0 ";
 			loLdcommon.moDataadapter = new Oracle.ManagedDataAccess.Client.OracleDataAdapter(lcSql, loLdcommon.gcConn);
-            int lnFills = loLdcommon.moDataadapter.Fill(dtBanned);
+            loLdcommon.moDataadapter.Fill(dtBanned);
 
             reader = File.OpenText(lcBans);
             // The ban file also has a header line that is skipped.
@@ -531,7 +531,7 @@ namespace zalvolin
             {
 				lcOutputFile = lcFilepaths + @"\ommelog_" + Path.GetRandomFileName() + ".txt";
             }
-            lfp_input = new StreamWriter(lcOutputFile);
+            loWriter = new StreamWriter(lcOutputFile);
             // The cutoff is the transaction date moved forward two months. For example, 15/03
             // becomes 15/05.
             DateTime dtAllow = tdTransactiondate.AddMonths(2);
@@ -564,7 +564,7 @@ namespace zalvolin
 
                     // Only the first row of the exchange parameters supplies lMarketType. An empty
                     // result throws here.
-                    lfp_input.WriteLine(Convert.ToString(lodtExchange.Rows[0]["lMarketType"]) + "|" +
+                    loWriter.WriteLine(Convert.ToString(lodtExchange.Rows[0]["lMarketType"]) + "|" +
                       Convert.ToString(dtBan.Rows[lnCounter]["ctradingsymbol"]).Trim() + "|" +
                        Convert.ToString(dtBan.Rows[lnCounter]["lSegmentCode"]).Trim() + "|" +
                        (Convert.ToString(dtBan.Rows[lnCounter]["cOPtiontype"]).Trim() == "00" ? "" : Convert.ToString(dtBan.Rows[lnCounter]["cOPtiontype"])) + "|" +
@@ -577,9 +577,9 @@ namespace zalvolin
                 #endregion
 
             }
-            if (lfp_input != null)
+            if (loWriter != null)
             {
-                lfp_input.Close();
+                loWriter.Close();
             }
             tcBannedscrips = lcOutputFile;
             //log file
@@ -604,7 +604,7 @@ namespace zalvolin
             {
                 lcUnbannedfilepath = lcFilepaths + @"\omcomLog_" + Path.GetRandomFileName() + ".txt";
             }
-            lfp_input = new StreamWriter(lcUnbannedfilepath);
+            loWriter = new StreamWriter(lcUnbannedfilepath);
             //unban file
             lnLogCount = 0;
           
@@ -626,7 +626,7 @@ namespace zalvolin
 
                     DateTime ldtCompare = DateTime.ParseExact(dtBan.Rows[lnCounter]["lValidGTT"].ToString(), "dd/MM", System.Globalization.CultureInfo.InvariantCulture);
 
-                    lfp_input.WriteLine(Convert.ToString(lodtExchange.Rows[0]["lMarketType"]) + "|" +
+                    loWriter.WriteLine(Convert.ToString(lodtExchange.Rows[0]["lMarketType"]) + "|" +
                        Convert.ToString(dtBan.Rows[lnCounter]["ctradingsymbol"]).Trim() + "|" +
                      Convert.ToString(dtBan.Rows[lnCounter]["lSegmentCode"]).Trim() + "|" +
                        (Convert.ToString(dtBan.Rows[lnCounter]["cOPtiontype"]).Trim() == "00" ? "" : Convert.ToString(dtBan.Rows[lnCounter]["cOPtiontype"])) + "|" +
@@ -639,9 +639,9 @@ namespace zalvolin
             }
 
 
-            if (lfp_input != null)
+            if (loWriter != null)
             {
-                lfp_input.Close();
+                loWriter.Close();
             }
             // The out parameters are set only on full success. Every failure path sets them to
             // null.
@@ -670,11 +670,11 @@ namespace zalvolin
                 loLdcommon.gcConn.Close();
             }
 
-            if (lfp_input != null)
+            if (loWriter != null)
             {
-                lfp_input.Close();
+                loWriter.Close();
             }
-            lfp_input = null;
+            loWriter = null;
 
             lcSql = null;
 
@@ -703,34 +703,34 @@ namespace zalvolin
             }
 
             #region caching the error
-            catch (Exception ERROR)
+            catch (Exception loError)
             {
                 int lnInnerline = 0;
-                if (Regex.IsMatch(ERROR.StackTrace, @"ldclasslibrary.cs"))
+                if (Regex.IsMatch(loError.StackTrace, @"ldclasslibrary.cs"))
                 {
-                    if (Regex.Match(ERROR.StackTrace, @"ldclasslibrary.cs").Index > 0)
+                    if (Regex.Match(loError.StackTrace, @"ldclasslibrary.cs").Index > 0)
                     {
                         // The parse takes the text six characters past the first "(" in the stack
                         // trace. When that text is not a plain integer, the line stays 0.
-                        int.TryParse(ERROR.StackTrace.Substring(ERROR.StackTrace.IndexOf("(", 0) + 6), out lnInnerline);
+                        int.TryParse(loError.StackTrace.Substring(loError.StackTrace.IndexOf("(", 0) + 6), out lnInnerline);
                     }
                 }
 
-                loLdcommon.gcErrormessage = "Error Message: " + ERROR.Message + Environment.NewLine +
+                loLdcommon.gcErrormessage = "Error Message: " + loError.Message + Environment.NewLine +
                     "Class/Form Name: " + MethodBase.GetCurrentMethod().Name + "(" + lnInnerline.ToString();
                 // The SQL text last assigned is logged with the error. It is null if the failure
                 // came after cleanup began.
-                loLdcommon.WriteToErrorLog("Prideren Ban File", ERROR.StackTrace, loLdcommon.gcErrormessage, loLdcommon.gcFirmnumber, loLdcommon.gcUserid, lcSql);
+                loLdcommon.WriteToErrorLog("Prideren Ban File", loError.StackTrace, loLdcommon.gcErrormessage, loLdcommon.gcFirmnumber, loLdcommon.gcUserid, lcSql);
 
                 if (loLdcommon.gcConn.State == ConnectionState.Open)
                 {
                     loLdcommon.gcConn.Close();
                 }
-                if (lfp_input != null)
+                if (loWriter != null)
                 {
-                    lfp_input.Close();
+                    loWriter.Close();
                 }
-                lfp_input = null;
+                loWriter = null;
                 tcBannedscrips = null;
                 tcUnbannedscrips = null;
                 return null;
