@@ -21,7 +21,7 @@ namespace zalvolin {
             string lcSqlCmd = string.Empty;
             string lcFilepath;
             string lcFilename;
-            DataTable ldTable;
+            DataTable loDatatable;
             int lnCount, lnTotalrows, lnDatarow;
 
             try {/* Test if output folder exists, if not then create */
@@ -67,13 +67,12 @@ namespace zalvolin {
 
                     try {
                         /* Try to create the directory.*/
-                        DirectoryInfo di = Directory.CreateDirectory(lcFilepath);
+                        Directory.CreateDirectory(lcFilepath);
                     } catch (Exception loError) {
 
-                        var myError = string.Empty;
                         if (Regex.IsMatch(loError.StackTrace, @":line (\d+)")) {
                             if (Regex.Match(loError.StackTrace, @":line (\d+)").Index > 0) {
-                                Convert.ToString(loError.StackTrace.Substring(loError.StackTrace.IndexOf(":line") + 6));
+                                loError.StackTrace.Substring(loError.StackTrace.IndexOf(":line") + 6);
                             }
                         }
 
@@ -92,8 +91,8 @@ namespace zalvolin {
                 lcSqlCmd = " Select firmname,equityexchange,companyname,clientname,cons_type,portfolio_code,from_date,to_cond_date,cons_mon,collateral_type,trigger_percentage, " +
 							"  call_percentage,stop_percentage,active,last_change,Userid,risklimit_type,mainid from risklimit_current where cons_type = 'C' ";
 				loLdcommon.moDataadapter = new OracleDataAdapter(lcSqlCmd, loLdcommon.gcConn);
-                ldTable = new DataTable();
-                loLdcommon.moDataadapter.Fill(ldTable);
+                loDatatable = new DataTable();
+                loLdcommon.moDataadapter.Fill(loDatatable);
 
 				string lcBranchHO = string.Empty;
 				string lcBranch = string.Empty;
@@ -334,7 +333,7 @@ namespace zalvolin {
 
                 loLdcommon.moDataadapter = new OracleDataAdapter(loCommand);
                 DataTable ldsData = new DataTable();
-				Int32 lnCnt = loLdcommon.moDataadapter.Fill(ldsData);
+				loLdcommon.moDataadapter.Fill(ldsData);
 
                 if (ldsData.Rows.Count == 0) {
 
@@ -344,10 +343,10 @@ namespace zalvolin {
                         loLdcommon.gcConn.Close();
                     }
 
-                    if (ldTable != null) {
-                        ldTable.Dispose();
+                    if (loDatatable != null) {
+                        loDatatable.Dispose();
                     }
-                    ldTable = null;
+                    loDatatable = null;
 
                     if (tblExport != null) {
                         tblExport.Dispose();
@@ -372,20 +371,19 @@ namespace zalvolin {
 
                 loWriter.WriteLine("No");
 
-                // ldTable comes from the risklimit_current query, whose select list has no
+                // loDatatable comes from the risklimit_current query, whose select list has no
                 // FILE_NAME column, so the column is added here for the file-name row.
-                ldTable.Columns.Add("FILE_NAME");
-                DataRow dr = ldTable.NewRow();
+                loDatatable.Columns.Add("FILE_NAME");
+                DataRow dr = loDatatable.NewRow();
                 dr["FILE_NAME"] = lcFilename;
-                ldTable.Rows.Add(dr);
+                loDatatable.Rows.Add(dr);
 
                 lnTotalrows = ldsData.Rows.Count;
                 lnDatarow = 0;
                 lnCount = 0;
 
-                bool lnResultwrite = true;
+                bool llResultwrite = true;
 
-                string lcSpace = string.Empty;
 
 				for (int i = 0; i <= ldsData.Rows.Count - 1; i++) {
 					// In non-RMS mode, when tnUnrecoamountinadhoc is 1, the recoverable amount
@@ -405,29 +403,29 @@ namespace zalvolin {
 						// type so the first field reads like "C" plus the exchange.
 						if ((Convert.ToString(ldsData.Rows[i]["collateral_type"]).Trim() == "ADHOC" && Convert.ToString(ldsData.Rows[i]["equityexchange"]) != "")
 							|| Convert.ToString(ldsData.Rows[i]["collateral_type"]).Trim() != "ADHOC") { 
-							string myString = string.Empty;
+							string lcFirstfield = string.Empty;
 							if (Convert.ToString(ldsData.Rows[i]["collateral_type"]).Trim() == "ADHOC") {
-								lnResultwrite = true;
+								llResultwrite = true;
 								// An ADHOC row is skipped only when it has no overdraw allowance
 								// and both recoverable and open position amounts are zero.
 								if (string.IsNullOrWhiteSpace(ldsData.Rows[i]["AllowOverdraw"].ToString().Trim())) {
 									if (Convert.ToDouble(ldsData.Rows[i]["recoverable_amount"]) == 0 && Convert.ToDouble(ldsData.Rows[i]["openpositionvalue"]) == 0) {
-										lnResultwrite = false;
+										llResultwrite = false;
 									}
 								}
-								if (lnResultwrite) {
-									myString = Convert.ToString(ldsData.Rows[i]["cons_type"]).Trim()
+								if (llResultwrite) {
+									lcFirstfield = Convert.ToString(ldsData.Rows[i]["cons_type"]).Trim()
 										+ Convert.ToString(ldsData.Rows[i]["equityexchange"]);
 								}
 							} else {
-								myString = Convert.ToString(ldsData.Rows[i]["cons_type"]).Trim();
-								lnResultwrite = true;
+								lcFirstfield = Convert.ToString(ldsData.Rows[i]["cons_type"]).Trim();
+								llResultwrite = true;
 							}
 
 							// The RMS layout leaves the fifth field empty and puts the overdraw
 							// allowance in the sixth, before the negated recoverable amount.
-							if (lnResultwrite) {
-                                loWriter.WriteLine(myString
+							if (llResultwrite) {
+                                loWriter.WriteLine(lcFirstfield
 									+ ","
 									+ (Convert.ToString(ldsData.Rows[i]["clientname"]).Trim() != "" ? Convert.ToString(ldsData.Rows[i]["clientname"]).Trim() : "")
 									+ ","
@@ -461,12 +459,12 @@ namespace zalvolin {
                 if (tlPriderenfile) {
                     loLdcommon.setUserImportFilesstat(System.DateTime.Now, "Y", lcFilename.Trim() + @"", "", "", 0, lnTotalrows, lnDatarow, new FileInfo(lcFilename).Length, File.GetLastWriteTime(lcFilename), 0, 0);
                 } else {
-                    string myRet = loLdcommon.setUserImportFilesstat(System.DateTime.Now, "Y", lcFilename.Trim() + @"", "", "", 0, lnTotalrows, lnDatarow, new FileInfo(lcFilename).Length, File.GetLastWriteTime(lcFilename), 0, 0);
+                    loLdcommon.setUserImportFilesstat(System.DateTime.Now, "Y", lcFilename.Trim() + @"", "", "", 0, lnTotalrows, lnDatarow, new FileInfo(lcFilename).Length, File.GetLastWriteTime(lcFilename), 0, 0);
                 }
 
-                // The caller receives a copy so that ldTable can be disposed below without
+                // The caller receives a copy so that loDatatable can be disposed below without
                 // affecting the out table; tblExport holds the file-name row added above.
-                tblExport = ldTable.Copy();
+                tblExport = loDatatable.Copy();
 
                 loLdcommon.gcErrormessage = "Total rows exported" + ldsData.Rows.Count.ToString();
 
@@ -474,10 +472,10 @@ namespace zalvolin {
                     loLdcommon.gcConn.Close();
                 }
 
-                if (ldTable != null) {
-                    ldTable.Dispose();
+                if (loDatatable != null) {
+                    loDatatable.Dispose();
                 }
-                ldTable = null;
+                loDatatable = null;
                 dr = null;
 
                 // On success the method returns the raw query result, not the filtered file lines,
@@ -486,17 +484,17 @@ namespace zalvolin {
                 return ldsData;
             } catch (Exception loError) {
 
-                var myError2 = 0;
+                int lnErrorline = 0;
                 // The digits after the first ":line " of the stack trace give the line number
                 // for the message.
                 if (Regex.IsMatch(loError.StackTrace, @":line (\d+)")) {
                     if (Regex.Match(loError.StackTrace, @":line (\d+)").Index > 0) {
-                        myError2 = Convert.ToInt32(Regex.Match(loError.StackTrace, @":line (\d+)").Groups[1].Value);
+                        lnErrorline = Convert.ToInt32(Regex.Match(loError.StackTrace, @":line (\d+)").Groups[1].Value);
                     }
                 }
 
                 loLdcommon.gcErrormessage = "Error occurred in class nowomensys." + loError.Message + Environment.NewLine +
-                    "Method: " + System.Reflection.MethodBase.GetCurrentMethod().Name + ", # Line: " + myError2.ToString();
+                    "Method: " + System.Reflection.MethodBase.GetCurrentMethod().Name + ", # Line: " + lnErrorline.ToString();
 				loLdcommon.WriteToErrorLog(System.Reflection.MethodBase.GetCurrentMethod().Name, loError.StackTrace, loLdcommon.gcErrormessage, loLdcommon.gcFirmnumber, loLdcommon.gcUserid, lcSqlCmd);
 
                 if (loLdcommon.gcConn.State == ConnectionState.Open) {
