@@ -40,15 +40,15 @@ namespace zalvolin {
                 }
                 if (!System.IO.Directory.Exists(folderPath)) {
                     try {
-                        DirectoryInfo loDi=System.IO.Directory.CreateDirectory(folderPath);
-                    } catch (System.Exception loExceptionEir) {
-                        if(System.Text.RegularExpressions.Regex.IsMatch(loExceptionEir.StackTrace, BLL.BLLMsg.getMsg(326))) {
-                            if(System.Text.RegularExpressions.Regex.Match(loExceptionEir.StackTrace, BLL.BLLMsg.getMsg(326)).Index >0) {
-                                System.Convert.ToString(loExceptionEir.StackTrace.Substring(loExceptionEir.StackTrace.IndexOf(BLL.BLLMsg.getMsg(337), 0)+6));
+                        System.IO.Directory.CreateDirectory(folderPath);
+                    } catch (System.Exception loError) {
+                        if(System.Text.RegularExpressions.Regex.IsMatch(loError.StackTrace, BLL.BLLMsg.getMsg(326))) {
+                            if(System.Text.RegularExpressions.Regex.Match(loError.StackTrace, BLL.BLLMsg.getMsg(326)).Index >0) {
+                                loError.StackTrace.Substring(loError.StackTrace.IndexOf(BLL.BLLMsg.getMsg(337), 0)+6);
                             }
                         }
                         loLdcommon.gcErrormessage=BLL.BLLMsg.getMsg(350)+folderPath+BLL.BLLMsg.getMsg(377);
-                        loLdcommon.WriteToErrorLog(BLL.BLLMsg.getMsg(154263), loExceptionEir.StackTrace, loLdcommon.gcErrormessage, "", BLL.BLLMsg.getMsg(475), lcQuery);
+                        loLdcommon.WriteToErrorLog(BLL.BLLMsg.getMsg(154263), loError.StackTrace, loLdcommon.gcErrormessage, "", BLL.BLLMsg.getMsg(475), lcQuery);
                         if(loLdcommon.gcConn.State==System.Data.ConnectionState.Open) {
                             loLdcommon.gcConn.Close();
                         }
@@ -508,9 +508,9 @@ namespace zalvolin {
                 }
                 tcBlockedclients=lcCustomerPath;
                 if(tlPriderenfile) {
-                    string lclogfilename=loLdcommon.setUserImportFilesstat(System.DateTime.Now, BLL.BLLMsg.getMsg(203257),lcCustomerPath.Trim()+BLL.BLLMsg.getMsg(475), BLL.BLLMsg.getMsg(475), BLL.BLLMsg.getMsg(475), 0, liTotrecords, liErrrecords, new System.IO.FileInfo(lcCustomerPath).Length,  System.IO.File.GetLastWriteTime(lcCustomerPath), 0,0);
+                    loLdcommon.setUserImportFilesstat(System.DateTime.Now, BLL.BLLMsg.getMsg(203257),lcCustomerPath.Trim()+BLL.BLLMsg.getMsg(475), BLL.BLLMsg.getMsg(475), BLL.BLLMsg.getMsg(475), 0, liTotrecords, liErrrecords, new System.IO.FileInfo(lcCustomerPath).Length,  System.IO.File.GetLastWriteTime(lcCustomerPath), 0,0);
                 } else {
-                    string lclogfilename=loLdcommon.setUserImportFilesstat(System.DateTime.Now, BLL.BLLMsg.getMsg(203290),lcCustomerPath.Trim()+BLL.BLLMsg.getMsg(475), BLL.BLLMsg.getMsg(475), BLL.BLLMsg.getMsg(475), 0, liTotrecords, liErrrecords, new System.IO.FileInfo(lcCustomerPath).Length,  System.IO.File.GetLastWriteTime(lcCustomerPath), 0,0);
+                    loLdcommon.setUserImportFilesstat(System.DateTime.Now, BLL.BLLMsg.getMsg(203290),lcCustomerPath.Trim()+BLL.BLLMsg.getMsg(475), BLL.BLLMsg.getMsg(475), BLL.BLLMsg.getMsg(475), 0, liTotrecords, liErrrecords, new System.IO.FileInfo(lcCustomerPath).Length,  System.IO.File.GetLastWriteTime(lcCustomerPath), 0,0);
                 }
                 string lcUnBlockedPath=string.Empty;
                 if(tlPriderenfile) {
@@ -533,9 +533,9 @@ namespace zalvolin {
                 tcBlockedclients=lcCustomerPath;
                 tcUnblockedclients=lcUnBlockedPath;
                 if(tlPriderenfile) {
-                    string lclogfilename1=loLdcommon.setUserImportFilesstat(System.DateTime.Now, BLL.BLLMsg.getMsg(203543),lcUnBlockedPath.Trim()+BLL.BLLMsg.getMsg(475), BLL.BLLMsg.getMsg(475), BLL.BLLMsg.getMsg(475), 0, liTotrecords, liErrrecords, new System.IO.FileInfo(lcUnBlockedPath).Length,  System.IO.File.GetLastWriteTime(lcUnBlockedPath), 0,0);
+                    loLdcommon.setUserImportFilesstat(System.DateTime.Now, BLL.BLLMsg.getMsg(203543),lcUnBlockedPath.Trim()+BLL.BLLMsg.getMsg(475), BLL.BLLMsg.getMsg(475), BLL.BLLMsg.getMsg(475), 0, liTotrecords, liErrrecords, new System.IO.FileInfo(lcUnBlockedPath).Length,  System.IO.File.GetLastWriteTime(lcUnBlockedPath), 0,0);
                 } else {
-                    string lclogfilename1=loLdcommon.setUserImportFilesstat(System.DateTime.Now, BLL.BLLMsg.getMsg(203582),lcUnBlockedPath.Trim()+BLL.BLLMsg.getMsg(475), BLL.BLLMsg.getMsg(475), BLL.BLLMsg.getMsg(475), 0, liTotrecords, liErrrecords, new System.IO.FileInfo(lcUnBlockedPath).Length,  System.IO.File.GetLastWriteTime(lcUnBlockedPath), 0,0);
+                    loLdcommon.setUserImportFilesstat(System.DateTime.Now, BLL.BLLMsg.getMsg(203582),lcUnBlockedPath.Trim()+BLL.BLLMsg.getMsg(475), BLL.BLLMsg.getMsg(475), BLL.BLLMsg.getMsg(475), 0, liTotrecords, liErrrecords, new System.IO.FileInfo(lcUnBlockedPath).Length,  System.IO.File.GetLastWriteTime(lcUnBlockedPath), 0,0);
                 }
                 loLdcommon.gcErrormessage=BLL.BLLMsg.getMsg(5425);
                 if(loLdcommon.gcConn.State==System.Data.ConnectionState.Open) {
