@@ -157,16 +157,16 @@ namespace zalvolin
                         }
                     }
                 }
-                // lcOutputfile holds a file label of at most 15 characters. It is trimmed and
+                // lcFilelabel holds a file label of at most 15 characters. It is trimmed and
                 // written into every detail line. For HRR_CML it is all spaces, so that field is
                 // empty once trimmed.
-                string lcOutputfile = "";
+                string lcFilelabel = "";
                 // Segment types other than HRR_CML, HRR_PARTI and HRR_PARTI_DEFLIQ leave lcSql
                 // empty, so the adapter receives an empty command text. The value is trimmed here
                 // but used untrimmed when it is placed into the query text and the file name.
                 switch (tcSegmenttype.Trim()) {
                     case "HRR_CML":
-                        lcOutputfile = "".PadRight(15, ' ');
+                        lcFilelabel = "".PadRight(15, ' ');
                         lcSql += "";
                         lcSql += "";
                         lcSql += "";
@@ -320,11 +320,11 @@ namespace zalvolin
                             lcSql = (lcSql + " GBGB020A                                                                             ");
                             // PadRight(15) does not truncate, so these 17-character labels keep
                             // their full length.
-                            lcOutputfile = "STEGOB7HRRST0007R".PadRight(15, ' ');
+                            lcFilelabel = "STEGOB7HRRST0007R".PadRight(15, ' ');
                         }
                         else {
                             lcSql = (lcSql + " GBGB0300                                                                             ");
-                            lcOutputfile = "STEGOB7HRRST0008R".PadRight(15, ' ');
+                            lcFilelabel = "STEGOB7HRRST0008R".PadRight(15, ' ');
                         }
                         lcSql += "";
                         lcSql += "";
@@ -565,7 +565,7 @@ namespace zalvolin
                 // query fails.
                 loLdcommon.moDataadapter = new Oracle.ManagedDataAccess.Client.OracleDataAdapter(lcSql, loLdcommon.gcConn);
                 DataTable loDa = new DataTable();
-                int lnFilled = loLdcommon.moDataadapter.Fill(loDa);
+                loLdcommon.moDataadapter.Fill(loDa);
                 // A query with no rows is not treated as an error. gcErrormessage is cleared, no
                 // file is created, and null is returned, the same value an error returns. Callers
                 // have to look at gcErrormessage to tell the two apart.
@@ -581,26 +581,26 @@ namespace zalvolin
                 }
                 // An empty path falls back to the user's temp folder. tcFilepath must not be null,
                 // or Trim throws.
-                string lifilepath = tcFilepath.Trim();
-                if ((lifilepath == string.Empty)) {
-                    lifilepath = Path.GetTempPath();
+                string lcFilepath = tcFilepath.Trim();
+                if ((lcFilepath == string.Empty)) {
+                    lcFilepath = Path.GetTempPath();
                 }
-                if (!Directory.Exists(lifilepath)) {
+                if (!Directory.Exists(lcFilepath)) {
                     try {
-                        DirectoryInfo astrDir = System.IO.Directory.CreateDirectory(lifilepath);
+                        System.IO.Directory.CreateDirectory(lcFilepath);
                     }
                     catch (Exception lexp) {
-                        string loVer = string.Empty;
-                        // lcVer/loVer take the stack-trace text starting 6 characters after the
+                        string lcVer = string.Empty;
+                        // lcVer takes the stack-trace text starting 6 characters after the
                         // first "line". For example, "... line 42" gives "42". When "line" sits at
                         // index 0 or is absent, the value stays empty.
                         if (System.Text.RegularExpressions.Regex.IsMatch(lexp.StackTrace, "line")) {
                             if (System.Text.RegularExpressions.Regex.Match(lexp.StackTrace, "line").Index > 0) {
-                                loVer = Convert.ToString(lexp.StackTrace.Substring((lexp.StackTrace.IndexOf("line", 0) 
+                                lcVer = Convert.ToString(lexp.StackTrace.Substring((lexp.StackTrace.IndexOf("line", 0) 
                                                 + 6)));
                             }
                         }
-                        loLdcommon.gcErrormessage = ("Directory " + (lifilepath + " is not available. Please contact system administrator"));
+                        loLdcommon.gcErrormessage = ("Directory " + (lcFilepath + " is not available. Please contact system administrator"));
                         loLdcommon.WriteToErrorLog(System.Reflection.MethodBase.GetCurrentMethod().Name, lexp.StackTrace, loLdcommon.gcErrormessage, loLdcommon.gcFirmnumber, "", lcSql);
                         if ((loLdcommon.gcConn.State == System.Data.ConnectionState.Open)) {
                             loLdcommon.gcConn.Close();
@@ -613,17 +613,17 @@ namespace zalvolin
                 // timestamp ("hh"). For example, HRR_PARTI at 13:05:09 on 2 Jan gives
                 // CTCLNOWPARTI20XX0102010509.txt, so morning and afternoon runs can produce the
                 // same name, and the later run overwrites the earlier file.
-                string lcoutputfile = ("CTCLNOW" 
+                string lcFilename = ("CTCLNOW" 
                             + (tcSegmenttype.Replace("HRR_", "").Trim() 
                             + (DateTime.Now.ToString("yyyyMMddhhmmss") + ".txt")));
                 // The path is joined with a literal backslash. Path.GetTempPath already ends in a
                 // separator, so that case yields a doubled backslash.
-                string liFile = (lifilepath + (@"\" + lcoutputfile));
+                string lcFullfilename = (lcFilepath + (@"\" + lcFilename));
                 // lnTotalrec counts every fetched row. lnNetrec and lnWrittenrec count only the
                 // rows with a non-zero ctcl_nav, so the two counts are always equal.
                 int lnTotalrec = loDa.Rows.Count;
                 int lnNetrec = 0;
-                loWrite = new System.IO.StreamWriter(liFile);
+                loWrite = new System.IO.StreamWriter(lcFullfilename);
                 // The fixed header line is always written, even if no row qualifies afterwards.
                 loWrite.WriteLine(" 07  012003NOWASHOEB7");
                 int lnWrittenrec = 0;
@@ -653,7 +653,7 @@ namespace zalvolin
                                         + ("    " + (Convert.ToString(loDa.Rows[ai]["ctcl_hmgomis_ucc"]) 
                                         + ("    " + (Convert.ToString(loDa.Rows[ai]["ctcl_icin"]).Trim() 
                                         + ("    " + (Convert.ToString(loDa.Rows[ai]["ctcl_investor_client_id"]).Trim() 
-                                        + ("    " + (lcOutputfile.Trim() 
+                                        + ("    " + (lcFilelabel.Trim() 
                                         + ("    " + (Convert.ToString(loDa.Rows[ai]["ctcl_investor_client_id"]).Trim() 
                                         + ("    " + (Convert.ToString(loDa.Rows[ai]["ctcl_dpaccount"]) 
                                         + ("    " + Convert.ToString(loDa.Rows[ai]["ctcl_dp_participantid"])))))))))))))))))));
@@ -670,9 +670,9 @@ namespace zalvolin
                 // Records the import statistics under the "CTCL" type with the total and net row
                 // counts, the file size, and the write time. An exception here lands in the catch
                 // block after the file already exists, and null is returned.
-                loLdcommon.setUserImportFilesstat(tdTodaydate, "CTCL", liFile, "", "", 0, lnTotalrec, lnNetrec, new System.IO.FileInfo(liFile).Length, System.IO.File.GetLastWriteTime(liFile), 0, 0);
+                loLdcommon.setUserImportFilesstat(tdTodaydate, "CTCL", lcFullfilename, "", "", 0, lnTotalrec, lnNetrec, new System.IO.FileInfo(lcFullfilename).Length, System.IO.File.GetLastWriteTime(lcFullfilename), 0, 0);
                 lcSql = null;
-                tcOutputfile = liFile;
+                tcOutputfile = lcFullfilename;
                 return loDa;
             }
             catch (Exception exp) {
@@ -704,7 +704,7 @@ namespace zalvolin
                 return null;
             }
             finally {
-                // moDataadapter is null when the method returns before line 566, for example
+                // moDataadapter is null when the method returns before it is created, for example
                 // because the connection was not open or the bitness check failed.
                 loLdcommon.moDataadapter?.Dispose();
                 loLdcommon.moDataadapter = null;
