@@ -19,9 +19,9 @@ namespace zalvolin {
 
             try {
 
-                string oDBType = "oracle";
+                string sDbtype = "oracle";
                 if (loLdcommon.gcConn.State != ConnectionState.Open) {
-                    if (oDBType == "oracle") {
+                    if (sDbtype == "oracle") {
                         loLdcommon.gcErrormessage = Properties.Resources.ResourceManager.GetString("C5");
                     }
                     DataTable loTemp = null;
@@ -55,15 +55,15 @@ namespace zalvolin {
                     try {
                         Directory.CreateDirectory(sFilepath);
                     }
-                    catch (Exception loEx5) {
-                        string sMessage = string.Empty;
-                        if (Regex.IsMatch(loEx5.StackTrace, @":line (\d+)$")) {
-                            if (Regex.Match(loEx5.StackTrace, @":line (\d+)$").Index > 0) {
-                                sMessage = Convert.ToString(loEx5.StackTrace.Substring(loEx5.StackTrace.IndexOf(@":line") + 6));
+                    catch (Exception loEx) {
+                        string sErrorline = string.Empty;
+                        if (Regex.IsMatch(loEx.StackTrace, @":line (\d+)$")) {
+                            if (Regex.Match(loEx.StackTrace, @":line (\d+)$").Index > 0) {
+                                sErrorline = loEx.StackTrace.Substring(loEx.StackTrace.IndexOf(@":line") + 6);
                             }
                         }
                         loLdcommon.gcErrormessage = "Error in creating Directory : " + sFilepath + " , ";
-                        loLdcommon.WriteToErrorLog(MethodBase.GetCurrentMethod().Name, loEx5.StackTrace, loLdcommon.gcErrormessage, "", "-", sSql);
+                        loLdcommon.WriteToErrorLog(MethodBase.GetCurrentMethod().Name, loEx.StackTrace, loLdcommon.gcErrormessage, "", "-", sSql);
                         if (loLdcommon.gcConn.State == ConnectionState.Open) {
                             loLdcommon.gcConn.Close();
                         }
@@ -179,7 +179,6 @@ namespace zalvolin {
                 loLdcommon.moDataadapter = new OracleDataAdapter(loCommand);
                 loLdcommon.moDataadapter.Fill(loDatatable);
 
-                DataTable loProductfiletable = new DataTable();
                 loStreamwriter = new System.IO.StreamWriter(sLogFilename);
                 if (tlPriderenfile == true) {
                     loStreamwriter.WriteLine(@"ROOTBRANCH,INVESTORCODE,INVESTORNAME,USERID");
@@ -201,7 +200,7 @@ namespace zalvolin {
                 tcProductfile = sLogFilename;
 
                 if (tlPriderenfile == true) {
-                    string sReturnMessage = loLdcommon.setUserImportFilesstat(DateTime.Now, @"CTCLEXPORTPRIDEREN", sLogFilename.Trim() + "-" + tcVersionnumber.Trim(), "-", "-", 0, lRowcount, lProcessedrows
+                    loLdcommon.setUserImportFilesstat(DateTime.Now, @"CTCLEXPORTPRIDEREN", sLogFilename.Trim() + "-" + tcVersionnumber.Trim(), "-", "-", 0, lRowcount, lProcessedrows
                         , new System.IO.FileInfo(sLogFilename).Length, System.IO.File.GetLastWriteTime(sLogFilename), 0, 0);
                 }
                 else {
