@@ -85,7 +85,7 @@ namespace zalvolin
                 {
                     try
                     {
-                        System.IO.DirectoryInfo loDirectoryinfo = System.IO.Directory.CreateDirectory(lcFilepath);
+                        System.IO.Directory.CreateDirectory(lcFilepath);
                     }
                     catch (Exception oErr)
                     {
@@ -237,11 +237,11 @@ namespace zalvolin
                 loOraclecommand.BindByName = true;
                 loOraclecommand.Parameters.Add("firmnumber", loLdcommon.gcFirmnumber);
                 loLdcommon.moDataadapter = new OracleDataAdapter(loOraclecommand);
-                // lnCnt is not used afterwards; the row count below comes from the table itself.
-                int lnCnt = loLdcommon.moDataadapter.Fill(RMSlimitscombinedlimits);
+                // The count Fill returns is not used; the row count below comes from the table itself.
+                loLdcommon.moDataadapter.Fill(RMSlimitscombinedlimits);
 
-                DataTable laPriderencolumns;
-                laPriderencolumns = new DataTable();
+                DataTable loPriderencolumns;
+                loPriderencolumns = new DataTable();
                 lcSqlcmd = string.Empty;
                 // Builds a fixed column-mapping list from dual; it is filled but nothing in this
                 // method reads it when writing the file.
@@ -263,7 +263,7 @@ namespace zalvolin
                 lcSqlcmd += @"SELECT 15 row_id, 'rl_matrixg' the_col, '16 x_Matrix - Collection' CLIENT_FIELD, 'TX_MATRIXCOLLECTION' PRIDEREN_FIELD, '' iosetname FROM dual UNION ";
                 lcSqlcmd += @"SELECT 16 row_id, 'rl_printsplst' the_col, '17 x_Category' CLIENT_FIELD, 'TX_CATEGORY' PRIDEREN_FIELD, '' iosetname FROM dual)";
                 loLdcommon.moDataadapter = new OracleDataAdapter(lcSqlcmd, loLdcommon.gcConn);
-                int lnPriderencnt = loLdcommon.moDataadapter.Fill(laPriderencolumns);
+                loLdcommon.moDataadapter.Fill(loPriderencolumns);
 
 
                 // Overwrites any file of the same name. Opened after both queries so a query
@@ -362,7 +362,7 @@ namespace zalvolin
                 }
                 else
                 {
-                    string lcID = loLdcommon.setUserImportFilesstat(System.DateTime.Now,
+                    loLdcommon.setUserImportFilesstat(System.DateTime.Now,
                             "PRIDEREN",
                             lcPriderenfile.Trim() + @"." + tcVersionnumber.Trim(),
                             Convert.ToString((char)(34)),
@@ -388,8 +388,8 @@ namespace zalvolin
                 loPriderenfile?.Dispose();
                 loPriderenfile = null;
 
-                laPriderencolumns?.Dispose();
-                laPriderencolumns = null;
+                loPriderencolumns?.Dispose();
+                loPriderencolumns = null;
                 lcSqlcmd = null;
 
                 return RMSlimitscombinedlimits;
