@@ -82,7 +82,7 @@ namespace zalvolin
                         {
                             if (Regex.Match(error.StackTrace, GetResourceValue(326)).Index > 0)
                             {
-                                string lcErrorline = Convert.ToString(error.StackTrace.Substring(error.StackTrace.IndexOf(GetResourceValue(337), 0) + 6));
+                                string lcErrorline = error.StackTrace.Substring(error.StackTrace.IndexOf(GetResourceValue(337), 0) + 6);
                             }
                         }
 
@@ -117,7 +117,7 @@ namespace zalvolin
                         lcFilename = lcFilepath + GetResourceValue(280912) + loLdcommon.gcUserid.Trim() + GetResourceValue(785) + DateTime.Now.ToString(GetResourceValue(788)) + GetResourceValue(280903);
                 }
 
-                DataTable loDatat = new DataTable();
+                DataTable loDatatable = new DataTable();
 
                 // Firm number and transaction date are concatenated into the SQL text rather than
                 // passed as bind parameters, so their formatting must match what the query
@@ -153,7 +153,7 @@ namespace zalvolin
                 loLdcommon.moDataadapter = new OracleDataAdapter(lcSql, loLdcommon.gcConn);
                 // Fill opens and closes the connection itself only when it is closed; here it is
                 // already open and stays open.
-                int lnFilldata = loLdcommon.moDataadapter.Fill(loDatat);
+                loLdcommon.moDataadapter.Fill(loDatatable);
 
                 
                 // An existing file with the same name is overwritten, not appended to.
@@ -166,26 +166,26 @@ namespace zalvolin
                 else
                     srProduct.WriteLine(GetResourceValue(282439));
 
-                long lnRowread = loDatat.Rows.Count;
+                long lnRowread = loDatatable.Rows.Count;
                 long lnRowwrite = 0;
 
                 // The first segment writes two trimmed columns per line and the other writes one;
                 // the Prideren flag does not change the line format.
-                for (int i = 0; i <= loDatat.Rows.Count - 1; i++)
+                for (int i = 0; i <= loDatatable.Rows.Count - 1; i++)
                 {
                     if (tcExchangeOperation.Trim() == GetResourceValue(134047))
                     {
                         if (tlPriderenfile)
-                            srProduct.WriteLine(Convert.ToString(loDatat.Rows[i][GetResourceValue(143381)]).Trim() + GetResourceValue(5305) + Convert.ToString(loDatat.Rows[i][GetResourceValue(143396)]).Trim() + GetResourceValue(282472));
+                            srProduct.WriteLine(Convert.ToString(loDatatable.Rows[i][GetResourceValue(143381)]).Trim() + GetResourceValue(5305) + Convert.ToString(loDatatable.Rows[i][GetResourceValue(143396)]).Trim() + GetResourceValue(282472));
                         else
-                            srProduct.WriteLine(Convert.ToString(loDatat.Rows[i][GetResourceValue(143381)]).Trim() + GetResourceValue(5305) + Convert.ToString(loDatat.Rows[i][GetResourceValue(143396)]).Trim() + GetResourceValue(282472));
+                            srProduct.WriteLine(Convert.ToString(loDatatable.Rows[i][GetResourceValue(143381)]).Trim() + GetResourceValue(5305) + Convert.ToString(loDatatable.Rows[i][GetResourceValue(143396)]).Trim() + GetResourceValue(282472));
                     }
                     else
                     {
                         if (tlPriderenfile)
-                            srProduct.WriteLine(Convert.ToString(loDatat.Rows[i][GetResourceValue(143381)]).Trim() + GetResourceValue(282472));
+                            srProduct.WriteLine(Convert.ToString(loDatatable.Rows[i][GetResourceValue(143381)]).Trim() + GetResourceValue(282472));
                         else
-                            srProduct.WriteLine(Convert.ToString(loDatat.Rows[i][GetResourceValue(143381)]).Trim() + GetResourceValue(282472));
+                            srProduct.WriteLine(Convert.ToString(loDatatable.Rows[i][GetResourceValue(143381)]).Trim() + GetResourceValue(282472));
                     }
 
                     // Counts only lines written; it can differ from lnRowread if a write throws
@@ -200,7 +200,7 @@ namespace zalvolin
                 // The flag selects only the description prefix recorded with the statistics.
                 if (tlPriderenfile)
                 {
-                    string lcStatus = loLdcommon.setUserImportFilesstat(DateTime.Now,
+                    loLdcommon.setUserImportFilesstat(DateTime.Now,
                         GetResourceValue(282481) + tcExchangeOperation.Trim(),
                         lcFilename.Trim() + GetResourceValue(475) + tcVersionnumber.Trim(),
                         GetResourceValue(475), GetResourceValue(475), 0, lnRowread,
@@ -208,7 +208,7 @@ namespace zalvolin
                 }
                 else
                 {
-                    string lcStatus = loLdcommon.setUserImportFilesstat(DateTime.Now,
+                    loLdcommon.setUserImportFilesstat(DateTime.Now,
                         GetResourceValue(282532) + tcExchangeOperation.Trim(),
                         lcFilename.Trim() + GetResourceValue(475) + tcVersionnumber.Trim(),
                         GetResourceValue(475), GetResourceValue(475), 0, lnRowread,
@@ -219,7 +219,7 @@ namespace zalvolin
 
                 // On success the error message field carries the row count for the caller to
                 // display.
-                loLdcommon.gcErrormessage = GetResourceValue(5425) + loDatat.Rows.Count.ToString();
+                loLdcommon.gcErrormessage = GetResourceValue(5425) + loDatatable.Rows.Count.ToString();
 
                 if (loLdcommon.gcConn.State == System.Data.ConnectionState.Open)
                     loLdcommon.gcConn.Close();
@@ -229,24 +229,24 @@ namespace zalvolin
                     srProduct.Dispose();
                 srProduct = null;
 
-                return loDatat;
+                return loDatatable;
             }
             catch (Exception error)
             {
-                int lnOErrnum = 0;
+                int lnErrorline = 0;
                 if (Regex.IsMatch(error.StackTrace, GetResourceValue(326)))
                 {
                     if (Regex.Match(error.StackTrace, GetResourceValue(326)).Index > 0)
                     {
                         // Only the digits right after the marker are parsed, so further frames of
                         // the trace do not make the conversion throw.
-                        lnOErrnum = Convert.ToInt32(Regex.Match(error.StackTrace.Substring(error.StackTrace.IndexOf(GetResourceValue(337), 0) + 6), @"\d+").Value);
+                        lnErrorline = Convert.ToInt32(Regex.Match(error.StackTrace.Substring(error.StackTrace.IndexOf(GetResourceValue(337), 0) + 6), @"\d+").Value);
                     }
                 }                
 
                 // The logged message combines the exception text, this method's name and any line
                 // number found above.
-                loLdcommon.gcErrormessage = GetResourceValue(5432) + error.Message + Environment.NewLine + GetResourceValue(5479) + System.Reflection.MethodBase.GetCurrentMethod().Name + GetResourceValue(5498) + lnOErrnum.ToString();
+                loLdcommon.gcErrormessage = GetResourceValue(5432) + error.Message + Environment.NewLine + GetResourceValue(5479) + System.Reflection.MethodBase.GetCurrentMethod().Name + GetResourceValue(5498) + lnErrorline.ToString();
                 loLdcommon.WriteToErrorLog(GetResourceValue(408), error.StackTrace, loLdcommon.gcErrormessage, loLdcommon.gcFirmnumber,
                     loLdcommon.gcUserid, lcSql);
 
