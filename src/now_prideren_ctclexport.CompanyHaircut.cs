@@ -15,7 +15,7 @@ public partial class now_prideren_ctclexport : BLL.BllDisposable {
    StreamWriter loTextfilewrite=null;
    string lcQuery=string.Empty;
    string lcFullFileName;
-   string lcCompanyHaircut; 
+   string lcFilepath; 
 
 try{
 
@@ -42,32 +42,32 @@ try{
    // A blank path falls back to the user's temp folder; tcFilepath must not be null, because Trim
    // is called on it first.
    if (tcFilepath.Trim()== "") {
-      lcCompanyHaircut= Path.GetTempPath();
+      lcFilepath= Path.GetTempPath();
       }
    else {
-      lcCompanyHaircut= tcFilepath.Trim().TrimEnd(Path.DirectorySeparatorChar)+Path.DirectorySeparatorChar;
+      lcFilepath= tcFilepath.Trim().TrimEnd(Path.DirectorySeparatorChar)+Path.DirectorySeparatorChar;
       }
 
    //GetTempPath returns the value of the following environment variable, if the path is defined: TMP. 
    //The temporary directory returned by this function is the same as the directory that is returned by the GetTempFileName function. 
        
-   if (!System.IO.Directory.Exists(lcCompanyHaircut))
+   if (!System.IO.Directory.Exists(lcFilepath))
       {
     try 
       {
-    System.IO.DirectoryInfo loDi=System.IO.Directory.CreateDirectory(lcCompanyHaircut);
+    System.IO.Directory.CreateDirectory(lcFilepath);
       }
    catch (Exception loErr) 
       {
    // This block computes a substring but discards it, so it has no effect; the error message and
    // log entry below are built from the path alone.
-   if (Regex.IsMatch(loErr.StackTrace.ToString(),Convert.ToString(Ensbllglobals.gltextmsg(326)))) 
+   if (Regex.IsMatch(loErr.StackTrace,Ensbllglobals.gltextmsg(326))) 
       {
-      if (Regex.Match(loErr.StackTrace.ToString(),Convert.ToString(Ensbllglobals.gltextmsg(326))).Index>0) {
-   Convert.ToString(loErr.StackTrace.Substring(loErr.StackTrace.IndexOf(Ensbllglobals.gltextmsg(337),0)+6));
+      if (Regex.Match(loErr.StackTrace,Ensbllglobals.gltextmsg(326)).Index>0) {
+   loErr.StackTrace.Substring(loErr.StackTrace.IndexOf(Ensbllglobals.gltextmsg(337),0)+6);
    }
    }
-   loLdcommon.gcErrormessage=Ensbllglobals.gltextmsg(350)+lcCompanyHaircut+Ensbllglobals.gltextmsg(377);
+   loLdcommon.gcErrormessage=Ensbllglobals.gltextmsg(350)+lcFilepath+Ensbllglobals.gltextmsg(377);
    loLdcommon.WriteToErrorLog(Ensbllglobals.gltextmsg(408),loErr.StackTrace,loLdcommon.gcErrormessage,"",Ensbllglobals.gltextmsg(475),lcQuery);
       if (loLdcommon.gcConn.State== ConnectionState.Open) {
          loLdcommon.gcConn.Close();
@@ -89,18 +89,18 @@ try{
       if (tcExchangeOperation.Trim()==Ensbllglobals.gltextmsg(134047)) {
          // The name joins the folder, a prefix chosen by operation, the trimmed user id and the
          // current time; a given folder always ends with a separator, so the file lands inside it.
-         lcFullFileName=lcCompanyHaircut+Ensbllglobals.gltextmsg(282575)+loLdcommon.gcUserid.Trim()+Ensbllglobals.gltextmsg(785)+DateTime.Now.ToString(Ensbllglobals.gltextmsg(788))+Ensbllglobals.gltextmsg(280903);
+         lcFullFileName=lcFilepath+Ensbllglobals.gltextmsg(282575)+loLdcommon.gcUserid.Trim()+Ensbllglobals.gltextmsg(785)+DateTime.Now.ToString(Ensbllglobals.gltextmsg(788))+Ensbllglobals.gltextmsg(280903);
       }
       else {
-         lcFullFileName=lcCompanyHaircut+Ensbllglobals.gltextmsg(282628)+loLdcommon.gcUserid.Trim()+Ensbllglobals.gltextmsg(785)+DateTime.Now.ToString(Ensbllglobals.gltextmsg(788))+Ensbllglobals.gltextmsg(280903);
+         lcFullFileName=lcFilepath+Ensbllglobals.gltextmsg(282628)+loLdcommon.gcUserid.Trim()+Ensbllglobals.gltextmsg(785)+DateTime.Now.ToString(Ensbllglobals.gltextmsg(788))+Ensbllglobals.gltextmsg(280903);
          }
       }
    else {
       if (tcExchangeOperation.Trim()==Ensbllglobals.gltextmsg(134047)) {
-         lcFullFileName=lcCompanyHaircut+Ensbllglobals.gltextmsg(282575)+loLdcommon.gcUserid.Trim()+Ensbllglobals.gltextmsg(785)+DateTime.Now.ToString(Ensbllglobals.gltextmsg(788))+Ensbllglobals.gltextmsg(280903);
+         lcFullFileName=lcFilepath+Ensbllglobals.gltextmsg(282575)+loLdcommon.gcUserid.Trim()+Ensbllglobals.gltextmsg(785)+DateTime.Now.ToString(Ensbllglobals.gltextmsg(788))+Ensbllglobals.gltextmsg(280903);
          }
       else {
-         lcFullFileName=lcCompanyHaircut+Ensbllglobals.gltextmsg(282628)+loLdcommon.gcUserid.Trim()+Ensbllglobals.gltextmsg(785)+DateTime.Now.ToString(Ensbllglobals.gltextmsg(788))+Ensbllglobals.gltextmsg(280903);
+         lcFullFileName=lcFilepath+Ensbllglobals.gltextmsg(282628)+loLdcommon.gcUserid.Trim()+Ensbllglobals.gltextmsg(785)+DateTime.Now.ToString(Ensbllglobals.gltextmsg(788))+Ensbllglobals.gltextmsg(280903);
          }
       }
 
@@ -178,7 +178,7 @@ try{
 
 
    loLdcommon.moDataadapter= new Oracle.ManagedDataAccess.Client.OracleDataAdapter(lcQuery, loLdcommon.gcConn);
-   int lnDataadapterfilltme=loLdcommon.moDataadapter.Fill(loCompanyHaircut);
+   loLdcommon.moDataadapter.Fill(loCompanyHaircut);
 
 
          // The file is created only after Fill succeeds, so a query failure never leaves an empty
@@ -263,8 +263,8 @@ try{
    else {
 
       // Both calls pass the same arguments apart from the label prefix; the returned string is
-      // kept but not used.
-      string lcres= loLdcommon.setUserImportFilesstat(DateTime.Now,Ensbllglobals.gltextmsg(284859)+tcExchangeOperation.Trim(),
+      // not used.
+      loLdcommon.setUserImportFilesstat(DateTime.Now,Ensbllglobals.gltextmsg(284859)+tcExchangeOperation.Trim(),
                          lcFullFileName.Trim()+Ensbllglobals.gltextmsg(475)+tcVersionnumber.Trim(),
                          Ensbllglobals.gltextmsg(475),Ensbllglobals.gltextmsg(475),
                          0,
@@ -304,9 +304,9 @@ catch(Exception loex)
    // This stays 0 when the stack trace does not match the pattern from message 326 or matches at
    // index 0.
    int lnLinenum=0;
-   if (Regex.IsMatch(loex.StackTrace.ToString(),Convert.ToString(Ensbllglobals.gltextmsg(326)))) 
+   if (Regex.IsMatch(loex.StackTrace,Ensbllglobals.gltextmsg(326))) 
       {
-      if (Regex.Match(loex.StackTrace.ToString(),Convert.ToString(Ensbllglobals.gltextmsg(326))).Index>0) {
+      if (Regex.Match(loex.StackTrace,Ensbllglobals.gltextmsg(326)).Index>0) {
       // Only the digits right after the marker, offset by 6, are parsed as the line number, so
       // further frames of the trace do not make Convert.ToInt32 throw.
       lnLinenum=Convert.ToInt32(Regex.Match(loex.StackTrace.Substring(loex.StackTrace.IndexOf(Ensbllglobals.gltextmsg(337),0)+6),@"\d+").Value);
