@@ -72,16 +72,15 @@ namespace zalvolin
                 {// create directory if not exist
                     try
                     {
-                        DirectoryInfo dirinfo = Directory.CreateDirectory(tcFilepath);
+                        Directory.CreateDirectory(tcFilepath);
                     }
                     catch (Exception ex)
                     {
-                        int liLineNumber = 0;
                         if (Regex.IsMatch(ex.StackTrace, @"\.cs"))
                         {
                             if (Regex.Match(ex.StackTrace, @"\.cs").Index > 0)
                             {
-                                string lcLineNumber = Convert.ToString(ex.StackTrace.Substring((ex.StackTrace.IndexOf(@"\.cs", 0)) + 6));
+                                string lcLineNumber = ex.StackTrace.Substring((ex.StackTrace.IndexOf(@"\.cs", 0)) + 6);
                             }
                         }
                         loLdcommon.gcErrormessage = "now_prideren_ctclexport.CompanyMtfHaircut : " + tcFilepath + " - Error : ";
@@ -227,7 +226,7 @@ namespace zalvolin
                 // The adapter is stored on the shared object so the finally block can dispose it
                 // on every path.
                 loLdcommon.moDataadapter = new OracleDataAdapter(lcSQLStatement, loLdcommon.gcConn);
-                int liDataCount = loLdcommon.moDataadapter.Fill(loDataTable);
+                loLdcommon.moDataadapter.Fill(loDataTable);
 
                 #region Create Headers
                 foLogWriter = new StreamWriter(lcFileName);
