@@ -34,13 +34,13 @@ namespace zalvolin
         public System.Data.DataTable IsinHaircut(string tcFilepath, Ldcommon.ldclasslibrary loLdcommon,
                             out string tcProductfile, string tcVersionnumber, bool tlPriderenfile, DateTime tdTransactiondate)
         {
-            StreamWriter il_file = null;
+            StreamWriter loStreamwriter = null;
             String ls_string = string.Empty;
             String ls_filepath = string.Empty;
             String ls_productfile;
             System.Data.DataTable dtCtclExport;
-            long llRows;
-            long llSuccess;
+            long lnRows;
+            long lnSuccess;
 
             try
             {
@@ -82,24 +82,22 @@ namespace zalvolin
                 {
                     try
                     {
-                        DirectoryInfo di = Directory.CreateDirectory(ls_filepath);
+                        Directory.CreateDirectory(ls_filepath);
                     }
 
-                    catch (Exception f)
+                    catch (Exception e)
                     {
-                        string tcErrorMessage3;
-                        tcErrorMessage3 = string.Empty;
-                        if (Regex.IsMatch(f.StackTrace, "(Line) ([0-9]+)"))
+                        if (Regex.IsMatch(e.StackTrace, "(Line) ([0-9]+)"))
                         {
-                            if (Regex.Match(f.StackTrace, "(Line) ([0-9]+)").Index > 0)
+                            if (Regex.Match(e.StackTrace, "(Line) ([0-9]+)").Index > 0)
                             {
-                                string tcErrorMessage1;
-                                tcErrorMessage1 = Convert.ToString(f.StackTrace.Substring(f.StackTrace.IndexOf("Line", 0) + 6));
+                                string lcLinenumber;
+                                lcLinenumber = e.StackTrace.Substring(e.StackTrace.IndexOf("Line", 0) + 6);
                             }
                         }
 
                         loLdcommon.gcErrormessage = "The specified directory, " + ls_filepath + ", cannot be created. The Prideren Import file(s) will not be created. Contact the help desk with this Error. (Directory Creation Error(no path))";
-                        loLdcommon.WriteToErrorLog(System.Reflection.MethodInfo.GetCurrentMethod().Name, f.StackTrace, loLdcommon.gcErrormessage, "", "", "");
+                        loLdcommon.WriteToErrorLog(System.Reflection.MethodInfo.GetCurrentMethod().Name, e.StackTrace, loLdcommon.gcErrormessage, "", "", "");
 
                         if (loLdcommon.gcConn.State == System.Data.ConnectionState.Open)
                         {
@@ -143,35 +141,35 @@ namespace zalvolin
                 loLdcommon.moDataadapter = new OracleDataAdapter(loCommand);
 
                 loLdcommon.moDataadapter.Fill(dtCtclExport);
-                il_file = new StreamWriter(ls_productfile);
-                il_file.WriteLine("SYMBOL|PERC");
+                loStreamwriter = new StreamWriter(ls_productfile);
+                loStreamwriter.WriteLine("SYMBOL|PERC");
 
-                llRows = dtCtclExport.Rows.Count;
-                llSuccess = 0;
+                lnRows = dtCtclExport.Rows.Count;
+                lnSuccess = 0;
                 for (var r = 0; r <= dtCtclExport.Rows.Count - 1; r++)
                 {
                     if (tlPriderenfile == true)
                     {
-                        il_file.WriteLine(Convert.ToString(dtCtclExport.Rows[r]["SYMBOL"]).Trim() + "|" + Convert.ToString(dtCtclExport.Rows[r]["LEVEL_1"]));
+                        loStreamwriter.WriteLine(Convert.ToString(dtCtclExport.Rows[r]["SYMBOL"]).Trim() + "|" + Convert.ToString(dtCtclExport.Rows[r]["LEVEL_1"]));
                     }
                     else
                     {
-                        il_file.WriteLine(Convert.ToString(dtCtclExport.Rows[r]["SYMBOL"]).Trim() + "|" + Convert.ToString(dtCtclExport.Rows[r]["LEVEL_1"]));
+                        loStreamwriter.WriteLine(Convert.ToString(dtCtclExport.Rows[r]["SYMBOL"]).Trim() + "|" + Convert.ToString(dtCtclExport.Rows[r]["LEVEL_1"]));
                     }
-                    llSuccess += 1;
+                    lnSuccess += 1;
                 }
-                if (il_file != null)
+                if (loStreamwriter != null)
                 {
-                    il_file.Close();
+                    loStreamwriter.Close();
                 }
 
                 if (tlPriderenfile == true)
                 {
-                    loLdcommon.setUserImportFilesstat(DateTime.Now, "ctcl_haircut", ls_productfile.Trim() + "|" + tcVersionnumber.Trim(), "", "", 0, llRows, llSuccess, new FileInfo(ls_productfile).Length, System.IO.File.GetLastWriteTime(ls_productfile), 0, 0);
+                    loLdcommon.setUserImportFilesstat(DateTime.Now, "ctcl_haircut", ls_productfile.Trim() + "|" + tcVersionnumber.Trim(), "", "", 0, lnRows, lnSuccess, new FileInfo(ls_productfile).Length, System.IO.File.GetLastWriteTime(ls_productfile), 0, 0);
                 }
                 else
                 {
-                    loLdcommon.setUserImportFilesstat(DateTime.Now, "ctcl_haircut", ls_productfile.Trim() + "|" + tcVersionnumber.Trim(), "", "", 0, llRows, llSuccess, new FileInfo(ls_productfile).Length, System.IO.File.GetLastWriteTime(ls_productfile), 0, 0);
+                    loLdcommon.setUserImportFilesstat(DateTime.Now, "ctcl_haircut", ls_productfile.Trim() + "|" + tcVersionnumber.Trim(), "", "", 0, lnRows, lnSuccess, new FileInfo(ls_productfile).Length, System.IO.File.GetLastWriteTime(ls_productfile), 0, 0);
                 }
 
 
@@ -183,12 +181,12 @@ namespace zalvolin
                 }
                 ls_string = null;
 
-                if (il_file != null)
+                if (loStreamwriter != null)
                 {
-                    il_file.Dispose();
+                    loStreamwriter.Dispose();
                 }
 
-                il_file = null;
+                loStreamwriter = null;
                 return dtCtclExport;
             }
             catch (Exception e)
@@ -211,17 +209,17 @@ namespace zalvolin
                     loLdcommon.gcConn.Close();
                 }
 
-                if (il_file != null)
+                if (loStreamwriter != null)
                 {
-                    il_file.Close();
+                    loStreamwriter.Close();
                 }
 
-                if (il_file != null)
+                if (loStreamwriter != null)
                 {
-                    il_file.Dispose();
+                    loStreamwriter.Dispose();
                 }
 
-                il_file = null;
+                loStreamwriter = null;
                 tcProductfile = null;
                 return null;
             }
