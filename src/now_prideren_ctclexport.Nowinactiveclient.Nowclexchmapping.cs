@@ -92,9 +92,9 @@ namespace zalvolin
                         {
                             if (System.Text.RegularExpressions.Regex.Match(loError.StackTrace, "line [0-9][0-9]*").Index > 0)
                             {
-                                lcLinerror = (loError.StackTrace
+                                lcLinerror = loError.StackTrace
                                         .Substring(loError.StackTrace.IndexOf(":" +
-                                        " line", 0) + 6));
+                                        " line", 0) + 6);
                             }
                         }
 
@@ -405,9 +405,9 @@ namespace zalvolin
                         {
                             if (System.Text.RegularExpressions.Regex.Match(loError.StackTrace, "line [0-9][0-9]*").Index > 0)
                             {
-                                lcLinerror = (loError.StackTrace
+                                lcLinerror = loError.StackTrace
                                         .Substring(loError.StackTrace.IndexOf(":" +
-                                        " line", 0) + 6));
+                                        " line", 0) + 6);
                             }
                         }
 
