@@ -53,25 +53,25 @@ namespace zalvolin
             StreamWriter loStreamwriter = null;
 
             string lcSQL = string.Empty;
-            string lcFullfilename;
+            string lcFilepath;
             try
             {
                 //SET DEFAULT DIRECTORY
                 if (tcFilepath.Trim() == "")
                 {
-                    lcFullfilename = Path.GetTempPath(); // WINDOWS TEMP DIRECTORY
+                    lcFilepath = Path.GetTempPath(); // WINDOWS TEMP DIRECTORY
                 }
                 else
                 {
-                    lcFullfilename = tcFilepath.Trim().TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
+                    lcFilepath = tcFilepath.Trim().TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
                 }
 
-                if (Directory.Exists(lcFullfilename) == false)
+                if (Directory.Exists(lcFilepath) == false)
                 {
                     try
                     {
                         //IF DIRECTORY DOESN'T EXIST CREATE IT
-                        Directory.CreateDirectory(lcFullfilename);
+                        Directory.CreateDirectory(lcFilepath);
                     }
                     catch (Exception loException)
                     {
@@ -88,7 +88,7 @@ namespace zalvolin
                             }
                         }
 
-                        loLdcommon.gcErrormessage = Resources.MsgOrderFile09 + lcFullfilename + Resources.Files_09;
+                        loLdcommon.gcErrormessage = Resources.MsgOrderFile09 + lcFilepath + Resources.Files_09;
 
                         loLdcommon.WriteToErrorLog(Resources.Common_175, loException.StackTrace, loLdcommon.gcErrormessage,
                             "", Resources.User_ID02, lcSQL);
@@ -104,14 +104,14 @@ namespace zalvolin
                 string lcFilename = string.Empty;
                 if (tlPriderenfile)
                 {
-                    // The file name is built by plain concatenation; lcFullfilename always ends
+                    // The file name is built by plain concatenation; lcFilepath always ends
                     // with a separator, as given folders get one and Path.GetTempPath has one.
-                    lcFilename = lcFullfilename + Resources.Files_51 + loLdcommon.gcUserid.Trim() + Resources.Files_01 +
+                    lcFilename = lcFilepath + Resources.Files_51 + loLdcommon.gcUserid.Trim() + Resources.Files_01 +
                                 DateTime.Now.ToString(Resources.Common_225) + Resources.Files_05;
                 }
                 else
                 {
-                    lcFilename = lcFullfilename + Resources.Files_50 + loLdcommon.gcUserid.Trim() + Resources.Files_01 +
+                    lcFilename = lcFilepath + Resources.Files_50 + loLdcommon.gcUserid.Trim() + Resources.Files_01 +
                                 DateTime.Now.ToString(Resources.Common_225) + Resources.Files_05;
                 }
                 DataTable loDataTable = new DataTable();
@@ -203,8 +203,8 @@ namespace zalvolin
                 loStreamwriter = new StreamWriter(lcFilename);
 
                 //INITIALIZE PROGRESS VALUES
-                long lnTotalbytes = loDataTable.Rows.Count;
-                long lnBytecount = 0;
+                long lnTotalrows = loDataTable.Rows.Count;
+                long lnRowcount = 0;
 
                 for (int lnRow = 0; lnRow <= loDataTable.Rows.Count - 1; lnRow++)
                 {
@@ -246,7 +246,7 @@ namespace zalvolin
                                         lcProduct.Trim() + Resources.CommodityExport39 + lcWeighted.Trim());
 
 
-                    lnBytecount++;
+                    lnRowcount++;
                 }
 
                 // The writer is closed before the file size and last write time are read below, so
@@ -261,12 +261,12 @@ namespace zalvolin
                     // The Prideren and plain variants differ only in the file type code recorded
                     // with the statistics.
                     loLdcommon.setUserImportFilesstat(DateTime.Now, Resources.Files_057, lcFilename.Trim() + Resources.Common_093 + tcVersionnumber.Trim(),
-                        Resources.Common_093, Resources.Common_093, 0, lnTotalbytes, lnBytecount, new FileInfo(lcFilename).Length, File.GetLastWriteTime(lcFilename), 0, 0);
+                        Resources.Common_093, Resources.Common_093, 0, lnTotalrows, lnRowcount, new FileInfo(lcFilename).Length, File.GetLastWriteTime(lcFilename), 0, 0);
                 }
                 else
                 {
                     loLdcommon.setUserImportFilesstat(DateTime.Now, Resources.Files_06, lcFilename.Trim() + Resources.Common_093 + tcVersionnumber.Trim(),
-                        Resources.Common_093, Resources.Common_093, 0, lnTotalbytes, lnBytecount, new FileInfo(lcFilename).Length, File.GetLastWriteTime(lcFilename), 0, 0);
+                        Resources.Common_093, Resources.Common_093, 0, lnTotalrows, lnRowcount, new FileInfo(lcFilename).Length, File.GetLastWriteTime(lcFilename), 0, 0);
                 }
 
 
@@ -385,25 +385,25 @@ namespace zalvolin
 
 
             string lcSQL = string.Empty;
-            string lcFullfilename;
+            string lcFilepath;
             try
             {
                 //SET DEFAULT DIRECTORY
                 if (tcFilepath.Trim() == "")
                 {
-                    lcFullfilename = Path.GetTempPath(); // WINDOWS TEMP DIRECTORY
+                    lcFilepath = Path.GetTempPath(); // WINDOWS TEMP DIRECTORY
                 }
                 else
                 {
-                    lcFullfilename = tcFilepath.Trim().TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
+                    lcFilepath = tcFilepath.Trim().TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
                 }
 
-                if (Directory.Exists(lcFullfilename) == false)
+                if (Directory.Exists(lcFilepath) == false)
                 {
                     try
                     {
                         //IF DIRECTORY DOESN'T EXIST CREATE IT
-                        Directory.CreateDirectory(lcFullfilename);
+                        Directory.CreateDirectory(lcFilepath);
                     }
                     catch (Exception loException)
                     {
@@ -418,7 +418,7 @@ namespace zalvolin
                             }
                         }
 
-                        loLdcommon.gcErrormessage = Resources.MsgOrderFile09 + lcFullfilename + Resources.Files_09;
+                        loLdcommon.gcErrormessage = Resources.MsgOrderFile09 + lcFilepath + Resources.Files_09;
 
                         loLdcommon.WriteToErrorLog(MethodBase.GetCurrentMethod().Name, loException.StackTrace, loLdcommon.gcErrormessage,
                             "", Resources.User_ID02, lcSQL);
@@ -434,13 +434,13 @@ namespace zalvolin
                 string lcFilename = string.Empty;
                 if (tlPriderenfile)
                 {
-                    lcFilename = lcFullfilename + Resources.Files_52 + loLdcommon.gcUserid.Trim() + Resources.Files_01 +
+                    lcFilename = lcFilepath + Resources.Files_52 + loLdcommon.gcUserid.Trim() + Resources.Files_01 +
                                  DateTime.Now.ToString(Resources.Common_225)
                                  + Resources.Files_05;
                 }
                 else
                 {
-                    lcFilename = lcFullfilename + Resources.Files_53 + loLdcommon.gcUserid.Trim() + Resources.Files_01 +
+                    lcFilename = lcFilepath + Resources.Files_53 + loLdcommon.gcUserid.Trim() + Resources.Files_01 +
                                  DateTime.Now.ToString(Resources.Common_225)
                                  + Resources.Files_05;
                 }
@@ -479,8 +479,8 @@ namespace zalvolin
                 loLdcommon.moDataadapter.Fill(loDataTable);
 
                 //INITIALIZE PROGRESS VALUES
-                long lnTotalbytes = loDataTable.Rows.Count;
-                long lnBytecount = 0;
+                long lnTotalrows = loDataTable.Rows.Count;
+                long lnRowcount = 0;
                 loStreamwriter = new StreamWriter(lcFilename);
 
                 string lcDataString = string.Empty;
@@ -511,7 +511,7 @@ namespace zalvolin
                     }
                     loStreamwriter.WriteLine(lcDataString);
 
-                    lnBytecount++;
+                    lnRowcount++;
 
                 }
                 // Closing here flushes the file before its size and timestamp are recorded.
@@ -525,12 +525,12 @@ namespace zalvolin
                 if (tlPriderenfile)
                 {
                     loLdcommon.setUserImportFilesstat(DateTime.Now, Resources.Files_172, lcFilename.Trim() + Resources.Common_093 + tcVersionnumber.Trim(),
-                        Resources.Common_093, Resources.Common_093, 0, lnTotalbytes, lnBytecount, new FileInfo(lcFilename).Length, File.GetLastWriteTime(lcFilename), 0, 0);
+                        Resources.Common_093, Resources.Common_093, 0, lnTotalrows, lnRowcount, new FileInfo(lcFilename).Length, File.GetLastWriteTime(lcFilename), 0, 0);
                 }
                 else
                 {
                     loLdcommon.setUserImportFilesstat(DateTime.Now, Resources.Files_171, lcFilename.Trim() + Resources.Common_093 + tcVersionnumber.Trim(),
-                        Resources.Common_093, Resources.Common_093, 0, lnTotalbytes, lnBytecount, new FileInfo(lcFilename).Length, File.GetLastWriteTime(lcFilename), 0, 0);
+                        Resources.Common_093, Resources.Common_093, 0, lnTotalrows, lnRowcount, new FileInfo(lcFilename).Length, File.GetLastWriteTime(lcFilename), 0, 0);
                 }
 
                 loLdcommon.gcErrormessage = Resources.Common_202 + loDataTable.Rows.Count;
