@@ -39,7 +39,7 @@ namespace zalvolin{
 
             //  Declare the variables used to save the SQL query result and the stream writer
             System.IO.StreamWriter sw = null;
-            String loSql = string.Empty;
+            String lcSql = string.Empty;
             String lcFolder;
             DataTable loCIMClientCode;
             String lcSavefilename;
@@ -86,7 +86,7 @@ namespace zalvolin{
                         loLdcommon.gcErrormessage = zalvolin.Properties.Resources.Resource1.ldclasslibrarycreatedir_000021 + lcFolder + zalvolin.Properties.Resources.Resource1.ldclasslibrarycreatedir_000025;
 
                         loLdcommon.WriteToErrorLog(zalvolin.Properties.Resources.Resource1.ldclasslibraryGetLinenumber_000004, ex.StackTrace, loLdcommon.gcErrormessage, "",
-                                @"-", loSql);
+                                @"-", lcSql);
 
                         //  Close any open connection
                         if (loLdcommon.gcConn.State == ConnectionState.Open) { loLdcommon.gcConn.Close(); }
@@ -144,54 +144,54 @@ namespace zalvolin{
                 lcIgnoreprovider += ") innerselect ";
                 lcIgnoreprovider += "ON c.participant_code = innerselect.provider_id ";
 
-                loSql = "";
-                loSql += "SELECT DISTINCT ";
-                loSql += "	e.client_group_code, ";
-                loSql += "        CASE ";
-                loSql += "          WHEN (client_group_code = 0004) then 'TF' ";
-                loSql += "          WHEN (client_group_code <> 0004) then 'CF' ";
-                loSql += "        END client_type, ";
-                loSql += "	c.participant_code, ";
-                loSql += "       '00030' AS primary_blm_code, ";
-                loSql += "	c.client_id, ";
-                loSql += "	e.idx, ";
-                loSql += "	e.firm_number pb_firm_number ";
-                loSql += "FROM ";
-                loSql += "	nci.cimconnectinfo a ";
-                loSql += "	INNER JOIN bond.sfbnclientparticipantcode c ";
-                loSql += "	ON SUBSTR (a.client_id,1,7) = c.client_id ";
+                lcSql = "";
+                lcSql += "SELECT DISTINCT ";
+                lcSql += "	e.client_group_code, ";
+                lcSql += "        CASE ";
+                lcSql += "          WHEN (client_group_code = 0004) then 'TF' ";
+                lcSql += "          WHEN (client_group_code <> 0004) then 'CF' ";
+                lcSql += "        END client_type, ";
+                lcSql += "	c.participant_code, ";
+                lcSql += "       '00030' AS primary_blm_code, ";
+                lcSql += "	c.client_id, ";
+                lcSql += "	e.idx, ";
+                lcSql += "	e.firm_number pb_firm_number ";
+                lcSql += "FROM ";
+                lcSql += "	nci.cimconnectinfo a ";
+                lcSql += "	INNER JOIN bond.sfbnclientparticipantcode c ";
+                lcSql += "	ON SUBSTR (a.client_id,1,7) = c.client_id ";
 
-                loSql += lcIgnoreprovider;
+                lcSql += lcIgnoreprovider;
 
-                loSql += " INNER JOIN bond.sfbnfirmbranch e ";
+                lcSql += " INNER JOIN bond.sfbnfirmbranch e ";
                 // Only three-character firm numbers are matched against the participant code's
                 // primary_blm_code.
-                loSql += "	ON LENGTH (e.firm_number) = 3 ";
-                loSql += "	AND c.primary_blm_code = e.firm_number ";
-                loSql += "left outer join bond.client f	 ";
-                loSql += "on SUBSTR(a.client_id,1,7) =f.primary_firm_number ";
-                loSql += "left outer join bond.scfnautosweep g  ";
-                loSql += "on substr(a.client_id,1,7) = g.client_id ";
-                loSql += "where ";
-                loSql += " a.mainuse_gubun = '20' ";
-                loSql += " and a.agreement_status ='Y' ";
+                lcSql += "	ON LENGTH (e.firm_number) = 3 ";
+                lcSql += "	AND c.primary_blm_code = e.firm_number ";
+                lcSql += "left outer join bond.client f	 ";
+                lcSql += "on SUBSTR(a.client_id,1,7) =f.primary_firm_number ";
+                lcSql += "left outer join bond.scfnautosweep g  ";
+                lcSql += "on substr(a.client_id,1,7) = g.client_id ";
+                lcSql += "where ";
+                lcSql += " a.mainuse_gubun = '20' ";
+                lcSql += " and a.agreement_status ='Y' ";
 
                 // The provider exclusion keeps only participant codes with no row in nd8x010t; the
                 // CTCL file always applies it, the other file only when tnIgnoreProvider is 0.
                 if (tlPriderenfile == true)
                 {
-                    loSql += " and innerselect.provider_id is null ";
+                    lcSql += " and innerselect.provider_id is null ";
                 }
                 else if (tnIgnoreProvider == 0)
                 {
-                    loSql += " and innerselect.provider_id is null ";
+                    lcSql += " and innerselect.provider_id is null ";
                 }
 
-                loSql += lcTimefilter;
+                lcSql += lcTimefilter;
 
                 if (tnEntireclient == 0)
                 {
-                    loSql += " and SUBSTR(a.client_id,1,7) = :pclientlike";
+                    lcSql += " and SUBSTR(a.client_id,1,7) = :pclientlike";
                 }
 
                 // An empty filter restricts to the user's own firm; a null filter is not equal to
@@ -199,7 +199,7 @@ namespace zalvolin{
                 String[] laFirmfilter = new String[0];
                 if (tcFirmfilter == string.Empty)
                 {
-                    loSql += " AND e.firm_number = :pfirmnumber";
+                    lcSql += " AND e.firm_number = :pfirmnumber";
                 }
                 else
                 {
@@ -213,17 +213,17 @@ namespace zalvolin{
                         if (i > 0) { lcFirmparams += ","; }
                         lcFirmparams += ":pfirmfilter" + i.ToString();
                     }
-                    loSql += " AND e.firm_number in (" + lcFirmparams + ")";
+                    lcSql += " AND e.firm_number in (" + lcFirmparams + ")";
                 }
 
                 if (tnOnlyactiveclient == 1)
                 {
-                    loSql += " and f.account_status  = 2  ";
+                    lcSql += " and f.account_status  = 2  ";
                 }
 
                 // BindByName must be set so the named placeholders bind by name rather than by
                 // position, since the number of firm parameters varies with the filter.
-                loLdcommon.moDataadapter = new Oracle.ManagedDataAccess.Client.OracleDataAdapter(loSql, loLdcommon.gcConn);
+                loLdcommon.moDataadapter = new Oracle.ManagedDataAccess.Client.OracleDataAdapter(lcSql, loLdcommon.gcConn);
                 loLdcommon.moDataadapter.SelectCommand.BindByName = true;
                 if (tnEntireclient == 0)
                 {
@@ -296,7 +296,7 @@ namespace zalvolin{
                 if (loLdcommon.gcConn.State == ConnectionState.Open) { loLdcommon.gcConn.Close(); }
 
                 //  Dispose of the Stream writer
-                loSql = null;
+                lcSql = null;
                 sw?.Dispose();
                 sw = null;
 
@@ -321,7 +321,7 @@ namespace zalvolin{
                 System.Reflection.MethodBase.GetCurrentMethod().Name + zalvolin.Properties.Resources.Resource1.zalvolin_InvclientParticipantcode_000006 + lnLinenumber.ToString();
 
                 loLdcommon.WriteToErrorLog(zalvolin.Properties.Resources.Resource1.ldclasslibraryGetLinenumber_000004, ex.StackTrace, loLdcommon.gcErrormessage, loLdcommon.gcFirmnumber,
-                    loLdcommon.gcUserid, loSql);
+                    loLdcommon.gcUserid, lcSql);
 
                 //  Close any open connection
                 if (loLdcommon.gcConn.State == ConnectionState.Open) { loLdcommon.gcConn.Close(); }
