@@ -332,10 +332,10 @@ namespace zalvolin {
                 }
 
                 loLdcommon.moDataadapter = new OracleDataAdapter(loCommand);
-                DataTable ldsData = new DataTable();
-				loLdcommon.moDataadapter.Fill(ldsData);
+                DataTable loExportdata = new DataTable();
+				loLdcommon.moDataadapter.Fill(loExportdata);
 
-                if (ldsData.Rows.Count == 0) {
+                if (loExportdata.Rows.Count == 0) {
 
                     loLdcommon.gcErrormessage = "No data found to export up to date: " + tdTransactiondate.ToString("MM-dd-yyyy");
 
@@ -354,10 +354,10 @@ namespace zalvolin {
                     tblExport = null;
 
 
-                    if (ldsData != null) {
-                        ldsData.Dispose();
+                    if (loExportdata != null) {
+                        loExportdata.Dispose();
                     }
-                    ldsData = null;
+                    loExportdata = null;
 
                     return null;
                 }
@@ -378,47 +378,47 @@ namespace zalvolin {
                 dr["FILE_NAME"] = lcFilename;
                 loDatatable.Rows.Add(dr);
 
-                lnTotalrows = ldsData.Rows.Count;
+                lnTotalrows = loExportdata.Rows.Count;
                 lnDatarow = 0;
                 lnCount = 0;
 
                 bool llResultwrite = true;
 
 
-				for (int i = 0; i <= ldsData.Rows.Count - 1; i++) {
+				for (int i = 0; i <= loExportdata.Rows.Count - 1; i++) {
 					// In non-RMS mode, when tnUnrecoamountinadhoc is 1, the recoverable amount
 					// goes in the fifth field unsigned. Otherwise it goes negated in the last
 					// field. Open position value is always negated: 2500 becomes -2500.
 					if (!tlbRMSlimit) {
-						loWriter.WriteLine(Convert.ToString(ldsData.Rows[i]["cons_type"]).Trim() + ","
-							+ (Convert.ToString(ldsData.Rows[i]["clientname"]).Trim() != "" ? Convert.ToString(ldsData.Rows[i]["clientname"]).Trim() : "") + ","
-							+ (Convert.ToString(ldsData.Rows[i]["clientname"]).Trim() == "" ? Convert.ToString(ldsData.Rows[i]["clientname"]).Trim() : "") + ","
-							+ Convert.ToString(Convert.ToDouble(ldsData.Rows[i]["openpositionvalue"]) * -1) + ","
-							+ (tnUnrecoamountinadhoc == 1 ? Convert.ToDouble(ldsData.Rows[i]["recoverable_amount"]).ToString() : "") + ","
-							+ Convert.ToString(ldsData.Rows[i]["equityexchange"]).Trim() + ","
-							+ (tnUnrecoamountinadhoc == 1 ? "" : Convert.ToString(Convert.ToDouble(ldsData.Rows[i]["recoverable_amount"]) * -1)));
+						loWriter.WriteLine(Convert.ToString(loExportdata.Rows[i]["cons_type"]).Trim() + ","
+							+ (Convert.ToString(loExportdata.Rows[i]["clientname"]).Trim() != "" ? Convert.ToString(loExportdata.Rows[i]["clientname"]).Trim() : "") + ","
+							+ (Convert.ToString(loExportdata.Rows[i]["clientname"]).Trim() == "" ? Convert.ToString(loExportdata.Rows[i]["clientname"]).Trim() : "") + ","
+							+ Convert.ToString(Convert.ToDouble(loExportdata.Rows[i]["openpositionvalue"]) * -1) + ","
+							+ (tnUnrecoamountinadhoc == 1 ? Convert.ToDouble(loExportdata.Rows[i]["recoverable_amount"]).ToString() : "") + ","
+							+ Convert.ToString(loExportdata.Rows[i]["equityexchange"]).Trim() + ","
+							+ (tnUnrecoamountinadhoc == 1 ? "" : Convert.ToString(Convert.ToDouble(loExportdata.Rows[i]["recoverable_amount"]) * -1)));
 					} else {
 						// ADHOC limits with an empty exchange still write a line, but the position
 						// and recoverable fields are blank; the exchange is concatenated to the
 						// type so the first field reads like "C" plus the exchange.
-						if ((Convert.ToString(ldsData.Rows[i]["collateral_type"]).Trim() == "ADHOC" && Convert.ToString(ldsData.Rows[i]["equityexchange"]) != "")
-							|| Convert.ToString(ldsData.Rows[i]["collateral_type"]).Trim() != "ADHOC") { 
+						if ((Convert.ToString(loExportdata.Rows[i]["collateral_type"]).Trim() == "ADHOC" && Convert.ToString(loExportdata.Rows[i]["equityexchange"]) != "")
+							|| Convert.ToString(loExportdata.Rows[i]["collateral_type"]).Trim() != "ADHOC") { 
 							string lcFirstfield = string.Empty;
-							if (Convert.ToString(ldsData.Rows[i]["collateral_type"]).Trim() == "ADHOC") {
+							if (Convert.ToString(loExportdata.Rows[i]["collateral_type"]).Trim() == "ADHOC") {
 								llResultwrite = true;
 								// An ADHOC row is skipped only when it has no overdraw allowance
 								// and both recoverable and open position amounts are zero.
-								if (string.IsNullOrWhiteSpace(ldsData.Rows[i]["AllowOverdraw"].ToString().Trim())) {
-									if (Convert.ToDouble(ldsData.Rows[i]["recoverable_amount"]) == 0 && Convert.ToDouble(ldsData.Rows[i]["openpositionvalue"]) == 0) {
+								if (string.IsNullOrWhiteSpace(loExportdata.Rows[i]["AllowOverdraw"].ToString().Trim())) {
+									if (Convert.ToDouble(loExportdata.Rows[i]["recoverable_amount"]) == 0 && Convert.ToDouble(loExportdata.Rows[i]["openpositionvalue"]) == 0) {
 										llResultwrite = false;
 									}
 								}
 								if (llResultwrite) {
-									lcFirstfield = Convert.ToString(ldsData.Rows[i]["cons_type"]).Trim()
-										+ Convert.ToString(ldsData.Rows[i]["equityexchange"]);
+									lcFirstfield = Convert.ToString(loExportdata.Rows[i]["cons_type"]).Trim()
+										+ Convert.ToString(loExportdata.Rows[i]["equityexchange"]);
 								}
 							} else {
-								lcFirstfield = Convert.ToString(ldsData.Rows[i]["cons_type"]).Trim();
+								lcFirstfield = Convert.ToString(loExportdata.Rows[i]["cons_type"]).Trim();
 								llResultwrite = true;
 							}
 
@@ -427,15 +427,15 @@ namespace zalvolin {
 							if (llResultwrite) {
                                 loWriter.WriteLine(lcFirstfield
 									+ ","
-									+ (Convert.ToString(ldsData.Rows[i]["clientname"]).Trim() != "" ? Convert.ToString(ldsData.Rows[i]["clientname"]).Trim() : "")
+									+ (Convert.ToString(loExportdata.Rows[i]["clientname"]).Trim() != "" ? Convert.ToString(loExportdata.Rows[i]["clientname"]).Trim() : "")
 									+ ","
-									+ (Convert.ToString(ldsData.Rows[i]["clientname"]).Trim() == "" ? Convert.ToString(ldsData.Rows[i]["clientname"]).Trim() : "")
+									+ (Convert.ToString(loExportdata.Rows[i]["clientname"]).Trim() == "" ? Convert.ToString(loExportdata.Rows[i]["clientname"]).Trim() : "")
 									+ ","
-									+ ((Convert.ToString(ldsData.Rows[i]["collateral_type"]) == "ADHOC" && Convert.ToString(ldsData.Rows[i]["equityexchange"]) == "") ? "" : Convert.ToString(Convert.ToDouble(ldsData.Rows[i]["openpositionvalue"]) * -1))
+									+ ((Convert.ToString(loExportdata.Rows[i]["collateral_type"]) == "ADHOC" && Convert.ToString(loExportdata.Rows[i]["equityexchange"]) == "") ? "" : Convert.ToString(Convert.ToDouble(loExportdata.Rows[i]["openpositionvalue"]) * -1))
 									+ ",,"
-									+ Convert.ToString(ldsData.Rows[i]["AllowOverdraw"]).Trim()
+									+ Convert.ToString(loExportdata.Rows[i]["AllowOverdraw"]).Trim()
 									+ ","
-									+ ((Convert.ToString(ldsData.Rows[i]["collateral_type"]) == "ADHOC" && Convert.ToString(ldsData.Rows[i]["equityexchange"]) == "") ? "" : Convert.ToString(Convert.ToDouble(ldsData.Rows[i]["recoverable_amount"]) * -1)));
+									+ ((Convert.ToString(loExportdata.Rows[i]["collateral_type"]) == "ADHOC" && Convert.ToString(loExportdata.Rows[i]["equityexchange"]) == "") ? "" : Convert.ToString(Convert.ToDouble(loExportdata.Rows[i]["recoverable_amount"]) * -1)));
                             }
 						}
 					}
@@ -466,7 +466,7 @@ namespace zalvolin {
                 // affecting the out table; tblExport holds the file-name row added above.
                 tblExport = loDatatable.Copy();
 
-                loLdcommon.gcErrormessage = "Total rows exported" + ldsData.Rows.Count.ToString();
+                loLdcommon.gcErrormessage = "Total rows exported" + loExportdata.Rows.Count.ToString();
 
                 if (loLdcommon.gcConn.State == ConnectionState.Open) {
                     loLdcommon.gcConn.Close();
@@ -481,7 +481,7 @@ namespace zalvolin {
                 // On success the method returns the raw query result, not the filtered file lines,
                 // so rows skipped for ADHOC limits are still in the returned table and in the
                 // exported count message.
-                return ldsData;
+                return loExportdata;
             } catch (Exception loError) {
 
                 int lnErrorline = 0;
